@@ -1,0 +1,10 @@
+using MidaRo.OBDServices.Tasks;
+using MidaRo.VehicleInterfaceWrappers;
+
+/// <summary>
+/// Maps one data block to its transformed form.
+/// </summary>
+internal interface IBlockTransform
+{
+	byte[] Transform(byte[] data);
+}

@@ -1,0 +1,30 @@
+using System;
+
+internal sealed class ElmSettings
+    : AtCommandBase
+{
+    private bool _enabled;
+
+    public bool GetEnabled()
+    {
+        return this._enabled;
+    }
+
+    public void SetEnabled(bool value)
+    {
+        this._enabled = value;
+    }
+
+    /// <summary>
+    /// Appends 0 or 1 for the enabled flag to the base name, and also sets CommandText to that same
+    /// string.
+    /// </summary>
+    protected override string BuildDisplayName()
+    {
+        string baseName = base.BuildDisplayName();
+        int enabled = Convert.ToInt32(this.GetEnabled());
+        string displayName = baseName + enabled.ToString();
+        this.CommandText = "" + displayName + "";
+        return displayName;
+    }
+}

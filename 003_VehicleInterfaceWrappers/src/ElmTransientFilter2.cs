@@ -1,0 +1,14 @@
+using System;
+using MidaRo.Infrastructure.Patterns;
+using MidaRo.VehicleInterfaceWrappers.ELM327;
+
+internal sealed class ElmTransientFilter2 : ITransientExceptionFilter
+{
+    public bool IsTransient(Exception exception)
+    {
+        var elmException = exception as ELM327Exception;
+        if (elmException != null)
+            return elmException.InternalCode == "?";
+        return false;
+    }
+}

@@ -1,0 +1,244 @@
+using ZenraTo;
+using ZenraTo.DeviceResetters;
+using System;
+using System.IO;
+using System.IO.Ports;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Cyreza.FirmwareUpdate
+{
+    public enum DeviceCommunicationMethod
+    {
+        SerialPort,
+        TCP,
+        Bluetooth,
+    };
+
+    public class DeviceDiscoverer
+    {
+        private static NLog.Logger _logger = NLog.LogManager.GetCurrentClassLogger();
+
+        public SerialPort SerialPort { get; private set; }
+        public ZenraTo.IO.VariableSpeedStream VariableStream { get; private set; }
+        public TcpClient CurrentClient { get; set; }
+        public IPEndPoint CurrentAddress { get; set; }
+
+        public Device GetDevice(string serialPortName, int baudRate, ushort deviceID)
+        {
+            var stream = SetupSerialPort(serialPortName, baudRate, deviceID);
+            this.VariableStream = new Bootloader.IO.VariableSpeedStream(stream, baudRate);
+            this.VariableStream.SerialPort = SerialPort;
+
+            var resetter = GetDeviceResetter(deviceID, this.VariableStream);
+            var device = new Device(this.VariableStream, resetter);
+            return device;
+        }
+
+        private Stream SetupCommunicationMethod()
+        {
+            return null;
+        }
+
+        private Stream SetupSerialPort(string serialPortName, int baudRate, ushort deviceID)
+        {
+            var initializer = new ZenraTo.IO.SerialPortInitializer(serialPortName, baudRate, deviceID);
+            this.SerialPort = initializer.SerialPort;
+            return initializer.Stream;
+        }
+
+        private Stream SetupTcpStream()
+        {
+            Stream stream = null;
+            var attempts = 1;
+            for (int i = 0; i < attempts; i++)
+            {
+                try
+                {
+                    var address = GetTcpDeviceAddress();
+                    var client = new System.Net.Sockets.TcpClient();
+                    client.Client.Blocking = true;
+                    client.NoDelay = true;
+                    client.Client.NoDelay = true;
+                    CurrentClient = client;
+                    client.Connect(address);
+                    CurrentAddress = address;
+
+                    client.Client.ReceiveTimeout = 5000;
+                    client.SendTimeout = 1000;
+                    stream = new TimoutRecoveryStream(client.GetStream(), RecoverTcpClient);
+                    break;
+                }
+                catch (System.Net.Sockets.SocketException e)
+                {
+                    _logger.Trace(e, e.Message);
+                    continue;
+                }
+            }
+
+            if (stream == null)
+            {
+                throw new Bootloader.OperationErrorException("Unable to establish a connection.");
+            }
+
+            return stream;
+        }
+
+        private bool RecoverTcpClient(TimoutRecoveryStream caller, Exception e)
+        {
+
+            if (caller.BaseStream is System.Net.Sockets.NetworkStream
+                && e is System.IO.IOException
+                && e.InnerException is System.Net.Sockets.SocketException)
+            {
+                var sEx = (System.Net.Sockets.SocketException)e.InnerException;
+
+                if (sEx.SocketErrorCode == System.Net.Sockets.SocketError.TimedOut
+                    || sEx.SocketErrorCode == System.Net.Sockets.SocketError.ConnectionReset
+                    || sEx.SocketErrorCode == System.Net.Sockets.SocketError.ConnectionAborted)
+                {
+                    if (this.CurrentClient != null && this.CurrentAddress != null)
+                    {
+                        this.CurrentClient.Client.Close();
+                        this.CurrentClient.Close();
+                        System.Threading.Thread.Sleep(1000);
+
+                        this.CurrentClient = new System.Net.Sockets.TcpClient();
+                        this.CurrentClient.Connect(this.CurrentAddress);
+                        this.CurrentClient.Client.ReceiveTimeout = 4000;
+                        caller.BaseStream = this.CurrentClient.GetStream();
+
+                      
+                        _logger.Debug("Reestablished connection");
+                        throw new System.TimeoutException("Socket Timeout.", e);
+                    }
+                }
+
+            }
+
+            return false;
+        }
+
+        public Device DiscoverDevice(ushort deviceID)
+        {
+            
+            if (deviceID == 0x1152)
+            {
+                return GetTcpDevice(deviceID);
+            }
+
+            return null;
+        }
+
+        public Device GetTcpDevice(ushort deviceID)
+        {
+            var stream = SetupTcpStream();
+            var resetter = GetDeviceResetter(deviceID, stream);
+            var device = new Device(stream, resetter);
+            return device;
+        }
+
+        public Stream SetupSerialPortStream(string serialPortName, int baudRate, ushort deviceID)
+        {
+            var stream = SetupSerialPort(serialPortName, baudRate, deviceID);
+            this.VariableStream = new Bootloader.IO.VariableSpeedStream(stream, baudRate);
+            return stream;
+        }
+
+        public Device GetSerialPortDevice(string serialPortName, int baudRate, ushort deviceID)
+        {
+            var stream = SetupSerialPort(serialPortName, baudRate, deviceID);
+            this.VariableStream = new Bootloader.IO.VariableSpeedStream(stream, baudRate);
+
+            var resetter = GetDeviceResetter(deviceID, this.VariableStream);
+            var device = new Device(this.VariableStream, resetter);
+            return device;
+        }
+               
+        public static IDeviceResetter GetDeviceResetter(ushort deviceID, Stream stream)
+        {
+            if ((deviceID >= 0x1100 && deviceID <= 0x11FF)
+                || (deviceID >= 0x2000 && deviceID <= 0x2FFF))
+            {
+                if (deviceID == 0x1150 || deviceID == 0x1151)
+                {
+                    return new Cyreza11xxBluetoothResetter(stream);
+                }
+                else if (deviceID == 0x1152)
+                {
+                    return new TcpComPortResetter(stream);
+                }
+                return new Cyreza11xxResetter(stream);
+            }
+            else if (deviceID >= 0x1200 && deviceID <= 0x13FF)
+            {
+                return new EcuSimResetter(stream);
+            }
+            else if (deviceID == 0x9001)
+            {
+                return new UtilityIcResetter(stream);
+            }
+
+            return null;
+        }
+
+        public static DeviceCommunicationMethod GetCommunicationMethod(ushort deviceID)
+        {
+            switch (deviceID)
+            {
+                case 0x1152:
+                    return DeviceCommunicationMethod.TCP;
+                case 0x1150:
+                case 0x1151:
+                case 0x1153:
+                case 0x1155:
+                default:
+                    return DeviceCommunicationMethod.SerialPort;
+            }
+        }
+
+        //Fun Special byte stuff to parse out the port value.
+        public IPEndPoint GetTcpDeviceAddress()
+        {
+            //Create a UDP listener
+            var listener = new UdpClient(new IPEndPoint(IPAddress.Any, 55011));
+            listener.EnableBroadcast = true;
+            listener.Client.ReceiveTimeout = 8000;
+
+            var ip = new IPEndPoint(IPAddress.Parse("192.168.0.10"), 35000);
+            try
+            {
+                var packet = listener.Receive(ref ip);
+                _logger.Trace("UDP recived: {0}", BitConverter.ToString(packet));
+                listener.Close();
+
+                if (packet == null || packet.Length < 10)
+                {
+                    return new IPEndPoint(IPAddress.Parse("192.168.0.10"), 35000);
+                }
+
+                return ParsePort(packet, ip);
+            }
+            catch (SocketException)
+            {
+                listener.Close();
+                return new IPEndPoint(IPAddress.Parse("192.168.0.10"), 35000);
+            }
+        }
+
+        private IPEndPoint ParsePort(byte[] packet, IPEndPoint hostIP)
+        {
+            var raw1 = packet[8];
+            var raw2 = packet[9];
+            var port = new byte[] { raw1, raw2 };
+
+            if (BitConverter.IsLittleEndian)
+            {
+                Array.Reverse(port);
+            }
+
+            var retPort = BitConverter.ToUInt16(port, 0);
+            return new IPEndPoint(hostIP.Address, retPort);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// What Refresh reloads is left to each implementation.
+/// </summary>
+internal interface IRefreshable
+{
+    void Refresh();
+}

@@ -1,0 +1,30 @@
+using GalaSoft.MvvmLight;
+using MidaRo.Business.Data.ECU;
+
+namespace MidaRo.FrontEnd.ViewModel
+{
+    internal class BlockModificationViewModel : ViewModelBase
+    {
+        public BlockModificationViewModel(BlockModification blockModification, bool selected)
+        {
+            BlockModification = blockModification;
+            IsSelected = selected;
+        }
+
+        public BlockModification BlockModification { get; private set; }
+
+        /// <summary>
+        /// Title and Description read through to the wrapped modification, so it must not be null.
+        /// </summary>
+        public bool IsSelected { get; set; }
+
+        public string Title
+        {
+            get => BlockModification.Title;
+        }
+        public string Description
+        {
+            get => BlockModification.Description;
+        }
+    }
+}

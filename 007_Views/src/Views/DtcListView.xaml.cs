@@ -1,0 +1,18 @@
+using MidaRo.FrontEnd.ViewModel;
+
+namespace Views
+{
+    /// <summary>
+    /// Window for editing the list of diagnostic trouble codes.
+    /// </summary>
+    public sealed partial class DtcListView : EditableWindow
+    {
+        /// <summary>
+        /// The base window receives the view model before the XAML loads.
+        /// </summary>
+        internal DtcListView(DTCListViewModel viewModel) : base(viewModel)
+        {
+            InitializeComponent();
+        }
+    }
+}

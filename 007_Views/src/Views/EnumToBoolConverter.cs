@@ -1,0 +1,36 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+
+namespace Views
+{
+	[ValueConversion(typeof(Enum), typeof(bool))]
+	public sealed class EnumToBoolConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			if (parameter is string with_params_enum_as_text)
+			{
+				// Returns true when the bound value equals the enum member named by the parameter.
+				// A value undefined in its enum, or a non-string parameter, yields UnsetValue.
+				if (!Enum.IsDefined(value.GetType(), value))
+				{
+					return DependencyProperty.UnsetValue;
+				}
+				return Enum.Parse(value.GetType(), with_params_enum_as_text).Equals(value);
+			}
+			return DependencyProperty.UnsetValue;
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			if (parameter is string with_params_enum_as_text)
+			{
+				// The bool is ignored, and the named member is always written back.
+				return Enum.Parse(targetType, with_params_enum_as_text);
+			}
+			return DependencyProperty.UnsetValue;
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using System.Windows;
+using MidaRo.FrontEnd.ViewModel;
+using System.Windows.Controls;
+using MidaRo.Business;
+
+namespace Views
+{
+    /// <summary>
+    /// Interaction logic for FlashConfigWindow.xaml
+    /// </summary>
+    public sealed partial class TuneCustomizerDialog
+    {
+        private MidaRo.FrontEnd.ViewModel.TuneCustomizerViewModel GetViewModel()
+        {
+            // Throws InvalidCastException if DataContext is not a TuneCustomizerViewModel.
+            return (TuneCustomizerViewModel)DataContext;
+        }
+        internal TuneCustomizerDialog(TuneCustomizerViewModel data) : base(data)
+        {
+            InitializeComponent();
+        }
+        private void EditButton_Click(object sender, RoutedEventArgs e)
+        {
+            DtcListView i = new DtcListView(GetViewModel().DTCList);
+            // Owner keeps the list window above this dialog; ShowDialog blocks until the list
+            // window closes.
+            i.Owner = this;
+            bool? b = i.ShowDialog();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+using MidaRo.FrontEnd.ViewModel;
+
+namespace Views
+{
+    /// <summary>
+    /// Interaction logic for NewDashboardPreset.xaml
+    /// </summary>
+    public sealed partial class NewPresetWindow : Window
+    {
+        /// <summary>
+        /// Internal, so only this assembly can open the dialog, always with its view model.
+        /// </summary>
+        internal NewPresetWindow(NewDashboardPresetViewModel viewModel)
+        {
+            this.InitializeComponent();
+            this.DataContext = viewModel;
+        }
+    }
+}

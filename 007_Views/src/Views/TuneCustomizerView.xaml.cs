@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using MidaRo.FrontEnd.ViewModel;
+
+namespace Views
+{
+    /// <summary>
+    /// Interaction logic for TuneCustomizerView.xaml
+    /// </summary>
+    public sealed partial class LoadableView : UserControl
+    {
+        public LoadableView()
+        {
+            // Loads the XAML markup; named elements stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}
