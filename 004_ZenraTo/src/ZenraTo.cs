@@ -357,7 +357,7 @@ namespace ZenraTo {
                             }
 
                             if (_firmware != null) {
-                                StartNewOperation(new UploadFirmware(_packetstream, _firmware.FirmwareStream, ChunkSize));
+                                StartNewOperation(new UploadFirmware(_packetstream, _firmware.FirmwareStream, ChunkSize), UploadFirmware_ProgressUpdate);
                             }
                             else {
                                 UpdateState(false);

@@ -29,5 +29,10 @@ namespace ZenraTo.Commands
 		DevCheckSerialNumber = 0xA2,
 		DevCheckBLVer = 0xA3,
 		DevCheckFWVer = 0xA4,
+		/// <summary>
+		/// Set by the host, not sent by the device: the device reports no valid user firmware
+		/// after an upload.
+		/// </summary>
+		ExecutableInvalid = 0xF0,
 	}
 }

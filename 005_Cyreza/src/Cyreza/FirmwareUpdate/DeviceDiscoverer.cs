@@ -24,10 +24,15 @@ namespace Cyreza.FirmwareUpdate
         public TcpClient CurrentClient { get; set; }
         public IPEndPoint CurrentAddress { get; set; }
 
+        /// <summary>
+        /// Where the TCP device is looked for when no announcement arrives in time.
+        /// </summary>
+        public IPEndPoint FallbackAddress { get; set; } = new IPEndPoint(IPAddress.Parse("192.168.0.10"), 35000);
+
         public Device GetDevice(string serialPortName, int baudRate, ushort deviceID)
         {
             var stream = SetupSerialPort(serialPortName, baudRate, deviceID);
-            this.VariableStream = new Bootloader.IO.VariableSpeedStream(stream, baudRate);
+            this.VariableStream = new ZenraTo.IO.VariableSpeedStream(stream, baudRate);
             this.VariableStream.SerialPort = SerialPort;
 
             var resetter = GetDeviceResetter(deviceID, this.VariableStream);
@@ -78,7 +83,7 @@ namespace Cyreza.FirmwareUpdate
 
             if (stream == null)
             {
-                throw new Bootloader.OperationErrorException("Unable to establish a connection.");
+                throw new ZenraTo.OperationErrorException("Unable to establish a connection.");
             }
 
             return stream;
@@ -141,14 +146,14 @@ namespace Cyreza.FirmwareUpdate
         public Stream SetupSerialPortStream(string serialPortName, int baudRate, ushort deviceID)
         {
             var stream = SetupSerialPort(serialPortName, baudRate, deviceID);
-            this.VariableStream = new Bootloader.IO.VariableSpeedStream(stream, baudRate);
+            this.VariableStream = new ZenraTo.IO.VariableSpeedStream(stream, baudRate);
             return stream;
         }
 
         public Device GetSerialPortDevice(string serialPortName, int baudRate, ushort deviceID)
         {
             var stream = SetupSerialPort(serialPortName, baudRate, deviceID);
-            this.VariableStream = new Bootloader.IO.VariableSpeedStream(stream, baudRate);
+            this.VariableStream = new ZenraTo.IO.VariableSpeedStream(stream, baudRate);
 
             var resetter = GetDeviceResetter(deviceID, this.VariableStream);
             var device = new Device(this.VariableStream, resetter);
@@ -205,7 +210,7 @@ namespace Cyreza.FirmwareUpdate
             listener.EnableBroadcast = true;
             listener.Client.ReceiveTimeout = 8000;
 
-            var ip = new IPEndPoint(IPAddress.Parse("192.168.0.10"), 35000);
+            var ip = FallbackAddress;
             try
             {
                 var packet = listener.Receive(ref ip);
@@ -214,7 +219,7 @@ namespace Cyreza.FirmwareUpdate
 
                 if (packet == null || packet.Length < 10)
                 {
-                    return new IPEndPoint(IPAddress.Parse("192.168.0.10"), 35000);
+                    return FallbackAddress;
                 }
 
                 return ParsePort(packet, ip);
@@ -222,7 +227,7 @@ namespace Cyreza.FirmwareUpdate
             catch (SocketException)
             {
                 listener.Close();
-                return new IPEndPoint(IPAddress.Parse("192.168.0.10"), 35000);
+                return FallbackAddress;
             }
         }
 
