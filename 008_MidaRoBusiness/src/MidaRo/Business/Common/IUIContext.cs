@@ -1,0 +1,46 @@
+using System;
+using MidaRo.Business.Data.LocalData;
+
+namespace MidaRo.Business.Common
+{
+    /// <summary>
+    /// What the business layer and the view models ask of the user interface: messages, questions,
+    /// file choices and the program's windows. DialogService implements it.
+    /// </summary>
+    public interface IUIContext
+    {
+        void ShowReleaseNotes(string xmlReleaseNotes);
+
+        void ShowProgressWindow(object viewModel);
+
+        void ShowTuningGuide();
+
+        void ShowInformationMessage(string message);
+
+        void ShowErrorMessage(string message);
+
+        void ShowExceptionMessage(Exception exception);
+
+        void ShowTuneEditor(LocalTune selectedLocalTune);
+
+        void ShowNewTuneEditor(string platformCode, string modelCode);
+
+        void ShowTuneCustomizerWindow();
+
+        bool AskForConfirmation(string question);
+
+        bool? AskForConfirmationWithCancel(string question);
+
+        string AskToSaveFile(string filter, string defaultFileName, string initialDirectory);
+
+        string AskToSaveFile(string filter, string defaultFileName, string initialDirectory, out int filterIndex);
+
+        string AskToOpenFile(string filter);
+
+        string[] AskToOpenMultipleFiles(string filter);
+
+        string ChoosePlatform(string displayText = null);
+
+        bool ChoosePlatformAndModel(out string platformCode, out string modelCode);
+    }
+}

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace MidaRo.Business.Data.ECU
+{
+    /// <summary>
+    /// What the definitions file says about one model of a platform: the DTCs the tune may mask
+    /// and the block modifications it offers.
+    /// </summary>
+    public class ModelDefinition
+    {
+        private readonly DTC[] maskableDTCs;
+        private readonly BlockModification[] blockModifications;
+
+        public ModelDefinition(XElement modelElement, PlatformDefinition platform, string modelCode)
+        {
+            this.Platform = platform;
+            this.ModelCode = modelCode;
+            this.maskableDTCs = modelElement.Elements("dtc").Select(e => new DTC((string)e.Attribute("code"), (string)e.Attribute("description"))).ToArray();
+            this.blockModifications = modelElement.Elements("blockModification").Select(e => new BlockModification((string)e.Attribute("title"), (string)e.Attribute("description"))).ToArray();
+        }
+
+        public PlatformDefinition Platform { get; private set; }
+
+        public string ModelCode { get; private set; }
+
+        public IEnumerable<BlockModification> BlockModifications
+        {
+            get { return this.blockModifications; }
+        }
+
+        public IEnumerable<DTC> GetAllMaskableDTCs()
+        {
+            return this.maskableDTCs;
+        }
+    }
+}
