@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+
+namespace MidaRo.Tests.ZenraTo
+{
+    /// <summary>
+    /// Starts a socat pty pair and the stand-in bootloader (stubs/ZenraToBootloader) on one end;
+    /// the program's side opens HostPort. Mono's SerialPort opens a pty only with the preload
+    /// library of stubs/ptypreload in LD_PRELOAD of the test process (.ci/run sets it).
+    /// </summary>
+    internal sealed class BootloaderStandIn : IDisposable
+    {
+        private readonly string _dir;
+        private readonly List<Process> _processes = new List<Process>();
+
+        public string HostPort { get; private set; }
+        public string ImagePath { get; private set; }
+        public int TcpPort { get; private set; }
+
+        public BootloaderStandIn(string options, bool tcp = false)
+        {
+            _dir = Path.Combine(Path.GetTempPath(), "zenrato-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(_dir);
+            ImagePath = Path.Combine(_dir, "image.bin");
+            string where = "--tcp 0";
+            if (!tcp)
+            {
+                if ((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").IndexOf("libptypreload", StringComparison.Ordinal) < 0)
+                {
+                    throw new InvalidOperationException("Serial tests need LD_PRELOAD=<repo>/stubs/ptypreload/bin/libptypreload.so (see README).");
+                }
+                HostPort = Path.Combine(_dir, "host");
+                string devicePort = Path.Combine(_dir, "device");
+                Start("socat", "pty,raw,echo=0,link=" + HostPort + " pty,raw,echo=0,link=" + devicePort);
+                for (int i = 0; i < 100 && !(File.Exists(HostPort) && File.Exists(devicePort)); i++)
+                {
+                    Thread.Sleep(50);
+                }
+                where = "--port " + devicePort;
+            }
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZenraToBootloader.exe");
+            var standIn = Start("mono", exe + " " + where + " --image " + ImagePath + " " + options);
+            string ready = standIn.StandardOutput.ReadLine();
+            if (ready == null || !ready.StartsWith("ready", StringComparison.Ordinal))
+            {
+                throw new InvalidOperationException("Stand-in did not start: " + standIn.StandardError.ReadToEnd());
+            }
+            if (tcp)
+            {
+                TcpPort = int.Parse(ready.Substring(6));
+            }
+        }
+
+        private Process Start(string file, string arguments)
+        {
+            var process = Process.Start(new ProcessStartInfo(file, arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            _processes.Add(process);
+            return process;
+        }
+
+        public byte[] Image
+        {
+            get { return File.Exists(ImagePath) ? File.ReadAllBytes(ImagePath) : null; }
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in Enumerable.Reverse(_processes))
+            {
+                try
+                {
+                    process.Kill();
+                    process.WaitForExit(2000);
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
+            try
+            {
+                Directory.Delete(_dir, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Writes a firmware file (layout in FirmwareFile) with one normal image for bootloaders
+        /// 0.0 to 255.255.
+        /// </summary>
+        public static string WriteFirmwareFile(string path, byte[] image, params ushort[] deviceIds)
+        {
+            var file = new List<byte>(Encoding.ASCII.GetBytes("ZTFW")) { 1, 0, (byte)deviceIds.Length };
+            foreach (ushort id in deviceIds)
+            {
+                file.Add((byte)(id >> 8));
+                file.Add((byte)id);
+            }
+            int offset = file.Count + 1 + 16;
+            file.AddRange(new byte[] { 1, 0, 0, 0, 0, 255, 255, 0xFF, 0xFF });
+            file.AddRange(BigEndian(offset));
+            file.AddRange(BigEndian(image.Length));
+            file.AddRange(image);
+            File.WriteAllBytes(path, file.ToArray());
+            return path;
+        }
+
+        private static byte[] BigEndian(int value)
+        {
+            return new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
+        }
+
+        /// <summary>
+        /// An image holding every byte value, the framing bytes 04, 05 and 55 among them.
+        /// </summary>
+        public static byte[] TestImage(int length)
+        {
+            var image = new byte[length];
+            for (int i = 0; i < length; i++)
+            {
+                image[i] = (byte)(i * 7 + i / 256);
+            }
+            return image;
+        }
+    }
+}
