@@ -40,6 +40,28 @@ internal class AtCommandBase : ElmCommandBase
 		this.errorMessage = errorMessage;
 	}//AtCommandBase
 
+	/// <summary>
+	/// A setting command: any single reply line that is not an error line is accepted.
+	/// </summary>
+	public AtCommandBase(Stream stream, String label, Boolean flag)
+		: this(stream, label, new Regex(".*"), null, flag)
+	{
+	}//AtCommandBase
+
+	#endregion
+
+	#region Properties
+
+	/// <summary>
+	/// The text last sent, as the subclasses that build their text record it.
+	/// </summary>
+	protected String CommandText { get; set; }
+
+	/// <summary>
+	/// A readable description of the text last sent.
+	/// </summary>
+	protected String Description { get; set; }
+
 	#endregion
 
 	#region Methods

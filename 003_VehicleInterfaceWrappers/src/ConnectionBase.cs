@@ -45,17 +45,19 @@ internal abstract class ConnectionBase : IVehicleInterface2
 
 	#region Properties
 
-	public abstract Boolean AdaptiveTimingEnabled { get; }
+	public abstract Boolean SupportsBusyResponsesBlocking();
 
-	public abstract Boolean OptionEnabled { get; }
+	public abstract Boolean CanSendMultiFrameMessages();
+
+	public abstract Boolean SupportsLongMessages();
 
 	#endregion
 
 	#region Abstract Methods
 
-	public abstract void HsCanActivation(UInt32 id, UInt32 filter);
+	public abstract void Initialize(UInt32 requestId, UInt32 responseId);
 
-	public abstract IEnumerable<VehicleResponse> InfoTypeTransfer(Byte[] id, Int32 tries, Int32? index = null, bool wantsErrors = false);
+	public abstract IEnumerable<VehicleResponse> PerformRequest(Byte[] requestBytes, Int32 id, Int32? expectedBytes = null, bool busyResponses = false);
 
 	#endregion//Abstract Methods
 
@@ -75,10 +77,10 @@ internal abstract class ConnectionBase : IVehicleInterface2
 		this.communicationStream = value;
 	}//SetStream
 
-	protected UInt32 GetAddress()
+	protected UInt32 GetResponseId()
 	{
 		return this.address;
-	}//GetAddress
+	}//GetResponseId
 
 	private void StoreAddress(UInt32 value)
 	{
@@ -95,25 +97,25 @@ internal abstract class ConnectionBase : IVehicleInterface2
 		this.closeCommand          = new ElmCommand(this.GetStream(), StringTable.GetString(1270959438), false, null);
 	}//InitializeCommands
 
-	public virtual void RunInitialCommand()
+	public virtual void Reset()
 	{
 		this.initialCommand.Execute();
-	}//RunInitialCommand
+	}//Reset
 
-	public virtual void SetOption(Boolean enabled)
+	public virtual void SetEchoEnabled(Boolean enabled)
 	{
 		// The new state is set before Execute so that the command sends it.
 		this.optionSetting.SetEnabled(enabled);
 		this.optionSetting.Execute();
-	}//SetOption
+	}//SetEchoEnabled
 
-	public virtual void SetAdaptiveTiming(Boolean enabled)
+	public virtual void SetLineFeedsEnabled(Boolean enabled)
 	{
 		this.adaptiveTimingSetting.SetEnabled(enabled);
 		this.adaptiveTimingSetting.Execute();
-	}//SetAdaptiveTiming
+	}//SetLineFeedsEnabled
 
-	protected void SetHeader(UInt32 value)
+	protected void SetRequestId(UInt32 value)
 	{
 		// 4095 is the largest 12-bit value. Anything above it is rejected before any command is
 		// sent.
@@ -121,18 +123,18 @@ internal abstract class ConnectionBase : IVehicleInterface2
 		String text = value.ToString(StringTable.GetString(1270959380));
 		this.headerCommand.SetArgument(text);
 		this.headerCommand.Execute();
-	}//SetHeader
+	}//SetRequestId
 
-	protected void SetAddress(UInt32 value)
+	protected void SetResponseId(UInt32 value)
 	{
 		this.Require(value <= 4095u, StringTable.GetString(1270959421));
 		String text = value.ToString(StringTable.GetString(1270959380));
 		this.addressCommand.SetArgument(text);
 		this.addressCommand.Execute();
-		// The address is stored only after Execute returns. If the command throws, GetAddress
+		// The address is stored only after Execute returns. If the command throws, GetResponseId
 		// keeps the previous value.
 		this.StoreAddress(value);
-	}//SetAddress
+	}//SetResponseId
 
 	protected void Close()
 	{

@@ -62,6 +62,18 @@ internal sealed class ElmConnection : ConnectionBase
         }
     }
 
+    /// <summary>
+    /// Has the adapter absorb the car's busy replies (response pending) itself instead of handing
+    /// them on, and sizes its CAN buffer to the largest reply the reader takes.
+    /// </summary>
+    private void SetBusyResponseBlocking()
+    {
+        m_setBusyReceptionCounter.SetArgument("1");
+        m_setBusyReceptionCounter.Execute();
+        m_setCanBufferSize.SetArgument(4095.ToString("X"));
+        m_setCanBufferSize.Execute();
+    }
+
     private void SetResponseTimeout()
     {
         m_setTimeout.SetTimeout(6);

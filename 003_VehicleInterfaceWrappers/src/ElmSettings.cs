@@ -1,9 +1,15 @@
 using System;
+using System.IO;
 
 internal sealed class ElmSettings
     : AtCommandBase
 {
     private bool _enabled;
+
+    public ElmSettings(Stream stream, string label, bool useRetries)
+        : base(stream, label, useRetries)
+    {
+    }
 
     public bool GetEnabled()
     {
@@ -19,9 +25,9 @@ internal sealed class ElmSettings
     /// Appends 0 or 1 for the enabled flag to the base name, and also sets CommandText to that same
     /// string.
     /// </summary>
-    protected override string BuildDisplayName()
+    protected override string GetCommand()
     {
-        string baseName = base.BuildDisplayName();
+        string baseName = base.GetCommand();
         int enabled = Convert.ToInt32(this.GetEnabled());
         string displayName = baseName + enabled.ToString();
         this.CommandText = "" + displayName + "";

@@ -69,7 +69,7 @@ internal sealed class FtdiDeviceLocator
             {
                 message = "FTDI call failed.";
             }
-            throw new FTDIException(message + " (status: " + status.ToString() + ")");
+            throw new FTDIException(message + " (status: " + status.ToString() + ")", status);
         }
     }
 }

@@ -22,9 +22,24 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 
 	#endregion
 
+	#region Constructors
+
+	/// <summary>
+	/// Probes the given baud rates (the description's last working one first) and then switches
+	/// the adapter to 500000. A null loggingConfiguration logs nothing.
+	/// </summary>
+	public OBDLinkSXConnection(OBDLinkSXInterfaceDescription interfaceDescription, Int32[] baudRates, LoggingConfiguration loggingConfiguration = null)
+	{
+		this.interfaceDescription = interfaceDescription;
+		this.baudRates            = baudRates;
+		this.loggingConfiguration = loggingConfiguration;
+	}//OBDLinkSXConnection
+
+	#endregion
+
 	#region Properties
 
-	public Boolean IsAvailable => true;
+	public Boolean IsReliable() => true;
 
 	#endregion
 
@@ -34,7 +49,7 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 	/// The probe runs before the speed change. Device-not-found and not-opened errors become
 	/// InterfaceNotConnected, and other FTDI errors are rethrown unchanged.
 	/// </summary>
-	public Stream CreateCommunicationStream()
+	public Stream GetStream()
 	{
 		this.serialStream = new KeepAliveSource();
 
@@ -65,7 +80,7 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 			result = new LoggingStream(this.serialStream, this.loggingConfiguration);
 
 		return result;
-	}//CreateCommunicationStream
+	}//GetStream
 
 	private void InitializeConnection()
 	{
@@ -136,6 +151,14 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 		// Saved so the next connection probes this rate first.
 		interfaceDescription.LastBaudRate = this.serialStream.GetBaudRate();
 	}//UpdateSerialConnection
+
+	/// <summary>
+	/// Drops a line left from an earlier attempt; GetStream opens the adapter.
+	/// </summary>
+	public void Open()
+	{
+		this.Dispose();
+	}//Open
 
 	public void Disconnect()
 	{

@@ -21,6 +21,15 @@ internal sealed class ResponseReader : ElmCommandBase
 
 	#endregion
 
+	#region Constructors
+
+	public ResponseReader(System.IO.Stream stream)
+		: base(stream)
+	{
+	}
+
+	#endregion
+
 	#region Methods
 
 	public byte[] GetPayload()
@@ -28,12 +37,12 @@ internal sealed class ResponseReader : ElmCommandBase
 		return this.id;
 	}
 
-	public void SetPayload(byte[] value)
+	public void SetRequest(byte[] value)
 	{
 		this.id = value;
 	}
 
-	public System.Collections.Generic.IEnumerable<byte[]> GetEntries()
+	public System.Collections.Generic.IEnumerable<byte[]> GetResponses()
 	{
 		return this.data;
 	}
@@ -48,7 +57,7 @@ internal sealed class ResponseReader : ElmCommandBase
 		return this.index;
 	}
 
-	public void SetSuffix(System.Int32? value)
+	public void SetExpectedBytes(System.Int32? value)
 	{
 		this.index = value;
 	}

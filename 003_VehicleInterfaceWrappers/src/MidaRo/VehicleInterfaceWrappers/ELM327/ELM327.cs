@@ -62,7 +62,7 @@ internal sealed class ElmInterfaceDetector
             ParseVersion(commandSTI.GetResponse(), out string chip, out Version version);
 
             if (SupportsVersion(chip, version))
-                return new ElmConnection2(stream, chip);
+                return new ElmConnection(stream, version);
         }
         catch (ELM327Exception)
         {

@@ -50,6 +50,11 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
     {
         private FTDI.FT_STATUS _status;
 
+        public FTDIException(string message)
+            : base(message)
+        {
+        }
+
         public FTDIException(string message, FTDI.FT_STATUS status)
             : base(message)
         {

@@ -14,7 +14,7 @@ public abstract class FTDIDeviceNameEnumerator : IVehicleInterfaceEnumerator
             List<IVehicleInterfaceDescription> retVal = new List<IVehicleInterfaceDescription>();
             // Only devices whose reported description exactly matches an allowed name are kept;
             // matching is case-sensitive.
-            var enumerator = ELM327Helpers.GetFTDIDevices()
+            var enumerator = FtdiDeviceLocator.GetDevices()
                 .Where(_ => AllowedDeviceNames.Contains(_.Description))
                 .GetEnumerator();
             try

@@ -10,6 +10,11 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
     /// </summary>
     public class OBDLinkSXInterfaceDescription : IVehicleInterfaceDescription, IXmlPersistable
     {
+        /// <summary>
+        /// The start of the FTDI device description of an OBDLink SX.
+        /// </summary>
+        public const string OBDLinkSXDevicePrefix = "OBDLink SX";
+
         public OBDLinkSXInterfaceDescription(XElement element)
         {
             this.LoadFromXml(element);

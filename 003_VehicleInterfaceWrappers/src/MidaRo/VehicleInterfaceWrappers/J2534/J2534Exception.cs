@@ -14,6 +14,10 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         {
             this.errorCode = errorCode;
         }
+        public J2534Exception(string message, Exception innerException) : base(message, innerException)
+        {
+            this.errorCode = J2534Error.ERR_FAILED;
+        }
         public J2534Error ErrorCode
         {
 
