@@ -245,7 +245,7 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
             {
                 throw new OperationErrorException("The selected firmware is not intended for device mapped to selected port, use the matching firmware file for your device");
             }
-            if (deviceInfo.BootloaderVersion.Value > ZenraTo.MaxSupportedVersion)
+            if (deviceInfo.BootloaderVersion.Value > global::ZenraTo.ZenraTo.MaxSupportedVersion)
             {
                 throw new OperationErrorException("An attempt to upload CYREZA firmware from bootloader shall not support version greater than current one");
             }
@@ -265,7 +265,7 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
                 SerialPort serialPort = valueTuple.Item2;
                 VariableSpeedStream variableStream = valueTuple.Item3;
                 this._logger?.Log("Found Device");
-                ZenraTo zenraTo = new ZenraTo();
+                global::ZenraTo.ZenraTo zenraTo = new global::ZenraTo.ZenraTo();
                 zenraTo.ProgressUpdate += new EventHandler<OperationProgressUpdateEventArgs>(this.OnDeviceProgressUpdate);
                 this._logger?.Log("Connected to ZenraTo");
                 zenraTo.Connect(item.Stream, item.Resetter);
@@ -279,7 +279,7 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
                 this.ValidateDevice(zenraTo.GetDeviceInfo(), firmwareFile);
                 this._logger?.Log("Starting Firmware upload ...");
                 // The second argument is a chunk or block size of 1024 passed to the bootloader.
-                zenraTo.UploadFirmware(firmwareFile.FirmwareSet, 1024U);
+                zenraTo.UploadFirmware(firmwareFile.FirmwareSet, 1024);
                 this._logger?.Log("Firmware upload complete");
                 this._logger?.Log("Resetting Device ...");
                 zenraTo.Disconnect();

@@ -46,7 +46,7 @@ namespace MidaRo.FrontEnd.ViewModel
             updateManager.UpdateProgress += UpdateManager_UpdateProgress;
 
             // If Update throws, the exception propagates and the completion message is not shown.
-            await Task.Run(updateManager.Update);
+            await Task.Run(updateManager.UploadFirmware);
 
             this.uiContext.ShowInformationMessage(Localization.Updates.UpdateFirmware_Msg_UpdateComplete);
         }
