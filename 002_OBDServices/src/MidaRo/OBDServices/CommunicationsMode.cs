@@ -6,5 +6,9 @@ namespace MidaRo.OBDServices;
 public enum CommunicationsMode
 {
 	MazdaGDS,
-	MazdaGGDS
+	MazdaGGDS,
+	/// <summary>
+	/// Standard OBD-II diagnostic services (ISO 15031-5 / SAE J1979).
+	/// </summary>
+	ISO15031
 }

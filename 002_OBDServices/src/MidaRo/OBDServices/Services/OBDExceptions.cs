@@ -56,7 +56,7 @@ namespace MidaRo.OBDServices.Services
         {
             this.ServiceID = serviceID;
             this.ResponseCode = responseCode;
-            // Codes not defined in the enum map to GeneralFailure, while ResponseCode still holds
+            // Codes not defined in the enum map to Unknown, while ResponseCode still holds
             // the raw byte.
             if (Enum.IsDefined(typeof(OBDNegativeResponseType), responseCode))
             {
@@ -66,7 +66,7 @@ namespace MidaRo.OBDServices.Services
             else
             {
                 this.ResponseType =
-                    OBDNegativeResponseType.GeneralFailure;
+                    OBDNegativeResponseType.Unknown;
             }
         }
 
