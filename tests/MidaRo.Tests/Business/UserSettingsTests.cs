@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using MidaRo.Business.Common;
 using MidaRo.Business.Data.Measurement;
+using MidaRo.VehicleInterfaceWrappers;
+using MidaRo.VehicleInterfaceWrappers.ELM327;
 using Xunit;
 
 namespace MidaRo.Tests.Business
@@ -24,6 +26,7 @@ namespace MidaRo.Tests.Business
             settings.LogViewerStepDelta = 0.25;
             settings.LocalTunesDisplayType = ListDisplayType.Grid;
             settings.FirstRun = false;
+            settings.HardwareInterface = new OBDLinkSXInterfaceDescription("OBDLink SX", "SX123456") { LastBaudRate = 115200 };
             settings.SaveSettings(false);
 
             var fresh = new UserSettings();
@@ -37,6 +40,10 @@ namespace MidaRo.Tests.Business
             Assert.Equal(0.25, fresh.LogViewerStepDelta);
             Assert.Equal(ListDisplayType.Grid, fresh.LocalTunesDisplayType);
             Assert.False(fresh.FirstRun);
+            IVehicleInterfaceDescription adapter = fresh.HardwareInterface;
+            Assert.Equal(settings.HardwareInterface, adapter);
+            Assert.Equal("OBDLink SX", adapter.Name);
+            Assert.Equal(115200, ((OBDLinkSXInterfaceDescription)adapter).LastBaudRate);
 
             fresh.LoadDefaultSettings();
 
@@ -48,6 +55,7 @@ namespace MidaRo.Tests.Business
             Assert.True(fresh.AutosaveLogs);
             Assert.Null(fresh.LastPlatformCode);
             Assert.True(fresh.FirstRun);
+            Assert.Null(fresh.HardwareInterface);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using MidaRo.Business.Data.LocalData;
+using MidaRo.VehicleInterfaceWrappers;
 
 namespace MidaRo.Business.Common
 {
@@ -26,6 +27,8 @@ namespace MidaRo.Business.Common
         void ShowNewTuneEditor(string platformCode, string modelCode);
 
         void ShowTuneCustomizerWindow();
+
+        IVehicleInterfaceDescription ShowChooseVehicleInterfaceWindow(IVehicleInterfaceEnumeratorFilter requestedFilter = null);
 
         bool AskForConfirmation(string question);
 

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using MidaRo.Business.Data.Measurement;
+using MidaRo.Infrastructure;
+using MidaRo.VehicleInterfaceWrappers;
 
 namespace MidaRo.Business.Common
 {
@@ -41,6 +43,12 @@ namespace MidaRo.Business.Common
         }
 
         public string LastPlatformCode { get; set; }
+
+        /// <summary>
+        /// The adapter to talk to the vehicle through; null until one is chosen. It is kept in the
+        /// file through its own IXmlPersistable form.
+        /// </summary>
+        public IVehicleInterfaceDescription HardwareInterface { get; set; }
 
         public MeasurementUnitSet.UnitSetType MeasurementUnitSetType { get; set; }
 
@@ -114,6 +122,7 @@ namespace MidaRo.Business.Common
         public void LoadDefaultSettings()
         {
             this.LastPlatformCode = null;
+            this.HardwareInterface = null;
             this.MeasurementUnitSetType = MeasurementUnitSet.UnitSetType.Metric;
             this.customUnitSet = MeasurementUnitSet.CopyOf(MeasurementUnitSet.Metric);
             this.LogCommunications = false;
@@ -146,6 +155,14 @@ namespace MidaRo.Business.Common
             root.Add(new XElement("CustomUnits",
                 this.customUnitSet.GroupUnits.Select(pair => new XElement("Unit", new XAttribute("Group", pair.Key), pair.Value.Name))));
 
+            var persistable = this.HardwareInterface as IXmlPersistable;
+            if (persistable != null)
+            {
+                var element = new XElement("HardwareInterface", new XAttribute("Type", this.HardwareInterface.GetType().FullName));
+                persistable.SaveToXml(element);
+                root.Add(element);
+            }
+
             root.Save(SettingsFilePath);
 
             if (notify)
@@ -169,6 +186,12 @@ namespace MidaRo.Business.Common
                     : Convert.ChangeType(element.Value, property.PropertyType, CultureInfo.InvariantCulture);
                 property.SetValue(this, value);
             }
+
+            // Each description type of the interface assembly reads itself back from its element.
+            XElement hardwareInterface = root.Element("HardwareInterface");
+            Type descriptionType = hardwareInterface == null ? null : typeof(IVehicleInterfaceDescription).Assembly.GetType((string)hardwareInterface.Attribute("Type"));
+            if (descriptionType != null)
+                this.HardwareInterface = (IVehicleInterfaceDescription)Activator.CreateInstance(descriptionType, hardwareInterface);
 
             // A group or unit this version no longer knows keeps its default.
             foreach (XElement unit in root.Elements("CustomUnits").Elements("Unit"))
