@@ -13,7 +13,7 @@ namespace MidaRo.FrontEnd.ViewModel
 
         public ChoosePlatformViewModel()
         {
-            AvailablePlatforms = License.Current.AllowedInstalledPlatforms.Select(x => new PlatformViewModel(x)).OrderBy(x => x.Title).ToArray();
+            AvailablePlatforms = License.Current.AllowedInstalledPlatforms.Select(x => new PlatformViewModel(x)).OrderBy(x => x.Name).ToArray();
 
             // Assigns the field directly, so restoring the saved platform does not save settings
             // again.

@@ -45,7 +45,7 @@ namespace MidaRo.FrontEnd.ViewModel
 			MoreThanOnePlatformAvailable = AvailablePlatforms.Count() > 1;
             if (VehicleManager.Instance.CurrentVehicle != null)
 			{
-				var platform = AvailablePlatforms.SingleOrDefault(p => p.Code == VehicleManager.Instance.CurrentVehicle.Platform.Code);
+				var platform = AvailablePlatforms.SingleOrDefault(p => p.Code == VehicleManager.Instance.CurrentVehicle.Platform);
 				if (platform != null)
 				{
 					selectedPlatform = platform;

@@ -60,6 +60,11 @@ namespace MidaRo.FrontEnd.ViewModel
             get { return this.Vehicle.ModelCode; }
         }
 
+        public bool IsActive
+        {
+            get { return this.Vehicle.IsActive; }
+        }
+
         private void FillValues()
         {
             this.Name = this.Vehicle.Name;
