@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using MidaRo.Business.Data.ECU;
 using MidaRo.Business.Data.LocalData;
 using MidaRo.VehicleInterfaceWrappers;
 
@@ -43,6 +45,11 @@ namespace MidaRo.Business.Common
         string[] AskToOpenMultipleFiles(string filter);
 
         string ChoosePlatform(string displayText = null);
+
+        /// <summary>
+        /// Lets the user pick one of the given platforms; gives its code.
+        /// </summary>
+        string ChoosePlatform(IEnumerable<PlatformDefinition> platforms);
 
         bool ChoosePlatformAndModel(out string platformCode, out string modelCode);
     }

@@ -17,7 +17,10 @@ namespace MidaRo.Business.Common
         private static readonly char[] invalidFileNameChars =
             Path.GetInvalidFileNameChars().Concat("<>:\"/\\|?*").Concat(Enumerable.Range(0, 32).Select(i => (char)i)).Distinct().ToArray();
 
-        private const string OldDashboardLayoutFileName = "DashboardLayout.xml";
+        // Where older versions kept, for all vehicles at once, what each vehicle now holds.
+        internal const string OldDashboardLayoutFileName = "DashboardLayout.xml";
+        internal const string OldTuneCustomizerProfileFileName = "TuneCustomizerProfile.xml";
+        internal const string OldPIDCustomizationsFileName = "PIDCustomizations.xml";
 
         /// <summary>
         /// Created when missing.
@@ -119,6 +122,16 @@ namespace MidaRo.Business.Common
         public static void RemoveOldDashboardLayout()
         {
             TryDeleteFile(Path.Combine(BaseStoragePath, OldDashboardLayoutFileName));
+        }
+
+        public static void RemoveOldTuneCustomizerProfile()
+        {
+            TryDeleteFile(Path.Combine(BaseStoragePath, OldTuneCustomizerProfileFileName));
+        }
+
+        public static void RemoveOldPIDCustomizations()
+        {
+            TryDeleteFile(Path.Combine(BaseStoragePath, OldPIDCustomizationsFileName));
         }
     }
 }
