@@ -7,13 +7,15 @@ using Xunit;
 
 namespace MidaRo.Tests.Business
 {
+    // Shares the test data folder's database with the vehicle tests, so never runs beside them.
+    [Collection("Device environment")]
     public class LocalDataContextTests
     {
         [Fact]
         public void TheDatabaseFileIsCreatedOnFirstUseAndKeepsLogsAndTunes()
         {
             string databasePath = Path.Combine(TestDataFolder.Use(), "LocalData.db");
-            Assert.False(File.Exists(databasePath));
+            File.Delete(databasePath);
 
             int logId;
             using (var context = new LocalDataContext())
