@@ -26,6 +26,10 @@ namespace MidaRo.Business.Vehicles
         private Vehicle currentVehicle;
         private bool currentVehicleLoaded;
 
+        internal VehicleManager()
+        {
+        }
+
         public static VehicleManager Instance
         {
             get { return instance ?? (instance = new VehicleManager()); }
