@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 using MidaRo.OBDServices.Managers;
@@ -59,6 +60,31 @@ namespace MidaRo.Tests.VehicleInterfaces
             Assert.Equal(new[] { "STI", "AT@1", "1270959306" }, peer.Received.Take(3));
             Assert.Contains("0902", peer.Received);
             Assert.Contains("010C", peer.Received);
+        }
+
+        [Fact]
+        public void UsbAdapterOpensThroughItsFTDIComPort()
+        {
+            using (var usb = new ElmPeer(Path.Combine(Path.GetTempPath(), "elm-" + Guid.NewGuid().ToString("N"))))
+            {
+                Environment.SetEnvironmentVariable("FTD2XX_DEVICES", "VL0003|vLinker OBD|" + usb.HostPort);
+                try
+                {
+                    usb.Reply("0902", "490201" + Hex(Vin));
+                    var vLinker = VehicleInterfaceManager.GetAllInterfaces().OfType<VLinkerUSBInterfaceDescription>().Single();
+                    vehicleInterface = VehicleInterfaceManager.CreateVehicleInterface(vLinker);
+                    vehicleInterface.Initialize(0x7E0, 0x7E8);
+
+                    Assert.Equal(Vin, new DiagnosticServiceManager(vehicleInterface).ReadVIN());
+                    Assert.True(vehicleInterface.GetCapabilities().HasFlag(VehicleInterfaceCapabilities.ReliableConnection));
+                    Assert.Equal(38400, vLinker.LastBaudRate);
+                    vehicleInterface.Dispose();
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("FTD2XX_DEVICES", null);
+                }
+            }
         }
 
         [Fact]

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -9,7 +12,8 @@ using System.Threading;
 namespace MidaRo.Tests.VehicleInterfaces
 {
     /// <summary>
-    /// A scripted ELM327-like adapter behind the Bluetooth stand-in: it listens on 127.0.0.1, takes
+    /// A scripted ELM327-like adapter: behind the Bluetooth stand-in it listens on 127.0.0.1; as a
+    /// USB adapter it sits on one end of a socat pty pair (HostPort is the other end). It takes
     /// commands ending in '\r' and answers each with the lines Answer gives, then the '>' prompt.
     /// Hidden setup strings reach it as their ids (the StringTable stand-in); those it does not
     /// know get "OK".
@@ -17,6 +21,8 @@ namespace MidaRo.Tests.VehicleInterfaces
     internal sealed class ElmPeer : IDisposable
     {
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private Process socat;
+        private SerialPort device;
         public readonly ConcurrentQueue<string> Received = new ConcurrentQueue<string>();
         public readonly Dictionary<string, Queue<string>> Replies = new Dictionary<string, Queue<string>>();
         public string Version = "ELM327 v1.4.3";
@@ -25,8 +31,29 @@ namespace MidaRo.Tests.VehicleInterfaces
         public ElmPeer()
         {
             listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            new Thread(Listen) { IsBackground = true }.Start();
         }
+
+        /// <summary>
+        /// The adapter on a pty pair; Mono's SerialPort opens a pty only with the preload library of
+        /// stubs/ptypreload in LD_PRELOAD (.ci/run sets it).
+        /// </summary>
+        public ElmPeer(string directory)
+        {
+            if ((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").IndexOf("libptypreload", StringComparison.Ordinal) < 0)
+                throw new InvalidOperationException("Serial tests need LD_PRELOAD=<repo>/stubs/ptypreload/bin/libptypreload.so (see README).");
+            Directory.CreateDirectory(directory);
+            HostPort = Path.Combine(directory, "host");
+            string devicePort = Path.Combine(directory, "device");
+            socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + HostPort + " pty,raw,echo=0,link=" + devicePort) { UseShellExecute = false });
+            for (int i = 0; i < 100 && !(File.Exists(HostPort) && File.Exists(devicePort)); i++)
+                Thread.Sleep(50);
+            device = new SerialPort(devicePort, 38400);
+            device.Open();
+            new Thread(() => Serve(device.BaseStream)) { IsBackground = true }.Start();
+        }
+
+        public string HostPort { get; private set; }
 
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
@@ -55,7 +82,7 @@ namespace MidaRo.Tests.VehicleInterfaces
             }
         }
 
-        private void Serve()
+        private void Listen()
         {
             try
             {
@@ -64,22 +91,7 @@ namespace MidaRo.Tests.VehicleInterfaces
                     using (var client = listener.AcceptTcpClient())
                     {
                         Interlocked.Increment(ref Connections);
-                        var stream = client.GetStream();
-                        var line = new StringBuilder();
-                        int b;
-                        while ((b = stream.ReadByte()) >= 0)
-                        {
-                            if (b != '\r')
-                            {
-                                line.Append((char)b);
-                                continue;
-                            }
-                            string command = line.ToString();
-                            line.Clear();
-                            Received.Enqueue(command);
-                            byte[] reply = Encoding.ASCII.GetBytes(Answer(command).Replace('\n', '\r') + "\r\r>");
-                            stream.Write(reply, 0, reply.Length);
-                        }
+                        Serve(client.GetStream());
                     }
                 }
             }
@@ -89,9 +101,38 @@ namespace MidaRo.Tests.VehicleInterfaces
             }
         }
 
+        private void Serve(Stream stream)
+        {
+            try
+            {
+                var line = new StringBuilder();
+                int b;
+                while ((b = stream.ReadByte()) >= 0)
+                {
+                    if (b != '\r')
+                    {
+                        line.Append((char)b);
+                        continue;
+                    }
+                    string command = line.ToString();
+                    line.Clear();
+                    Received.Enqueue(command);
+                    byte[] reply = Encoding.ASCII.GetBytes(Answer(command).Replace('\n', '\r') + "\r\r>");
+                    stream.Write(reply, 0, reply.Length);
+                }
+            }
+            catch (Exception)
+            {
+                // The other side went away or the port was closed.
+            }
+        }
+
         public void Dispose()
         {
             listener.Stop();
+            device?.Close();
+            if (socat != null && !socat.HasExited)
+                socat.Kill();
         }
     }
 }
