@@ -620,7 +620,7 @@ namespace ZenraTo {
         }
 
         protected void CheckIfStreamOpenAndDeviceConnected() {
-            if (!_packetstream.IsOpen) {
+            if (_packetstream == null || !_packetstream.IsOpen) {
                 throw new InvalidOperationException("Stream is not open.");
             }
             if (!IsConnected) {

@@ -9,7 +9,8 @@ namespace ZenraTo.Operations
     /// Uploads one firmware image: StartUpload with the image size and encryption mode, then the
     /// image in numbered chunks from 0. A chunk holds at most the smaller of the chunk size asked
     /// for (none when not positive) and the maximum the device answers to StartUpload. A NACK
-    /// ends the upload with an OperationErrorException carrying the device's error code.
+    /// ends the upload with an OperationErrorException carrying the device's error code, an abort
+    /// with an OperationCanceledException.
     /// </summary>
     public class UploadFirmware : Operation
     {
@@ -47,6 +48,11 @@ namespace ZenraTo.Operations
             int chunkNumber = 0;
             while (sent < length)
             {
+                // An abort takes effect between chunks.
+                if (_aborting)
+                {
+                    throw new OperationCanceledException("Upload canceled");
+                }
                 byte[] data = firmwareStream.ReadBytes(Math.Min(size, length - sent));
                 if (data.Length == 0)
                 {

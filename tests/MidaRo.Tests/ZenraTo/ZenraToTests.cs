@@ -149,6 +149,30 @@ namespace MidaRo.Tests.ZenraTo
         }
 
         [Fact]
+        public void AbortCurrentOperation_stops_an_upload_between_chunks()
+        {
+            using (var standIn = new BootloaderStandIn("--max-chunk 64"))
+            {
+                Device device;
+                var bootloader = Connect(standIn, out device);
+                bootloader.ProgressUpdate += (s, e) =>
+                {
+                    // Late progress of the connect may come in before the upload has begun.
+                    try
+                    {
+                        bootloader.AbortCurrentOperation();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                };
+                Assert.Throws<OperationCanceledException>(() => Upload(bootloader, BootloaderStandIn.TestImage(64 * 1000)));
+                Assert.True(bootloader.IsIdle);
+                Assert.False(bootloader.GetDeviceInfo().ValidFirmwarePresent.Value);
+            }
+        }
+
+        [Fact]
         public void A_response_with_a_bad_crc_fails_the_operation_but_keeps_the_connection()
         {
             using (var standIn = new BootloaderStandIn("--fault 2A:crc"))
@@ -174,6 +198,7 @@ namespace MidaRo.Tests.ZenraTo
 
                 Assert.Throws<StreamException>(() => bootloader.EraseFirmware());
                 Assert.False(bootloader.IsConnected);
+                Assert.Throws<InvalidOperationException>(() => bootloader.GetFeatures());
             }
         }
 
