@@ -82,6 +82,23 @@ namespace MidaRo.Tests.Vehicles
             Assert.Equal("Engine speed", platform.PIDDefinitions.Single(p => p.Offset == 0x0C).Name);
         }
 
+        [Fact]
+        public void TablesNamingTheSameAxisShareIt()
+        {
+            ModelDefinition model = PlatformDefinition.GetByCode("MR1").GetModelDefinition("MR1-100");
+            var timing = (NumericTable)model.Tables.Single(t => t.Name == "Ignition timing");
+            var revLimit = (NumericTable)model.Tables.Single(t => t.Name == "Rev limit");
+
+            Assert.Equal(new[] { "Fuel enrichment" }, timing.AxisXSharedWithTables.Select(t => t.Name));
+            Assert.True(timing.AxisYShared);
+            Assert.Equal("rpm", timing.AxisXUnits.Name);
+            Assert.Equal(50f, timing.MaxValue);
+            // One axis: it is the X axis, shared with no table, and there is no Y axis.
+            Assert.Equal("°C", revLimit.AxisXUnits.Name);
+            Assert.False(revLimit.AxisXShared);
+            Assert.Null(revLimit.AxisYSharedWithTables);
+        }
+
         /// <summary>
         /// Over the J2534 stand-in driver (stubs/J2534, built by .ci/run), chosen as the settings
         /// keep it.

@@ -108,16 +108,17 @@ namespace MidaRo.Business.Vehicles
 
         /// <summary>
         /// Reads the VIN and the calibration ID of the connected car through the interface chosen
-        /// in the settings, and finds platform and model by the calibration ID. A car whose VIN is
+        /// in the settings (asking for one when none is), and finds platform and model by the calibration ID. A car whose VIN is
         /// stored already comes back as that vehicle (existingVehicle), with platform and model
         /// read again; otherwise a new, unsaved vehicle named by its VIN. Settings of older versions
         /// are to be moved to it (requiresMigration) when it is the first vehicle of all.
         /// </summary>
         public Vehicle IdentifyVehicle(IUIContext uiContext, out bool existingVehicle, out bool requiresMigration)
         {
-            IVehicleInterfaceDescription description = UserSettings.Current.HardwareInterface;
+            // With no interface chosen yet, the user is asked for one; declining cancels.
+            IVehicleInterfaceDescription description = UserSettings.Current.HardwareInterface ?? uiContext.ShowChooseVehicleInterfaceWindow();
             if (description == null)
-                throw new MidaRorException("No vehicle interface is chosen. Choose one in the settings.");
+                throw new OperationCanceledException();
 
             string vin;
             string calibrationId;

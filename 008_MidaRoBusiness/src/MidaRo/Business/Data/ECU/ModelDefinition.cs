@@ -5,13 +5,14 @@ using System.Xml.Linq;
 namespace MidaRo.Business.Data.ECU
 {
     /// <summary>
-    /// What the definitions file says about one model of a platform: the DTCs the tune may mask
-    /// and the block modifications it offers.
+    /// What the definitions file says about one model of a platform: the DTCs the tune may mask,
+    /// the block modifications it offers and its tables.
     /// </summary>
     public class ModelDefinition
     {
         private readonly DTC[] maskableDTCs;
         private readonly BlockModification[] blockModifications;
+        private readonly TableBase[] tables;
 
         public ModelDefinition(XElement modelElement, PlatformDefinition platform, string modelCode)
         {
@@ -19,6 +20,7 @@ namespace MidaRo.Business.Data.ECU
             this.ModelCode = modelCode;
             this.maskableDTCs = modelElement.Elements("dtc").Select(e => new DTC((string)e.Attribute("code"), (string)e.Attribute("description"))).ToArray();
             this.blockModifications = modelElement.Elements("blockModification").Select(e => new BlockModification((string)e.Attribute("title"), (string)e.Attribute("description"))).ToArray();
+            this.tables = modelElement.Elements("table").Select(e => new NumericTable(e, this)).ToArray();
         }
 
         public PlatformDefinition Platform { get; private set; }
@@ -28,6 +30,11 @@ namespace MidaRo.Business.Data.ECU
         public IEnumerable<BlockModification> BlockModifications
         {
             get { return this.blockModifications; }
+        }
+
+        public IEnumerable<TableBase> Tables
+        {
+            get { return this.tables; }
         }
 
         public IEnumerable<DTC> GetAllMaskableDTCs()
