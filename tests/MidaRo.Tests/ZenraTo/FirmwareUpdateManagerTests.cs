@@ -14,7 +14,7 @@ namespace MidaRo.Tests.ZenraTo
     /// the FTDI driver (its stand-in pointed at the pty by FTD2XX_DEVICES), then
     /// OBDLinkSXFirmwareUpdateManager with the firmware file beside its assembly.
     /// </summary>
-    [Collection("ZenraTo stand-in")]
+    [Collection("Device environment")]
     public class FirmwareUpdateManagerTests
     {
         private class Recorder : MidaRo.Infrastructure.ILogger

@@ -17,7 +17,7 @@ namespace MidaRo.Tests.ZenraTo
     /// The bootloader jobs through the ZenraTo class, on a device opened as the updater opens it
     /// (DeviceDiscoverer.GetDevice, OBDLink SX), against the stand-in bootloader over a pty.
     /// </summary>
-    [Collection("ZenraTo stand-in")]
+    [Collection("Device environment")]
     public class ZenraToTests
     {
         private static Bootloader Connect(BootloaderStandIn standIn, out Device device)
