@@ -163,9 +163,8 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
                     }, J2534TxFlags.NONE, J2534ProtocolID.CAN);
                     byte[] bytes = current.ToByteArray();
                     byte[] array = Enumerable.Repeat<byte>(0, 12).ToArray<byte>();
-                    // The id bytes are placed at offset 2 within the 4-byte id field, so the upper
-                    // two bytes of the uint are not written.
-                    bytes.CopyTo(array, 2);
+                    // The id's 4 bytes fill the id field the mask covers.
+                    bytes.CopyTo(array, 0);
                     J2534PassThruMsg patternMessage = new J2534PassThruMsg(array, J2534TxFlags.NONE, J2534ProtocolID.CAN);
                     this.api.StartMessageFilter(this.deviceChannelID, J2534FilterType.PASS_FILTER, maskMessage, patternMessage);
                 }
@@ -183,7 +182,16 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         {
             while (this.monitoring)            
             {
-                J2534PassThruMsg[] array = this.api.ReadMessages(this.deviceChannelID, 10u, 0u);
+                J2534PassThruMsg[] array;
+                try
+                {
+                    array = this.api.ReadMessages(this.deviceChannelID, 10u, 0u);
+                }
+                catch (VehicleInterfaceException ex) when (ex.ExceptionType == VehicleInterfaceExceptionType.ReadTimeout)
+                {
+                    // A poll of an empty buffer is reported as ReadTimeout: no frame yet.
+                    continue;
+                }
                 if (array.Length != 0)                
                 {
                     J2534PassThruMsg[] array2 = array;
