@@ -101,17 +101,48 @@ namespace MidaRo.Tests.ZenraTo
         /// </summary>
         public static string WriteFirmwareFile(string path, byte[] image, params ushort[] deviceIds)
         {
+            return WriteFirmwareFile(path, deviceIds, new Entry(0, -1, -1, image));
+        }
+
+        /// <summary>
+        /// One image of a firmware file: kind (0 normal, 1 verification), next and error index.
+        /// </summary>
+        public class Entry
+        {
+            public byte Kind;
+            public sbyte Next, Error;
+            public byte[] Image;
+
+            public Entry(byte kind, sbyte next, sbyte error, byte[] image)
+            {
+                Kind = kind;
+                Next = next;
+                Error = error;
+                Image = image;
+            }
+        }
+
+        public static string WriteFirmwareFile(string path, ushort[] deviceIds, params Entry[] entries)
+        {
             var file = new List<byte>(Encoding.ASCII.GetBytes("ZTFW")) { 1, 0, (byte)deviceIds.Length };
             foreach (ushort id in deviceIds)
             {
                 file.Add((byte)(id >> 8));
                 file.Add((byte)id);
             }
-            int offset = file.Count + 1 + 16;
-            file.AddRange(new byte[] { 1, 0, 0, 0, 0, 255, 255, 0xFF, 0xFF });
-            file.AddRange(BigEndian(offset));
-            file.AddRange(BigEndian(image.Length));
-            file.AddRange(image);
+            file.Add((byte)entries.Length);
+            int offset = file.Count + 16 * entries.Length;
+            foreach (var entry in entries)
+            {
+                file.AddRange(new byte[] { entry.Kind, 0, 0, 0, 255, 255, (byte)entry.Next, (byte)entry.Error });
+                file.AddRange(BigEndian(offset));
+                file.AddRange(BigEndian(entry.Image.Length));
+                offset += entry.Image.Length;
+            }
+            foreach (var entry in entries)
+            {
+                file.AddRange(entry.Image);
+            }
             File.WriteAllBytes(path, file.ToArray());
             return path;
         }

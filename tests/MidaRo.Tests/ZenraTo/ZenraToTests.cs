@@ -82,6 +82,29 @@ namespace MidaRo.Tests.ZenraTo
         }
 
         [Fact]
+        public void A_set_follows_the_next_image_and_on_a_verification_nack_the_error_image()
+        {
+            byte[] check = BootloaderStandIn.TestImage(50), normal = BootloaderStandIn.TestImage(300), fallback = BootloaderStandIn.TestImage(200);
+            foreach (bool verificationFails in new[] { false, true })
+            {
+                using (var standIn = new BootloaderStandIn(verificationFails ? "--fault 31:nack90" : ""))
+                {
+                    Device device;
+                    var bootloader = Connect(standIn, out device);
+                    string path = BootloaderStandIn.WriteFirmwareFile(Path.GetTempFileName(), new[] { DeviceID.OBDLink_SX },
+                        new BootloaderStandIn.Entry(1, 1, 2, check), new BootloaderStandIn.Entry(0, -1, -1, normal), new BootloaderStandIn.Entry(0, -1, -1, fallback));
+                    using (var file = new FirmwareFile(path))
+                    {
+                        file.Open();
+                        bootloader.UploadFirmware(file.FirmwareSet, 1024);
+                    }
+                    File.Delete(path);
+                    Assert.Equal(verificationFails ? fallback : normal, standIn.Image);
+                }
+            }
+        }
+
+        [Fact]
         public void Erase_removes_the_firmware()
         {
             using (var standIn = new BootloaderStandIn(""))
