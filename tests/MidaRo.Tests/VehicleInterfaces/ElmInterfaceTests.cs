@@ -152,6 +152,15 @@ namespace MidaRo.Tests.VehicleInterfaces
         }
 
         [Fact]
+        public void UnlistedChipFallsBackToTheAT1Probe()
+        {
+            peer.Reply("STI", "CYREZA210, 1.2.3");
+            Open();
+
+            Assert.Equal(new[] { "STI", "AT@1" }, peer.Received.Take(2));
+        }
+
+        [Fact]
         public void EachReplyLineIsOneResponseInTurn()
         {
             peer.Reply("0100", "4100BE3FA813\n4100983B8011");

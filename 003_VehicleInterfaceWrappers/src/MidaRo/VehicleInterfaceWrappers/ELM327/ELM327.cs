@@ -38,7 +38,7 @@ internal sealed class ElmInterfaceDetector
             {"CYREZA2120", new Version(4, 5, 15)},
             {"CYREZA1150", new Version(4, 3, 0)},
         };
-        RegVer = new Regex(@"(?<Current>(CYREZA[\d]\d)[0]),\s(?<Min>[\d]\.[\d].[\d])", RegexOptions.Compiled);
+        RegVer = new Regex(@"(?<Chip>(CYREZA[\d]\d)[0]),\s(?<Current>[\d]\.[\d].[\d])", RegexOptions.Compiled);
         RegExVer = new Regex(@"(?<Current>[\d]\.[\d].[\d])", RegexOptions.Compiled);
     }
 
