@@ -1,19 +1,18 @@
 using System;
 using System.IO;
-using System.IO.Ports;
 using InTheHand.Net.Bluetooth;
 using InTheHand.Net.Sockets;
 
 namespace MidaRo.VehicleInterfaceWrappers.ELM327
 {
     /// <summary>
-    /// An FTDI USB adapter through the COM port its driver assigns, at the description's last
-    /// baud rate (38400, the ELM327 default, when none is stored).
+    /// An FTDI USB adapter through the COM port its driver assigns (KeepAliveSource), at the
+    /// description's last baud rate (38400, the ELM327 default, when none is stored).
     /// </summary>
     internal sealed class FTDISerialTransport : Transport
     {
         private readonly FTDIBasedInterfaceDescription description;
-        private SerialPort port;
+        private KeepAliveSource stream;
 
         public FTDISerialTransport(FTDIBasedInterfaceDescription description)
         {
@@ -24,16 +23,13 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
         {
             Dispose();
             int baudRate = description.LastBaudRate != 0 ? description.LastBaudRate : 38400;
+            stream = new KeepAliveSource { ReadTimeout = 15500, WriteTimeout = 200 };
             try
             {
-                port = new SerialPort(FtdiDeviceLocator.GetComPortName(description.SerialNumber), baudRate) { ReadTimeout = 15500, WriteTimeout = 200 };
-                port.Open();
+                stream.SetBaudRate(baudRate);
+                stream.SetDescription(description.SerialNumber);
             }
-            catch (FTDIException exception)
-            {
-                throw new VehicleInterfaceException(VehicleInterfaceExceptionType.InterfaceNotConnected, exception);
-            }
-            catch (IOException exception)
+            catch (Exception exception) when (exception is FTDIException || exception is IOException)
             {
                 throw new VehicleInterfaceException(VehicleInterfaceExceptionType.InterfaceNotConnected, exception);
             }
@@ -42,9 +38,9 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
 
         public Stream GetStream()
         {
-            if (port == null || !port.IsOpen)
+            if (stream == null || !stream.IsOpen())
                 throw new IOException("The adapter is not open.");
-            return port.BaseStream;
+            return stream;
         }
 
         public bool IsReliable()
@@ -54,9 +50,9 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
 
         public void Dispose()
         {
-            if (port != null)
-                port.Close();
-            port = null;
+            if (stream != null)
+                stream.Dispose();
+            stream = null;
         }
     }
 
