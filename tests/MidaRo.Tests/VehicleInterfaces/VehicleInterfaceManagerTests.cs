@@ -76,6 +76,19 @@ namespace MidaRo.Tests.VehicleInterfaces
             Assert.Equal(500000, new OBDLinkSXInterfaceDescription(Save(sx)).LastBaudRate);
         }
 
+        [Fact]
+        public void AdapterNotPluggedInIsNotConnected()
+        {
+            foreach (var gone in new IVehicleInterfaceDescription[] { new OBDLinkSXInterfaceDescription("OBDLink SX", "GONE01"), new VLinkerUSBInterfaceDescription("vLinker OBD", "GONE02") })
+            {
+                using (var vehicleInterface = VehicleInterfaceManager.CreateVehicleInterface(gone))
+                {
+                    var e = Assert.Throws<VehicleInterfaceException>(() => vehicleInterface.Initialize(0x7E0, 0x7E8));
+                    Assert.Equal(VehicleInterfaceExceptionType.InterfaceNotConnected, e.ExceptionType);
+                }
+            }
+        }
+
         private static XElement Save(IXmlPersistable description)
         {
             var element = new XElement("HardwareInterface");
