@@ -24,7 +24,7 @@ namespace InTheHand.Net
             this.address = address & 0xFFFFFFFFFFFFL;
         }
 
-        public static BluetoothAddress Parse(string text)
+        internal static BluetoothAddress Parse(string text)
         {
             return new BluetoothAddress(long.Parse(text.Replace(":", ""), NumberStyles.HexNumber, CultureInfo.InvariantCulture));
         }
