@@ -1,0 +1,136 @@
+// Stand-in for Telerik UI for WPF (not served): tab, button, ribbon and input controls as thin
+// subclasses of the WPF controls they stand for. Only the members the program uses are here.
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
+
+namespace Telerik.Windows.Controls
+{
+    public delegate void RadSelectionChangedEventHandler(object sender, RadSelectionChangedEventArgs e);
+
+    public class RadSelectionChangedEventArgs : SelectionChangedEventArgs
+    {
+        public RadSelectionChangedEventArgs(SelectionChangedEventArgs e)
+            : base(e.RoutedEvent, e.RemovedItems, e.AddedItems)
+        {
+        }
+    }
+
+    public class RadTabControl : TabControl
+    {
+        /// <summary>Raised after the selected tab changed (the tab control's own event, in Telerik's form).</summary>
+        public new event RadSelectionChangedEventHandler SelectionChanged;
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            // Only the tab control's own selection: selectors inside the tabs bubble theirs too.
+            if (e.OriginalSource == this)
+                SelectionChanged?.Invoke(this, new RadSelectionChangedEventArgs(e));
+        }
+    }
+
+    public class RadTabItem : TabItem
+    {
+    }
+
+    public class RadButton : Button
+    {
+    }
+
+    /// <summary>A button that opens its DropDownContent below itself.</summary>
+    public class RadDropDownButton : Button
+    {
+        public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(
+            "IsOpen", typeof(bool), typeof(RadDropDownButton),
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsOpenChanged));
+
+        public static readonly DependencyProperty DropDownContentProperty = DependencyProperty.Register(
+            "DropDownContent", typeof(object), typeof(RadDropDownButton), new PropertyMetadata(null, OnDropDownContentChanged));
+
+        private readonly Popup popup;
+
+        public RadDropDownButton()
+        {
+            popup = new Popup { PlacementTarget = this, Placement = PlacementMode.Bottom, StaysOpen = false };
+            popup.Closed += (s, e) => IsOpen = false;
+        }
+
+        public bool IsOpen
+        {
+            get { return (bool)GetValue(IsOpenProperty); }
+            set { SetValue(IsOpenProperty, value); }
+        }
+
+        public object DropDownContent
+        {
+            get { return GetValue(DropDownContentProperty); }
+            set { SetValue(DropDownContentProperty, value); }
+        }
+
+        protected override void OnClick()
+        {
+            base.OnClick();
+            IsOpen = !IsOpen;
+        }
+
+        private static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((RadDropDownButton)d).popup.IsOpen = (bool)e.NewValue;
+        }
+
+        private static void OnDropDownContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var button = (RadDropDownButton)d;
+            button.popup.Child = e.NewValue as UIElement ?? new ContentControl { Content = e.NewValue };
+        }
+    }
+
+    public class RadRibbonWindow : Window
+    {
+    }
+
+    public class RadRibbonView : TabControl
+    {
+    }
+
+    public class RadRibbonTab : TabItem
+    {
+    }
+
+    public class RadRibbonGroup : HeaderedItemsControl
+    {
+        public RadRibbonGroup()
+        {
+            ItemsPanel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(WrapPanel)));
+        }
+    }
+
+    public class RadRibbonButton : Button
+    {
+    }
+
+    public class RadNumericUpDown : RangeBase
+    {
+    }
+
+    public static class ParentOfTypeExtensions
+    {
+        /// <summary>The nearest ancestor of type T in the visual tree (the logical tree past content elements), or null.</summary>
+        public static T ParentOfType<T>(this DependencyObject element) where T : DependencyObject
+        {
+            DependencyObject parent = GetParent(element);
+            while (parent != null && !(parent is T))
+                parent = GetParent(parent);
+            return (T)parent;
+        }
+
+        private static DependencyObject GetParent(DependencyObject element)
+        {
+            if (element is Visual || element is System.Windows.Media.Media3D.Visual3D)
+                return VisualTreeHelper.GetParent(element) ?? LogicalTreeHelper.GetParent(element);
+            return LogicalTreeHelper.GetParent(element);
+        }
+    }
+}

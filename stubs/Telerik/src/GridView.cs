@@ -1,0 +1,562 @@
+// Stand-in for Telerik UI for WPF (not served): RadGridView as a DataGrid whose columns are
+// Telerik-style column objects (each shown through a DataGrid text column), with sort and group
+// descriptors applied to the items view, filter descriptors kept per column, and cell info for the
+// selection. Only the types and members the program uses are here.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using Telerik.Windows.Controls.GridView;
+using Telerik.Windows.Data;
+
+namespace Telerik.Windows.Controls
+{
+    [Serializable]
+    public struct GridViewLength
+    {
+        private readonly double value;
+        private readonly bool isAuto;
+
+        public GridViewLength(double value)
+        {
+            this.value = value;
+            isAuto = false;
+        }
+
+        private GridViewLength(bool isAuto)
+        {
+            value = 1.0;
+            this.isAuto = isAuto;
+        }
+
+        public static GridViewLength Auto => new GridViewLength(true);
+
+        public double Value => value;
+
+        public bool IsAuto => isAuto;
+
+        internal DataGridLength ToDataGridLength() => isAuto ? DataGridLength.Auto : new DataGridLength(value);
+    }
+
+    public class GridViewColumn : DependencyObject
+    {
+        public static readonly DependencyProperty HeaderProperty = Register("Header", typeof(object), null, (c, v) => c.Inner.Header = v);
+        public static readonly DependencyProperty WidthProperty = Register("Width", typeof(GridViewLength), GridViewLength.Auto, (c, v) => c.Inner.Width = ((GridViewLength)v).ToDataGridLength());
+        public static readonly DependencyProperty IsVisibleProperty = Register("IsVisible", typeof(bool), true, (c, v) => c.Inner.Visibility = (bool)v ? Visibility.Visible : Visibility.Collapsed);
+        public static readonly DependencyProperty VisibilityProperty = Register("Visibility", typeof(Visibility), Visibility.Visible, (c, v) => c.Inner.Visibility = (Visibility)v);
+        public static readonly DependencyProperty IsReadOnlyProperty = Register("IsReadOnly", typeof(bool), false, (c, v) => c.Inner.IsReadOnly = (bool)v);
+        public static readonly DependencyProperty CellStyleProperty = Register("CellStyle", typeof(Style), null, null);
+        public static readonly DependencyProperty HeaderCellStyleProperty = Register("HeaderCellStyle", typeof(Style), null, null);
+
+        private string uniqueName;
+        private ColumnFilterDescriptor filterDescriptor;
+
+        /// <summary>The DataGrid column that shows this column.</summary>
+        internal DataGridColumn Inner { get; } = new DataGridTextColumn();
+
+        internal RadGridView Owner { get; set; }
+
+        public object Header { get { return GetValue(HeaderProperty); } set { SetValue(HeaderProperty, value); } }
+
+        public GridViewLength Width { get { return (GridViewLength)GetValue(WidthProperty); } set { SetValue(WidthProperty, value); } }
+
+        public bool IsVisible { get { return (bool)GetValue(IsVisibleProperty); } set { SetValue(IsVisibleProperty, value); } }
+
+        public Visibility Visibility { get { return (Visibility)GetValue(VisibilityProperty); } set { SetValue(VisibilityProperty, value); } }
+
+        public bool IsReadOnly { get { return (bool)GetValue(IsReadOnlyProperty); } set { SetValue(IsReadOnlyProperty, value); } }
+
+        public Style CellStyle { get { return (Style)GetValue(CellStyleProperty); } set { SetValue(CellStyleProperty, value); } }
+
+        public Style HeaderCellStyle { get { return (Style)GetValue(HeaderCellStyleProperty); } set { SetValue(HeaderCellStyleProperty, value); } }
+
+        /// <summary>The name given, else the bound property path.</summary>
+        public string UniqueName
+        {
+            get { return uniqueName ?? ((this as GridViewDataColumn)?.DataMemberBinding as Binding)?.Path?.Path ?? ""; }
+            set { uniqueName = value; }
+        }
+
+        /// <summary>The column's position on screen; -1 until the column is in a grid.</summary>
+        public int DisplayIndex
+        {
+            get { return Owner != null ? Inner.DisplayIndex : -1; }
+            set { Inner.DisplayIndex = value; }
+        }
+
+        public IColumnFilterDescriptor ColumnFilterDescriptor => filterDescriptor ?? (filterDescriptor = new ColumnFilterDescriptor(this));
+
+        public void ClearFilters()
+        {
+            filterDescriptor?.Clear();
+        }
+
+        private static DependencyProperty Register(string name, Type type, object defaultValue, Action<GridViewColumn, object> apply)
+        {
+            return DependencyProperty.Register(name, type, typeof(GridViewColumn), new PropertyMetadata(defaultValue,
+                (d, e) => apply?.Invoke((GridViewColumn)d, e.NewValue)));
+        }
+    }
+
+    public class GridViewDataColumn : GridViewColumn
+    {
+        private BindingBase dataMemberBinding;
+        private string dataFormatString;
+
+        public string ColumnGroupName { get; set; }
+
+        public BindingBase DataMemberBinding
+        {
+            get { return dataMemberBinding; }
+            set
+            {
+                dataMemberBinding = value;
+                ApplyBinding();
+            }
+        }
+
+        public string DataFormatString
+        {
+            get { return dataFormatString; }
+            set
+            {
+                dataFormatString = value;
+                ApplyBinding();
+            }
+        }
+
+        private void ApplyBinding()
+        {
+            var binding = dataMemberBinding as Binding;
+            if (binding != null && !string.IsNullOrEmpty(dataFormatString) && binding.StringFormat == null)
+                binding.StringFormat = dataFormatString;
+            ((DataGridTextColumn)Inner).Binding = dataMemberBinding;
+        }
+    }
+
+    public class GridViewColumnCollection : ObservableCollection<GridViewColumn>
+    {
+        /// <summary>The column with this unique name, or null.</summary>
+        public GridViewColumn this[string uniqueName] => this.FirstOrDefault(column => column.UniqueName == uniqueName);
+    }
+
+    public class GridViewColumnGroup
+    {
+        public string Name { get; set; }
+
+        public object Header { get; set; }
+    }
+
+    /// <summary>One cell: the row's item and the column.</summary>
+    public class GridViewCellInfo
+    {
+        private readonly RadGridView grid;
+
+        public GridViewCellInfo(object item, GridViewColumn column, RadGridView grid)
+        {
+            Item = item;
+            Column = column;
+            this.grid = grid;
+        }
+
+        public object Item { get; }
+
+        public GridViewColumn Column { get; }
+
+        public bool IsCurrent => grid != null && Equals(grid.CurrentItem, Item) && grid.CurrentColumn == Column?.Inner;
+
+        public override bool Equals(object obj)
+        {
+            return obj is GridViewCellInfo other && Equals(other.Item, Item) && other.Column == Column;
+        }
+
+        public override int GetHashCode()
+        {
+            return (Item?.GetHashCode() ?? 0) ^ (Column?.GetHashCode() ?? 0);
+        }
+    }
+
+    public static class RadGridViewCommands
+    {
+        public static readonly RoutedUICommand MoveDown = new RoutedUICommand("Move down", "MoveDown", typeof(RadGridViewCommands));
+        public static readonly RoutedUICommand MoveUp = new RoutedUICommand("Move up", "MoveUp", typeof(RadGridViewCommands));
+        public static readonly RoutedUICommand MoveLeft = new RoutedUICommand("Move left", "MoveLeft", typeof(RadGridViewCommands));
+        public static readonly RoutedUICommand MoveRight = new RoutedUICommand("Move right", "MoveRight", typeof(RadGridViewCommands));
+    }
+
+    public class RadGridView : DataGrid
+    {
+        private readonly ObservableCollection<GridViewCellInfo> selectedCells = new ObservableCollection<GridViewCellInfo>();
+        private bool syncingSelection;
+
+        public RadGridView()
+        {
+            AutoGenerateColumns = false;
+            SelectionUnit = DataGridSelectionUnit.Cell;
+            Columns.CollectionChanged += OnColumnsChanged;
+            SortDescriptors.CollectionChanged += (s, e) => ApplySortAndGroup();
+            SortDescriptors.NotificationsResumed += ApplySortAndGroup;
+            GroupDescriptors.CollectionChanged += (s, e) => ApplySortAndGroup();
+            GroupDescriptors.NotificationsResumed += ApplySortAndGroup;
+            selectedCells.CollectionChanged += OnSelectedCellsChanged;
+            CommandBindings.Add(new CommandBinding(RadGridViewCommands.MoveDown, (s, e) => Move(1, 0)));
+            CommandBindings.Add(new CommandBinding(RadGridViewCommands.MoveUp, (s, e) => Move(-1, 0)));
+            CommandBindings.Add(new CommandBinding(RadGridViewCommands.MoveLeft, (s, e) => Move(0, -1)));
+            CommandBindings.Add(new CommandBinding(RadGridViewCommands.MoveRight, (s, e) => Move(0, 1)));
+        }
+
+        public event EventHandler<CellEventArgs> CellLoaded;
+
+        public event EventHandler<GridViewSelectedCellsChangingEventArgs> SelectedCellsChanging;
+
+        public new GridViewColumnCollection Columns { get; } = new GridViewColumnCollection();
+
+        public ObservableCollection<GridViewColumnGroup> ColumnGroups { get; } = new ObservableCollection<GridViewColumnGroup>();
+
+        public DescriptorCollection<ISortDescriptor> SortDescriptors { get; } = new DescriptorCollection<ISortDescriptor>();
+
+        public DescriptorCollection<IGroupDescriptor> GroupDescriptors { get; } = new DescriptorCollection<IGroupDescriptor>();
+
+        public DescriptorCollection<IFilterDescriptor> FilterDescriptors { get; } = new DescriptorCollection<IFilterDescriptor>();
+
+        public new ObservableCollection<GridViewCellInfo> SelectedCells => selectedCells;
+
+        /// <summary>The container of the current cell, or null.</summary>
+        public new GridViewCell CurrentCell
+        {
+            get
+            {
+                DataGridCellInfo current = base.CurrentCell;
+                if (!current.IsValid)
+                    return null;
+                var row = ItemContainerGenerator.ContainerFromItem(current.Item) as GridViewRow;
+                return (current.Column?.GetCellContent(row)?.Parent as DataGridCell)?.Content as GridViewCell
+                    ?? new GridViewCell { Column = Columns.FirstOrDefault(c => c.Inner == current.Column), ParentRow = row, DataContext = current.Item };
+            }
+        }
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new GridViewRow();
+        }
+
+        protected override void OnSelectedCellsChanged(SelectedCellsChangedEventArgs e)
+        {
+            base.OnSelectedCellsChanged(e);
+            if (syncingSelection)
+                return;
+            List<GridViewCellInfo> added = e.AddedCells.Select(ToCellInfo).ToList();
+            List<GridViewCellInfo> removed = e.RemovedCells.Select(ToCellInfo).ToList();
+            var args = new GridViewSelectedCellsChangingEventArgs(added, removed);
+            SelectedCellsChanging?.Invoke(this, args);
+            syncingSelection = true;
+            try
+            {
+                if (args.Cancel)
+                {
+                    foreach (DataGridCellInfo cell in e.AddedCells)
+                        base.SelectedCells.Remove(cell);
+                    return;
+                }
+                foreach (GridViewCellInfo cell in removed)
+                    selectedCells.Remove(cell);
+                foreach (GridViewCellInfo cell in added)
+                    selectedCells.Add(cell);
+            }
+            finally
+            {
+                syncingSelection = false;
+            }
+        }
+
+        protected override void OnLoadingRow(DataGridRowEventArgs e)
+        {
+            base.OnLoadingRow(e);
+            if (CellLoaded == null)
+                return;
+            foreach (GridViewColumn column in Columns)
+                CellLoaded(this, new CellEventArgs(new GridViewCell { Column = column, ParentRow = e.Row, DataContext = e.Row.Item }));
+        }
+
+        private GridViewCellInfo ToCellInfo(DataGridCellInfo cell)
+        {
+            return new GridViewCellInfo(cell.Item, Columns.FirstOrDefault(c => c.Inner == cell.Column), this);
+        }
+
+        private void OnSelectedCellsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (syncingSelection)
+                return;
+            syncingSelection = true;
+            try
+            {
+                if (e.Action == NotifyCollectionChangedAction.Reset)
+                    base.SelectedCells.Clear();
+                foreach (GridViewCellInfo cell in e.OldItems ?? new GridViewCellInfo[0])
+                    base.SelectedCells.Remove(new DataGridCellInfo(cell.Item, cell.Column.Inner));
+                foreach (GridViewCellInfo cell in e.NewItems ?? new GridViewCellInfo[0])
+                    base.SelectedCells.Add(new DataGridCellInfo(cell.Item, cell.Column.Inner));
+            }
+            finally
+            {
+                syncingSelection = false;
+            }
+        }
+
+        private void OnColumnsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            foreach (GridViewColumn column in e.OldItems ?? new GridViewColumn[0])
+            {
+                base.Columns.Remove(column.Inner);
+                column.Owner = null;
+            }
+            foreach (GridViewColumn column in e.NewItems ?? new GridViewColumn[0])
+            {
+                column.Owner = this;
+                base.Columns.Add(column.Inner);
+            }
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+                base.Columns.Clear();
+        }
+
+        private void ApplySortAndGroup()
+        {
+            if (SortDescriptors.IsSuspended || GroupDescriptors.IsSuspended)
+                return;
+            ICollectionView view = Items;
+            view.SortDescriptions.Clear();
+            view.GroupDescriptions.Clear();
+            foreach (ColumnGroupDescriptor group in GroupDescriptors.OfType<ColumnGroupDescriptor>())
+            {
+                view.GroupDescriptions.Add(new PropertyGroupDescription(group.Column.UniqueName));
+                view.SortDescriptions.Add(new SortDescription(group.Column.UniqueName, group.SortDirection ?? ListSortDirection.Ascending));
+            }
+            foreach (ColumnSortDescriptor sort in SortDescriptors.OfType<ColumnSortDescriptor>())
+                view.SortDescriptions.Add(new SortDescription(sort.Column.UniqueName, sort.SortDirection));
+        }
+
+        private void Move(int rows, int columns)
+        {
+            DataGridCellInfo current = base.CurrentCell;
+            if (!current.IsValid || Items.Count == 0)
+                return;
+            int row = Math.Max(0, Math.Min(Items.Count - 1, Items.IndexOf(current.Item) + rows));
+            List<DataGridColumn> visible = base.Columns.Where(c => c.Visibility == Visibility.Visible).OrderBy(c => c.DisplayIndex).ToList();
+            int column = Math.Max(0, Math.Min(visible.Count - 1, visible.IndexOf(current.Column) + columns));
+            base.CurrentCell = new DataGridCellInfo(Items[row], visible[column]);
+        }
+    }
+}
+
+namespace Telerik.Windows.Controls.GridView
+{
+    public class RadRowItem : DataGridRow
+    {
+    }
+
+    public class GridViewRow : RadRowItem
+    {
+    }
+
+    public abstract class GridViewCellBase : ContentControl
+    {
+        public GridViewColumn Column { get; internal set; }
+
+        public DataGridRow ParentRow { get; internal set; }
+    }
+
+    public class GridViewCell : GridViewCellBase
+    {
+    }
+
+    public class GridViewHeaderCell : GridViewCellBase
+    {
+    }
+
+    public class CellEventArgs : EventArgs
+    {
+        public CellEventArgs(GridViewCellBase cell)
+        {
+            Cell = cell;
+        }
+
+        public GridViewCellBase Cell { get; }
+    }
+
+    public class GridViewSelectedCellsChangingEventArgs : CancelEventArgs
+    {
+        public GridViewSelectedCellsChangingEventArgs(IList<GridViewCellInfo> addedCells, IList<GridViewCellInfo> removedCells)
+        {
+            AddedCells = addedCells;
+            RemovedCells = removedCells;
+        }
+
+        public IList<GridViewCellInfo> AddedCells { get; }
+
+        public IList<GridViewCellInfo> RemovedCells { get; }
+    }
+
+    public class ColumnSortDescriptor : ISortDescriptor
+    {
+        public GridViewColumn Column { get; set; }
+
+        public ListSortDirection SortDirection { get; set; }
+    }
+
+    public class ColumnGroupDescriptor : IGroupDescriptor
+    {
+        public GridViewColumn Column { get; set; }
+
+        public ListSortDirection? SortDirection { get; set; }
+    }
+
+    public interface IColumnFilterDescriptor : IFilterDescriptor
+    {
+        GridViewColumn Column { get; }
+
+        bool IsActive { get; }
+
+        IDistinctValuesFilterDescriptor DistinctFilter { get; }
+
+        IFieldFilterDescriptor FieldFilter { get; }
+    }
+
+    public interface IDistinctValuesFilterDescriptor
+    {
+        IEnumerable<object> DistinctValues { get; }
+
+        void AddDistinctValue(object value);
+    }
+
+    public interface IFieldFilterDescriptor
+    {
+        OperatorValueFilterDescriptorBase Filter1 { get; }
+
+        OperatorValueFilterDescriptorBase Filter2 { get; }
+
+        FilterCompositionLogicalOperator LogicalOperator { get; set; }
+    }
+
+    public class OperatorValueFilterDescriptorBase
+    {
+        public FilterOperator Operator { get; set; } = FilterOperator.IsEqualTo;
+
+        public object Value { get; set; } = OperatorValueFilterDescriptorBase.UnsetValue;
+
+        public bool IsCaseSensitive { get; set; }
+
+        /// <summary>A field filter takes part once it has a value.</summary>
+        public bool IsActive => Value != UnsetValue;
+
+        public static readonly object UnsetValue = new object();
+    }
+
+    /// <summary>A column's filter: the distinct values let through and two field conditions.</summary>
+    internal sealed class ColumnFilterDescriptor : IColumnFilterDescriptor, IDistinctValuesFilterDescriptor, IFieldFilterDescriptor
+    {
+        private readonly List<object> distinctValues = new List<object>();
+
+        public ColumnFilterDescriptor(GridViewColumn column)
+        {
+            Column = column;
+        }
+
+        public GridViewColumn Column { get; }
+
+        public bool IsActive => distinctValues.Count > 0 || Filter1.IsActive || Filter2.IsActive;
+
+        public IDistinctValuesFilterDescriptor DistinctFilter => this;
+
+        public IFieldFilterDescriptor FieldFilter => this;
+
+        public IEnumerable<object> DistinctValues => distinctValues;
+
+        public OperatorValueFilterDescriptorBase Filter1 { get; private set; } = new OperatorValueFilterDescriptorBase();
+
+        public OperatorValueFilterDescriptorBase Filter2 { get; private set; } = new OperatorValueFilterDescriptorBase();
+
+        public FilterCompositionLogicalOperator LogicalOperator { get; set; }
+
+        public void AddDistinctValue(object value)
+        {
+            if (!distinctValues.Contains(value))
+                distinctValues.Add(value);
+        }
+
+        internal void Clear()
+        {
+            distinctValues.Clear();
+            Filter1 = new OperatorValueFilterDescriptorBase();
+            Filter2 = new OperatorValueFilterDescriptorBase();
+            LogicalOperator = FilterCompositionLogicalOperator.And;
+        }
+    }
+}
+
+namespace Telerik.Windows.Data
+{
+    public interface ISortDescriptor
+    {
+    }
+
+    public interface IGroupDescriptor
+    {
+    }
+
+    public interface IFilterDescriptor
+    {
+    }
+
+    public enum FilterOperator
+    {
+        IsLessThan,
+        IsLessThanOrEqualTo,
+        IsEqualTo,
+        IsNotEqualTo,
+        IsGreaterThanOrEqualTo,
+        IsGreaterThan,
+        StartsWith,
+        EndsWith,
+        Contains,
+        DoesNotContain,
+        IsContainedIn,
+        IsNotContainedIn,
+        IsNull,
+        IsNotNull,
+        IsEmpty,
+        IsNotEmpty,
+    }
+
+    public enum FilterCompositionLogicalOperator
+    {
+        And,
+        Or,
+    }
+
+    /// <summary>A descriptor collection whose change notifications can be held back for a batch.</summary>
+    public class DescriptorCollection<T> : ObservableCollection<T>
+    {
+        private int suspended;
+
+        internal event Action NotificationsResumed;
+
+        internal bool IsSuspended => suspended > 0;
+
+        public void SuspendNotifications()
+        {
+            suspended++;
+        }
+
+        public void ResumeNotifications()
+        {
+            if (suspended > 0 && --suspended == 0)
+                NotificationsResumed?.Invoke();
+        }
+    }
+}
