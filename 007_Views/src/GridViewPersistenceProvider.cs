@@ -20,7 +20,8 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 		{
 			new CustomPropertyInfo(StringTable.ale(-1919775680), typeof(List<r>)),
 			new CustomPropertyInfo(StringTable.ale(-1919775658), typeof(List<cn>)),
-			new CustomPropertyInfo(StringTable.ale(-1919775636), typeof(List<iy>))
+			new CustomPropertyInfo(StringTable.ale(-1919775636), typeof(List<iy>)),
+			new CustomPropertyInfo(StringTable.ale(-1919775621), typeof(List<ga>))
 		};
 	}
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Basic class for implementing <see cref="INotifyPropertyChanged"/>.
@@ -15,7 +16,7 @@ internal class NotifyPropertyChangedBase : INotifyPropertyChanged
     /// Notifies listeners of <see cref="PropertyChanged"/> event about a change of property of this instance.
     /// </summary>
     /// <param name="propertyName">Name of property whose value changed.</param>
-    protected void RaisePropertyChanged(String propertyName)
+    protected void RaisePropertyChanged([CallerMemberName] String propertyName = null)
     {
         // The delegate is copied to a local so a handler removed between the null check and the
         // call cannot cause a null invocation.

@@ -178,18 +178,6 @@ internal sealed class Int32Value : du
     }
 }
 
-/// <summary>
-/// Used in event.
-/// </summary>
-internal sealed class PidHolder
-{
-    private MidaRo.Business.Data.Logging.BasePID _pid;
-
-    public MidaRo.Business.Data.Logging.BasePID GetPid() { return _pid; }
-
-    public void SetPid(MidaRo.Business.Data.Logging.BasePID value) { this._pid = value; }
-}
-
 internal sealed partial class CascadeCipher : SymmetricAlgorithm
 {
     private readonly SymmetricAlgorithm[] _algorithms;

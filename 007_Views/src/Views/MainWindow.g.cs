@@ -109,27 +109,34 @@ namespace Views {
         internal void NavigateToSection(DialogService.WindowKind c) {
             switch (c) {
                 case DialogService.WindowKind.Dashboard:
+                case DialogService.WindowKind.Home:
+                case DialogService.WindowKind.Restore:
                     this.MainTabControl.SelectedIndex = 0;
                     return;
                 case DialogService.WindowKind.FlashTuneFile:
+                case DialogService.WindowKind.Flashing:
                     this.MainTabControl.SelectedIndex = 1;
                     return;
                 case DialogService.WindowKind.TuneCustomizer:
                     this.MainTabControl.SelectedIndex = 2;
                     return;
                 case DialogService.WindowKind.Logging:
+                case DialogService.WindowKind.DataLogs:
                     this.MainTabControl.SelectedIndex = 3;
                     return;
                 case DialogService.WindowKind.DiagnoseASRendDR:
                     this.MainTabControl.SelectedIndex = 4;
                     return;
                 case DialogService.WindowKind.GlobalSettings:
+                case DialogService.WindowKind.Settings:
+                case DialogService.WindowKind.ManageVehicles:
                     new ConfigDialog
                     {
                         Owner = this
                     }.ShowDialog();
                     return;
                 case DialogService.WindowKind.ModuleSettings:
+                case DialogService.WindowKind.HelpSupport:
                     new AboutWindow
                     {
                         Owner = this

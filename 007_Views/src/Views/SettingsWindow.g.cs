@@ -48,6 +48,14 @@ namespace Views {
             while ((eventHandler != eventHandler2));
         }
         
+        void ISubscribable.AddHandler(System.EventHandler<ActionEventArgs> c) {
+            this.__nbdd6bbffab9f7a953355dcb8(c);
+        }
+        
+        bool ISubscribable.HasHandlers() {
+            return this.__nbdd6bbffab9f7a953355dcb8();
+        }
+        
         public bool __nbdd6bbffab9f7a953355dcb8() {
             return ((MidaRo.Business.Vehicles.VehicleManager.Instance.CurrentVehicle.GetTuneCustomizerProfile().GetAllDisabledDTCs().Any() == false) 
                         || DialogService.GetInstance().AskForConfirmation(ResourceStrings.ale(-1919772416)));

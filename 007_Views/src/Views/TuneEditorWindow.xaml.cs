@@ -97,8 +97,8 @@ namespace Views
 			{
 				E85CalculatorPane.IsHidden = true;
 			}
-			Messenger.Default.Register<EditAxisRequestMessage>(this, this.OnEditAxisRequested);
-			Messenger.Default.Register<EditAxisNotificationMessage>(this, this.OnEditAxisNotification);
+			Messenger.Default.Register<EditAxis2DMessage>(this, this.OnEditAxisRequested);
+			Messenger.Default.Register<EditAxes3DMessage>(this, this.OnEditAxisNotification);
 		}
 
 		/// <summary>
@@ -263,9 +263,9 @@ namespace Views
 			}
 		}
 
-		private void OnEditAxisRequested(EditAxisRequestMessage message)
+		private void OnEditAxisRequested(EditAxis2DMessage message)
 		{
-			EditAxisRequestMessage editAxisRequestMessage = message;
+			EditAxis2DMessage editAxisRequestMessage = message;
 			// Modal: this blocks until the axis editor closes.
 			new EditAxisWindow(new EditAxisViewModel(editAxisRequestMessage.TableData, ServiceLocator.Current.GetInstance<IUIContext>()))
 			{
@@ -273,9 +273,9 @@ namespace Views
 			}.ShowDialog();
 		}
 
-		private void OnEditAxisNotification(EditAxisNotificationMessage message)
+		private void OnEditAxisNotification(EditAxes3DMessage message)
 		{
-			EditAxisNotificationMessage editAxisNotificationMessage = message;
+			EditAxes3DMessage editAxisNotificationMessage = message;
 			new EditAxisWindow(new EditAxisViewModel(editAxisNotificationMessage.TableData, ServiceLocator.Current.GetInstance<IUIContext>()))
 			{
 				Owner = this

@@ -18,7 +18,7 @@ namespace Views
 	{
 		public static readonly DependencyProperty VerticalAxisTitleProperty = DependencyProperty.Register("VerticalAxisTitle", typeof(string), typeof(TuneGridView));
 
-		public static readonly DependencyProperty TableDataProperty = DependencyProperty.Register("TableData", typeof(TuneTable), typeof(TuneGridView), new UIPropertyMetadata(null, TableDataChanged));
+		public static readonly DependencyProperty TableDataProperty = DependencyProperty.Register("TableData", typeof(ITableEditSurface), typeof(TuneGridView), new UIPropertyMetadata(null, TableDataChanged));
 
 		/// <summary>
 		/// This is the step used by the increase and decrease commands.
@@ -44,11 +44,11 @@ namespace Views
 			}
 		}
 
-		public TuneTable TableData
+		public ITableEditSurface TableData
 		{
 			get
 			{
-				return (TuneTable)GetValue(TableDataProperty);
+				return (ITableEditSurface)GetValue(TableDataProperty);
 			}
 			set
 			{
@@ -58,10 +58,10 @@ namespace Views
 
 		private static void TableDataChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
 		{
-			TuneTable td;
+			ITableEditSurface td;
 			TuneGridView grid = (TuneGridView)obj;
 			// A null or non-table value leaves the grid showing what it already had.
-			if ((td = e.NewValue as TuneTable) != null)
+			if ((td = e.NewValue as ITableEditSurface) != null)
 			{
 				grid.UpdateTable(td);
 			}
@@ -265,7 +265,7 @@ namespace Views
 			Focus();
 		}
 
-		private void UpdateTable(TuneTable table)
+		private void UpdateTable(ITableEditSurface table)
 		{
 			// Detached first so rows are not bound while columns are added, hidden or rebound. It
 			// is reattached as the last step.

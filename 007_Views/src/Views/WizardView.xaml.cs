@@ -159,7 +159,7 @@ namespace Views
 
             if (ContentFrame.Content is ISubscribable &&
 
-                !((ISubscribable)ContentFrame.Content).__nbdd6bbffab9f7a953355dcb8())
+                !((ISubscribable)ContentFrame.Content).HasHandlers())
 
                 return false;
 
@@ -413,7 +413,7 @@ namespace Views
             // the wizard.
             if (e.Content is ISubscribable)
 
-                ((ISubscribable)e.Content).__nbdd6bbffab9f7a953355dcb8(OnPageAction);
+                ((ISubscribable)e.Content).AddHandler(OnPageAction);
 
         }
 

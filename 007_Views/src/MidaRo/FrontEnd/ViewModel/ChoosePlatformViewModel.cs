@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight;
 using System.Collections.Generic;
 using System.Linq;
 using MidaRo.Business.Common;
+using MidaRo.Business.Data.ECU;
 using MidaRo.Business.Licensing;
 
 namespace MidaRo.FrontEnd.ViewModel
@@ -32,6 +33,16 @@ namespace MidaRo.FrontEnd.ViewModel
             {
                 SelectedPlatform = AvailablePlatforms.FirstOrDefault();
             }
+        }
+
+        /// <summary>
+        /// Offers the given platforms instead of the licensed ones; the first is selected.
+        /// </summary>
+        public void SetPlatforms(IEnumerable<PlatformDefinition> platforms)
+        {
+            AvailablePlatforms = platforms.Select(x => new PlatformViewModel(x)).OrderBy(x => x.Name).ToArray();
+            RaisePropertyChanged(nameof(AvailablePlatforms));
+            SelectedPlatform = AvailablePlatforms.FirstOrDefault();
         }
 
         public string DisplayText { get => displayText; set => Set(ref displayText, value); }

@@ -1,0 +1,22 @@
+using System.Windows;
+
+namespace Views
+{
+    // The OK/Save buttons of dialogs whose XAML confirms them: the dialog closes with a true
+    // result (EditableWindow then commits the edit).
+    public sealed partial class ComponentHost
+    {
+        private void OnOkClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+    }
+
+    public sealed partial class SaveTuneWindow
+    {
+        private void OnSaveClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+    }
+}

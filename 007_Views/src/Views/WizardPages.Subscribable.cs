@@ -1,0 +1,27 @@
+using System;
+
+namespace Views
+{
+    // The wizard subscribes to its pages through ISubscribable (AddHandler, and HasHandlers for
+    // "the page lets the wizard go on"); each page's own form of these members stands behind it.
+    public sealed partial class ActionPage
+    {
+        bool ISubscribable.HasHandlers() => CanSubscribe();
+    }
+
+    public sealed partial class ActionPage2
+    {
+        void ISubscribable.AddHandler(EventHandler<ActionEventArgs> handler) => ActionSelected += handler;
+
+        void ISubscribable.RemoveHandler(EventHandler<ActionEventArgs> handler) => ActionSelected -= handler;
+
+        bool ISubscribable.HasHandlers() => true;
+    }
+
+    public sealed partial class NavigationPage
+    {
+        void ISubscribable.AddHandler(EventHandler<ActionEventArgs> handler) => __nbdd6bbffab9f7a953355dcb8(handler);
+
+        bool ISubscribable.HasHandlers() => __nbdd6bbffab9f7a953355dcb8();
+    }
+}
