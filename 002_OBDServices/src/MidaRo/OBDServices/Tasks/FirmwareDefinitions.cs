@@ -1,16 +1,50 @@
+using MidaRo.OBDServices.Managers;
+
 namespace MidaRo.OBDServices.Tasks
 {
     /// <summary>
-    /// Settings of a firmware read (IRomRegionReader); no reader exists yet, so it holds nothing.
+    /// What a firmware read (IRomRegionReader) reads: the regions (offset and size; a region with a
+    /// hash must read back with it), the security level and its secret (hex) that unlock reading,
+    /// an optional secondary boot loader to download first, and the bytes asked for per request.
     /// </summary>
     public class ReadFirmwareDefinition
     {
+        public ReadFirmwareDefinition()
+        {
+            this.BlockSize = 0x400;
+        }
+
+        public ROMRegionList Regions { get; set; }
+
+        public SecurityLevel SecurityLevel { get; set; }
+
+        public string SecurityKey { get; set; }
+
+        public ROMRegion SecondaryBootLoader { get; set; }
+
+        public int BlockSize { get; set; }
     }
 
     /// <summary>
-    /// Settings of a firmware write (IFirmwareWriter); no writer exists yet, so it holds nothing.
+    /// What a firmware write (IFirmwareWriter) writes: the regions with their data, the security
+    /// level and its secret (hex) that unlock programming, an optional secondary boot loader, and
+    /// the most data bytes per TransferData request (the ECU may allow fewer).
     /// </summary>
     public class WriteFirmwareDefinition
     {
+        public WriteFirmwareDefinition()
+        {
+            this.BlockSize = 0x400;
+        }
+
+        public ROMRegionList Regions { get; set; }
+
+        public SecurityLevel SecurityLevel { get; set; }
+
+        public string SecurityKey { get; set; }
+
+        public ROMRegion SecondaryBootLoader { get; set; }
+
+        public int BlockSize { get; set; }
     }
 }
