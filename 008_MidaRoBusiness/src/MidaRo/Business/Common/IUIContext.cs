@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using MidaRo.Business.Data.ECU;
 using MidaRo.Business.Data.LocalData;
+using MidaRo.Business.Data.Tunes;
 using MidaRo.VehicleInterfaceWrappers;
 
 namespace MidaRo.Business.Common
@@ -25,6 +26,8 @@ namespace MidaRo.Business.Common
         void ShowExceptionMessage(Exception exception);
 
         void ShowTuneEditor(LocalTune selectedLocalTune);
+
+        void ShowFlashWindow(XmlTune selectedTune);
 
         void ShowNewTuneEditor(string platformCode, string modelCode);
 

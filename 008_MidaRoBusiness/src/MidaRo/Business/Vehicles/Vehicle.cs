@@ -8,7 +8,7 @@ namespace MidaRo.Business.Vehicles
     /// Its tune-customizer profile and PID customizations are kept as the bytes their Save writes,
     /// its dashboard layout as XML text.
     /// </summary>
-    public class Vehicle
+    public partial class Vehicle
     {
         public int ID { get; set; }
 

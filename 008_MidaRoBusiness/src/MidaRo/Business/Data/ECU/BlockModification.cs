@@ -11,5 +11,10 @@ namespace MidaRo.Business.Data.ECU
         public string Title { get; private set; }
 
         public string Description { get; private set; }
+
+        public override string ToString()
+        {
+            return this.Title;
+        }
     }
 }

@@ -18,12 +18,18 @@ namespace MidaRo.Business.Data.ECU
         {
             this.Platform = platform;
             this.ModelCode = modelCode;
+            this.Definition = modelElement;
             this.maskableDTCs = modelElement.Elements("dtc").Select(e => new DTC((string)e.Attribute("code"), (string)e.Attribute("description"))).ToArray();
             this.blockModifications = modelElement.Elements("blockModification").Select(e => new BlockModification((string)e.Attribute("title"), (string)e.Attribute("description"))).ToArray();
             this.tables = modelElement.Elements("table").Select(e => new NumericTable(e, this)).ToArray();
         }
 
         public PlatformDefinition Platform { get; private set; }
+
+        /// <summary>
+        /// The model element itself, for what the tune data and the tune customizer read from it.
+        /// </summary>
+        internal XElement Definition { get; private set; }
 
         public string ModelCode { get; private set; }
 

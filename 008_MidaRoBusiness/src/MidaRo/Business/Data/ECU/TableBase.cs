@@ -12,7 +12,13 @@ namespace MidaRo.Business.Data.ECU
             this.Name = (string)tableElement.Attribute("name");
             this.Description = (string)tableElement.Attribute("description");
             this.FunctionalGroup = (string)tableElement.Attribute("group");
+            this.Definition = tableElement;
         }
+
+        /// <summary>
+        /// The table element itself, for what the tune data reads from it (Data.Tunes).
+        /// </summary>
+        internal XElement Definition { get; private set; }
 
         public string Name { get; private set; }
 

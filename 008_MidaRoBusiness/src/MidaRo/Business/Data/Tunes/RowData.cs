@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using MidaRo.Business.Data.ECU;
+
+namespace MidaRo.Business.Data.Tunes
+{
+    /// <summary>
+    /// One row of a map (TableData3D): its cells along the X axis and its point of the Y axis.
+    /// </summary>
+    public class RowData
+    {
+        internal RowData(NumericTable table, IEnumerable<CellData> values, CellData header)
+        {
+            this.Table = table;
+            this.Values = values;
+            this.Header = header;
+        }
+
+        public NumericTable Table { get; private set; }
+
+        public IEnumerable<CellData> Values { get; private set; }
+
+        public CellData Header { get; private set; }
+    }
+}
