@@ -220,6 +220,16 @@ namespace Views
 
                       var operationResult = ((ActionStep)step).c4v(progressContext);
 
+                      // A failed action reports its error as a callback's does (so a bricked ECU
+                      // leads to the retry), and the progress window closes as canceled.
+                      if (operationResult == oc.Failed)
+                      {
+                          var error = ((ActionStep)step).Error;
+                          if (!HandleException(error))
+                              DialogService.GetInstance().ShowExceptionMessage(error);
+                          progressContext.Cancel();
+                      }
+
                       progressContext.SetFinalMessage(
 
                           operationResult == oc.Completed
