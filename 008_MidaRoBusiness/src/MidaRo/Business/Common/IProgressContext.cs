@@ -8,5 +8,16 @@ namespace MidaRo.Business.Common
         void Finish();
 
         void Cancel();
+
+        /// <summary>
+        /// True once the user has confirmed a cancel; the work stops by itself.
+        /// </summary>
+        bool Canceled { get; }
+
+        void UpdateStatus(string statusText);
+
+        void UpdateProgress(int currentPhase, int totalPhases);
+
+        void SetCanCancel(bool value);
     }
 }
