@@ -73,6 +73,7 @@ namespace MidaRo.Charts
 			{
 				this.lineColor = value;
 				NotifyPropertyChanged(nameof(LineColor));
+				NotifyPropertyChanged(nameof(Foreground));
 			}
 		}
 
@@ -124,9 +125,45 @@ namespace MidaRo.Charts
 			{
 				this.isVisible = value;
 				NotifyPropertyChanged(nameof(IsVisible));
+				NotifyPropertyChanged(nameof(ShowInLog));
             }
         }
 
+        /// <summary>
+        /// The time of the first sample, in seconds.
+        /// </summary>
+        public double Min => DataStream.FirstRecord.Time;
+
+        /// <summary>
+        /// The time of the last sample, in seconds.
+        /// </summary>
+        public double Max => DataStream.LastRecord.Time;
+
+        /// <summary>
+        /// The mean time between samples in seconds; infinite for a single sample, which has none.
+        /// </summary>
+        public double Step => DataStream.Values.Count < 2 ? double.PositiveInfinity : DataStream.AverageResolution.TotalSeconds;
+
+        public string Name => DataStream.PID.Name;
+
+        /// <summary>
+        /// The unit's symbol.
+        /// </summary>
+        public string EngineeringUnits => $"{TargetUnit}";
+
+        public string ToolTip => Description;
+
+        /// <summary>
+        /// The line colour, for the series' axis.
+        /// </summary>
+        public Brush Foreground => LineColor;
+
+        public bool ShowInLog => IsVisible;
+
+        /// <summary>
+        /// The value shown at that time (see FindValue); NaN where there is none.
+        /// </summary>
+        public double GetValue(double time) => FindValue(time).Value;
 
         /// <summary>
         /// Gets the typical value range for a PID

@@ -1,5 +1,7 @@
+using System.IO;
 using System.Xml.Linq;
 using MidaRo.Business.Data.ECU;
+using MidaRo.Business.Data.Logging;
 
 namespace MidaRo.Business.Vehicles
 {
@@ -60,6 +62,26 @@ namespace MidaRo.Business.Vehicles
         public void SetDashboardLayout(XElement layout)
         {
             this.DashboardLayout = layout?.ToString(SaveOptions.DisableFormatting);
+        }
+
+        /// <summary>
+        /// An empty collection when none were saved.
+        /// </summary>
+        public PIDCustomizationCollection GetPIDCustomizations()
+        {
+            if (this.PIDCustomizations == null || this.PIDCustomizations.Length == 0)
+                return new PIDCustomizationCollection();
+            using (var stream = new MemoryStream(this.PIDCustomizations))
+                return PIDCustomizationCollection.Load(stream);
+        }
+
+        public void SavePIDCustomizations(PIDCustomizationCollection customizations)
+        {
+            using (var stream = new MemoryStream())
+            {
+                customizations.Save(stream);
+                this.PIDCustomizations = stream.ToArray();
+            }
         }
     }
 }
