@@ -20,7 +20,7 @@ namespace MidaRo.FrontEnd.ViewModel
     {
       this.customization = customization;
       // The query is lazy, so each enumeration creates new unit view models.
-      GroupUnits = MeasurementUnit.RegisteredUnits.Values.Where(x => (x is MeasurementUnitAlias == false) && (x is UnknownMeasurementUnit == false)).Select(x => new MeasurementUnitViewModel(x));
+      GroupUnits = customization.PID.Unit.Group.Units.Select(x => new MeasurementUnitViewModel(x));
       defaultColor = MidaRo.Business.Visual.ColorPalette.DefaultPalette.Brushes[customization.PID.ID];
       ShowParametrization = customization.PIDParametrization != null;
       if (customization.PIDParametrization != null)

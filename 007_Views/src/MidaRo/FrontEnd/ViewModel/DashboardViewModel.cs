@@ -219,8 +219,10 @@ namespace MidaRo.FrontEnd.ViewModel
                     }
                     else
                     {
+                        // The user names the log or discards it in the save dialog.
                         Application.Current.Dispatcher.Invoke(() =>
                         {
+                            MessengerInstance.Send(new SaveLogMessage(dataLog));
                         });
                     }
                 }
@@ -429,10 +431,10 @@ namespace MidaRo.FrontEnd.ViewModel
         public void SaveState()
         {
             // LoadDashboard reads back a LastPresetName element and a DashboardElementXml child,
-            // so the element returned by SaveToXml must carry that name for the layout to reload.
+            // so the grid goes into an element of that name.
             XElement save = new XElement("PassiveGaugeGridLayout",
                 new XElement("LastPresetName", PIDGauges.LastPresetName),
-                PIDGauges.SaveToXml(PIDGauges.LastPresetName));
+                new XElement("DashboardElementXml", PIDGauges.SaveToXml(PIDGauges.LastPresetName)));
 
             var vehicle = VehicleManager.Instance.CurrentVehicle;
             vehicle.SetDashboardLayout(save);

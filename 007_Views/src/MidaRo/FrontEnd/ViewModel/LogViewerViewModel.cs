@@ -123,7 +123,7 @@ namespace MidaRo.FrontEnd.ViewModel
 
                 this.userSettings.LogViewerStepDelta = value;
                 this.userSettings.SaveSettings();
-                this.RaisePropertyChanged("IsFavorite");
+                this.RaisePropertyChanged(nameof(StepDelta));
             }
         }
 
@@ -137,7 +137,7 @@ namespace MidaRo.FrontEnd.ViewModel
             {
                 this.userSettings.LogViewerAutoScroll = value;
                 this.userSettings.SaveSettings();
-                this.RaisePropertyChanged("IsFavorite");
+                this.RaisePropertyChanged(nameof(AutoScroll));
             }
         }
 
@@ -332,7 +332,7 @@ namespace MidaRo.FrontEnd.ViewModel
                 {
                     // The detached entities from LoadLogs are attached to this context and marked
                     // deleted, and SaveChanges then removes them.
-                    context.DataLogs.RemoveRange(logs.Select(vm => vm.DataLog));
+                    context.DataLogs.RemoveRange(logs.Select(vm => vm.DataLogEntity));
                     context.SaveChanges();
                 }
 

@@ -49,7 +49,7 @@ namespace MidaRo.FrontEnd.ViewModel
                 // Any direct cell change marks the layout as custom.
                 if (!ignoreChanges)
                     this.LastPresetName = CustomString;
-                this.RaisePropertyChanged("Item");
+                this.RaisePropertyChanged("Item[]");
             }
         }
 

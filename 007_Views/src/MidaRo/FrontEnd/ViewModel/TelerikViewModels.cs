@@ -152,10 +152,10 @@ namespace MidaRo.FrontEnd.ViewModel
         {
             get
             {
-                IEnumerable<XElement> parameters = dashboardPreset.GetPIDGrid().Elements("Parameter");
+                IEnumerable<XElement> parameters = dashboardPreset.GetPIDGrid().Elements("gauge");
                 // Duplicate parameter names are collapsed and sorted, so "RPM", "Boost", "RPM"
                 // gives "Boost, RPM". This is rebuilt from the grid on every read.
-                string[] parameterNames = parameters.Select(parameter => parameter.GetString("ParameterName")).Distinct().OrderBy(x => x).ToArray();
+                string[] parameterNames = parameters.Select(parameter => Business.Data.Logging.LoggingManager.GetPIDByID((int)parameter.Element("pid"))?.Name).Distinct().OrderBy(x => x).ToArray();
                 string names = string.Join(", ", parameterNames);
                 return names;
             }
@@ -168,7 +168,7 @@ namespace MidaRo.FrontEnd.ViewModel
 
         void Load()
         {
-            MessengerInstance.Send(new ApplyDashboardPreset(dashboardPreset));
+            MessengerInstance.Send(new PresetOpenRequestMessage { Preset = dashboardPreset });
         }
 
         public ICommand DeleteCommand
