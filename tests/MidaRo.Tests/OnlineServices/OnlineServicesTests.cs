@@ -50,14 +50,16 @@ namespace MidaRo.Tests.OnlineServices
                 int id;
                 using (var context = new LocalDataContext())
                 {
-                    var tune = new LocalTune { TuneData = data };
+                    var tune = new LocalTune(data);
                     context.LocalTunes.Add(tune);
                     context.SaveChanges();
                     id = tune.ID;
                 }
                 using (var context = new LocalDataContext())
                 {
-                    Assert.Equal(data, context.LocalTunes.Single(t => t.ID == id).TuneData);
+                    LocalTune stored = context.LocalTunes.Single(t => t.ID == id);
+                    Assert.Equal(new[] { "Track", "Stage boost, no speed limiter", "MR1" }, new[] { stored.Name, stored.Description, stored.Platform });
+                    Assert.Equal(data, stored.TuneData);
                 }
             }
         }
