@@ -26,9 +26,9 @@ internal interface ITableEditSurface
 
     void EndUpdate();
 
-    void InterpolateHorizontally(int fromRow, int fromColumn, int toRow, int toColumn);
+    void InterpolateHorizontally(int firstRow, int lastRow, int firstCol, int lastCol);
 
-    void InterpolateVertically(int fromRow, int fromColumn, int toRow, int toColumn);
+    void InterpolateVertically(int firstRow, int lastRow, int firstCol, int lastCol);
 
-    void InterpolateBilinear(int fromRow, int fromColumn, int toRow, int toColumn);
+    void InterpolateBilinear(int firstRow, int lastRow, int firstCol, int lastCol);
 }

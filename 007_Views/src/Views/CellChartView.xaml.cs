@@ -10,15 +10,15 @@ namespace Views
 		public CellChartView()
 		{
 			InitializeComponent();
-			// Category labels are cell.Value formatted with bpj, and heights come from
-			// cell.Cell.Value. Items must be CellDataViewModel.
+			// Category labels are the cell's value formatted with bpj, and heights are the
+			// value. Items must be CellDataViewModel.
 			ChartSeries.CategoryBinding = new GenericDataPointBinding<CellDataViewModel, string>
 			{
-				ValueSelector = ((CellDataViewModel cell) => cell.Value.ToString(TuneEditorViewModel.bpj))
+				ValueSelector = ((CellDataViewModel cell) => cell.ConvertedValue.ToString(TuneEditorViewModel.bpj))
 			};
 			ChartSeries.ValueBinding = new GenericDataPointBinding<CellDataViewModel, float>
 			{
-				ValueSelector = ((CellDataViewModel cell) => cell.Cell.Value)
+				ValueSelector = ((CellDataViewModel cell) => cell.ConvertedValue)
 			};
 		}
 	}

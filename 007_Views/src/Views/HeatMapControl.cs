@@ -203,8 +203,8 @@ namespace Views
 
         private Point3D P(TableData3D td, int y, int x)
         {
-            var xvalue = td.AxisX[x].ScaledValue;
-            var yvalue = td.AxisY[y].ScaledValue;
+            var xvalue = ((NumericCellData)td.AxisX[x]).ScaledValue;
+            var yvalue = ((NumericCellData)td.AxisY[y]).ScaledValue;
             var zvalue = td.Rows[y].Values[x].ScaledValue;
             return new Point3D(xvalue, zvalue, yvalue);
         }

@@ -17,6 +17,9 @@ namespace Views
 {
     public sealed partial class TuneListControl : UserControl
     {
+        // The grid last loaded from the template; its layout is saved again at shutdown.
+        private RadGridView loadedGrid;
+
         public TuneListControl()
         {
             InitializeComponent();
@@ -46,6 +49,7 @@ namespace Views
         /// </summary>
         private void Grid_Loaded(object sender, RoutedEventArgs e)
         {
+            this.loadedGrid = (RadGridView)sender;
             // Depickle and apply saved layout here
             if (!string.IsNullOrEmpty(UserSettings.Current.LocalTunesGridLayout))
             {
@@ -56,6 +60,12 @@ namespace Views
                 }
                 catch { }
             }
+        }
+
+        private void LocalTunes_Unloaded(object sender, EventArgs e)
+        {
+            if (this.loadedGrid != null)
+                SaveLocalGridview(this.loadedGrid);
         }
 
         private void Unloaded(object sender, RoutedEventArgs e)

@@ -297,7 +297,7 @@ namespace Views
 					// Column k shows Values[k - 1], because column 0 is the label column. The
 					// value commands rely on the same offset through DisplayIndex - 1. This only
 					// holds while DisplayIndex matches the column's position.
-					Binding b = new Binding($"Values[{k - 1}].DisplayValueString");
+					Binding b = new Binding($"Values[{k - 1}].ConvertedValue");
 					// An exception thrown while writing an edited string back to the row shows as
 					// a validation error on the cell.
 					b.ValidatesOnExceptions = true;
@@ -306,10 +306,10 @@ namespace Views
 					Binding fontweightBind = new Binding($"Values[{k - 1}].IsDifferentFromReference");
 					fontweightBind.Converter = deltaToFontWeightConverter;
 					value.Setters.Add(new Setter(Control.FontWeightProperty, fontweightBind));
-					Binding tooltipBind = new Binding($"Values[{k - 1}].Tooltip");
+					Binding tooltipBind = new Binding($"Values[{k - 1}].ToolTipText");
 					value.Setters.Add(new Setter(FrameworkElement.ToolTipProperty, tooltipBind));
 					value.Setters.Add(new Setter(FrameworkElement.ContextMenuProperty, tooltipBinding));
-					Binding colorBind = new Binding($"Values[{k - 1}].BackgroundBrush");
+					Binding colorBind = new Binding($"Values[{k - 1}].HeatMapColor");
 					value.Setters.Add(new Setter(Control.BackgroundProperty, colorBind));
 					column.CellStyle = value;
 					base.Columns.Add(column);

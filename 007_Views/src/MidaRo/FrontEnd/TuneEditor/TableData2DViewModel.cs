@@ -12,7 +12,7 @@ namespace MidaRo.FrontEnd.TuneEditor
     /// <summary>
     /// Curve view model: one axis along the columns and a single row of cells.
     /// </summary>
-    class TableData2DViewModel : TableDataViewModel, IAxisEditable
+    class TableData2DViewModel : TableDataViewModel, ITableEditSurface
     {
         IUIContext uiContext;
 

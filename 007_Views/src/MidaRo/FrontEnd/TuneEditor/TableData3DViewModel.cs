@@ -10,7 +10,7 @@ namespace MidaRo.FrontEnd.TuneEditor
     /// <summary>
     /// Map view model: X axis across the columns, Y axis down the rows.
     /// </summary>
-    class TableData3DViewModel : TableDataViewModel, IAxisEditable
+    class TableData3DViewModel : TableDataViewModel, ITableEditSurface
     {
         IUIContext uiContext;
 

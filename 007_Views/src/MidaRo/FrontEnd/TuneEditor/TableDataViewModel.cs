@@ -28,6 +28,7 @@ namespace MidaRo.FrontEnd.TuneEditor
             if (e.PropertyName == "IsDifferentFromReference")
             {
                 this.RaisePropertyChanged("IsDifferentFromReference");
+                this.RaisePropertyChanged(nameof(this.Data));
             }
             else if (e.PropertyName == "IsModified")
             {
@@ -43,6 +44,12 @@ namespace MidaRo.FrontEnd.TuneEditor
 
         public void BeginUpdate() => this.tableData.BeginUpdate();
         public void EndUpdate() => this.tableData.EndUpdate();
+
+        /// <summary>
+        /// The table's data; raised as changed when its difference from the reference may have
+        /// changed, which the table group follows.
+        /// </summary>
+        public TableData Data => this.tableData;
 
         public string TableName => this.tableData.Table.Name;
 

@@ -13,6 +13,7 @@ using MidaRo.Business.Licensing;
 using MidaRo.Business.Vehicles;
 using MidaRo.FrontEnd.Common;
 using GalaSoft.MvvmLight.Messaging;
+using License = MidaRo.Business.Licensing.License;
 
 
 namespace MidaRo.FrontEnd.TuneEditor
@@ -293,6 +294,22 @@ namespace MidaRo.FrontEnd.TuneEditor
 			}
 		}
 
+		/// <summary>
+		/// The choice of the tune to compare against shows while comparing against another tune.
+		/// </summary>
+		public bool ShowChangesFromAnotherTunePanel
+		{
+			get => this.changeTracking == ChangeTrackingMode.Tune;
+		}
+
+		/// <summary>
+		/// The other stored tunes of this tune's platform, by name.
+		/// </summary>
+		public IEnumerable<ComparisonTuneViewModel> TunesForComparison
+		{
+			get => this.tunesForComparison;
+		}
+
 		public bool ShowChangesFromAnotherTune
 		{
 			get => this.changeTracking == ChangeTrackingMode.Tune;
@@ -544,7 +561,7 @@ namespace MidaRo.FrontEnd.TuneEditor
 
 		private void LoadFromROM()
 		{
-			var ofd = uiContext.AskToOpenFile("Read ecu file for comparison");
+			var ofd = uiContext.AskToOpenFile("ECU read (*.bin)|*.bin|All files (*.*)|*.*");
 			// An empty path means no file was chosen, so nothing is loaded.
 			if (!string.IsNullOrEmpty(ofd))
 				tuneData.LoadFromROMFile(ofd);
@@ -644,6 +661,41 @@ namespace MidaRo.FrontEnd.TuneEditor
 		{
 			return t.TableName.IndexOf(this.tableSearchString, StringComparison.InvariantCultureIgnoreCase) >= 0;
 		}
+
+		/// <summary>
+		/// Builds the table groups (in the model's order), lists the other tunes of the platform for
+		/// comparison and closes the editor when the tune list asks editors to close.
+		/// </summary>
+		private void Initialize()
+		{
+			this.TableGroups = this.tuneData.Tables
+				.Select(this.ToTableDataViewModel)
+				.GroupBy(t => t.TableGroup)
+				.Select(g => new TableGroupViewModel(g.Key, g.ToArray()))
+				.ToArray();
+			this.SearchTableGroups = this.TableGroups;
+			this.SelectedTable = this.TableGroups.SelectMany(g => g.Tables).FirstOrDefault();
+
+			PlatformDefinition platform = this.PlatformDefinition;
+			using (var db = new LocalDataContext())
+			{
+				this.tunesForComparison = db.LocalTunes.AsNoTracking()
+					.Where(t => t.ID != this.LocalTune.ID)
+					.OrderBy(t => t.Name)
+					.ToList()
+					.Where(t => PlatformDefinition.GetByCodeOrLegacyCode(t.Platform) == platform)
+					.Select(t => new ComparisonTuneViewModel(t))
+					.ToList();
+			}
+			this.AreAnyTunesForComparison = this.tunesForComparison.Any();
+
+			Messenger.Default.Register<CloseMessage>(this, this.ReceiveMessage);
+		}
+
+		/// <summary>
+		/// The number format of the cell chart's labels.
+		/// </summary>
+		internal static string bpj = "0.##";
 
 		private TableDataViewModel ToTableDataViewModel(TableData tableData)
 		{

@@ -11,6 +11,15 @@ namespace MidaRo.FrontEnd.ViewModel
             IsSelected = selected;
         }
 
+        /// <summary>
+        /// An available modification with the profile's active one of the same description (null
+        /// when it is not active); the flag is not read.
+        /// </summary>
+        public BlockModificationViewModel((BlockModification available, BlockModification active, bool flag) modification)
+            : this(modification.active ?? modification.available, modification.active != null)
+        {
+        }
+
         public BlockModification BlockModification { get; private set; }
 
         /// <summary>

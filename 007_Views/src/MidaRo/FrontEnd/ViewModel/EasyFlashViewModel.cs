@@ -131,7 +131,7 @@ namespace MidaRo.FrontEnd.ViewModel
 			}
 			set
 			{
-				Set(ref localTunesDisplayType, value, false, "easyFlashLocalTunesDisplayTypeErrorMessage");
+				Set(ref localTunesDisplayType, value, false, nameof(LocalTunesDisplayType));
 				userSettings.LocalTunesDisplayType = value;
 				userSettings.SaveSettings(false);
 			}
@@ -169,7 +169,7 @@ namespace MidaRo.FrontEnd.ViewModel
 			}
 			private set
 			{
-				Set(ref localTunes, value, false, "easyFlashLocalTunesErrorMessage");
+				Set(ref localTunes, value, false, nameof(LocalTunes));
 			}
 		}
 

@@ -23,6 +23,16 @@ namespace MidaRo.FrontEnd.ViewModel
             this.IsSelected = selected;
         }
 
+        /// <summary>
+        /// An available preset with the profile's active one of the same description (null when
+        /// it is not active); the active one is kept, so what the profile holds goes back into it.
+        /// The flag marks the VVT-off preset; nothing here reads it.
+        /// </summary>
+        public ModificationPresetViewModel((ModificationPreset available, ModificationPreset active, bool isVvtOff) preset)
+            : this(preset.active ?? preset.available, preset.active != null)
+        {
+        }
+
         #endregion
 
         public ModificationPreset ModificationPreset

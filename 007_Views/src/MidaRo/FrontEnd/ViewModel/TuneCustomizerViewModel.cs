@@ -205,13 +205,13 @@ namespace MidaRo.FrontEnd.ViewModel
             // Lists are cleared and rebuilt from the activated items, so anything deselected in
             // the UI drops out of the profile.
             customizerProfile.ModificationPresets.Clear();
-            foreach (var modePreset in ModificationPresets.Where(mp => mp.IsActivated))
+            foreach (var modePreset in ModificationPresets.Where(mp => mp.IsSelected))
             {
                 customizerProfile.ModificationPresets.Add(modePreset.ModificationPreset);
             }
 
             customizerProfile.BlockModifications.Clear();
-            foreach (var blockMod in BlockModifications.Where(bm => bm.IsActivated))
+            foreach (var blockMod in BlockModifications.Where(bm => bm.IsSelected))
             {
                 customizerProfile.BlockModifications.Add(blockMod.BlockModification);
             }
@@ -221,7 +221,7 @@ namespace MidaRo.FrontEnd.ViewModel
             if (DTCList.DTCs != null)
             {
                 customizerProfile.DisabledDTCs.Clear();
-                foreach (var dtc in DTCList.DTCs.Where(dtc => dtc.IsDisabled))
+                foreach (var dtc in DTCList.DTCs.Where(dtc => dtc.IsSelected))
                 {
                     customizerProfile.DisabledDTCs.Add(dtc.DTC);
                 }

@@ -9,9 +9,9 @@ namespace MidaRo.Business.Visual
     /// </summary>
     public static class HeatMap
     {
-        public static Brush GetBrush(float value, float min, float max)
+        public static Brush GetBrush(double value, double min, double max)
         {
-            double t = max > min ? (value - min) / (double)(max - min) : 0.5;
+            double t = max > min ? (value - min) / (max - min) : 0.5;
             if (double.IsNaN(t))
                 t = 0.5;
             t = Math.Max(0.0, Math.Min(1.0, t));

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using MidaRo.Business.Data.ECU;
 
 namespace MidaRo.Business.Data.Tunes
@@ -8,7 +7,7 @@ namespace MidaRo.Business.Data.Tunes
     /// </summary>
     public class RowData
     {
-        internal RowData(NumericTable table, IEnumerable<CellData> values, CellData header)
+        internal RowData(NumericTable table, NumericCellData[] values, CellData header)
         {
             this.Table = table;
             this.Values = values;
@@ -17,7 +16,7 @@ namespace MidaRo.Business.Data.Tunes
 
         public NumericTable Table { get; private set; }
 
-        public IEnumerable<CellData> Values { get; private set; }
+        public NumericCellData[] Values { get; private set; }
 
         public CellData Header { get; private set; }
     }

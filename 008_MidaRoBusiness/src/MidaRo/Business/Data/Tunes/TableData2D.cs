@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using MidaRo.Business.Data.ECU;
 
@@ -28,9 +27,9 @@ namespace MidaRo.Business.Data.Tunes
             get { return (NumericTable)base.Table; }
         }
 
-        public IList<AxisCellData> Axis
+        public AxisCellData[] Axis
         {
-            get { return new ReadOnlyCollection<AxisCellData>(this.axis); }
+            get { return this.axis; }
         }
 
         public int Size

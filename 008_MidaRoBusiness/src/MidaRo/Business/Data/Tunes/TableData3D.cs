@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using MidaRo.Business.Data.ECU;
 
@@ -26,7 +25,7 @@ namespace MidaRo.Business.Data.Tunes
             foreach (NumericCellData cell in this.Cells)
                 cell.Owners.Add(this);
             this.Rows = Enumerable.Range(0, axisY.Length)
-                .Select(r => new RowData(table, Enumerable.Range(0, axisX.Length).Select(c => (CellData)this.Cell(r, c)).ToArray(), axisY[r]))
+                .Select(r => new RowData(table, Enumerable.Range(0, axisX.Length).Select(c => this.Cell(r, c)).ToArray(), axisY[r]))
                 .ToArray();
         }
 
@@ -37,14 +36,14 @@ namespace MidaRo.Business.Data.Tunes
             get { return (NumericTable)base.Table; }
         }
 
-        public IList<AxisCellData> AxisX
+        public AxisCellData[] AxisX
         {
-            get { return new ReadOnlyCollection<AxisCellData>(this.axisX); }
+            get { return this.axisX; }
         }
 
-        public IList<AxisCellData> AxisY
+        public AxisCellData[] AxisY
         {
-            get { return new ReadOnlyCollection<AxisCellData>(this.axisY); }
+            get { return this.axisY; }
         }
 
         public int SizeX
@@ -60,7 +59,7 @@ namespace MidaRo.Business.Data.Tunes
         /// <summary>
         /// In Y axis order.
         /// </summary>
-        public IEnumerable<RowData> Rows { get; private set; }
+        public RowData[] Rows { get; private set; }
 
         internal override IEnumerable<NumericCellData> Cells
         {
