@@ -3,7 +3,6 @@ using System.Windows;
 using MidaRo.Business.Common;
 using MidaRo.Business.Data.Tunes;
 using MidaRo.Business.Install;
-using MidaRo.Business.ViewModel;
 using Views;
 
 // The flashing wizards of DialogService (moved here from DialogService.cs unchanged).

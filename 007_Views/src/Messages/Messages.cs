@@ -54,6 +54,11 @@ internal sealed class CloseMessage
     }
 }
 
+/// <summary>Asks the window showing the settings to close.</summary>
+internal sealed class CloseViewRequest
+{
+}
+
 /// <summary>Closes the About window.</summary>
 internal sealed class CloseMessage2
 {

@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using GalaSoft.MvvmLight.Messaging;
 
 namespace Views
 {
@@ -10,6 +12,14 @@ namespace Views
         public ConfigDialog()
         {
             InitializeComponent();
+            // The settings page's Close command asks for this by message.
+            Messenger.Default.Register<CloseViewRequest>(this, message => Close());
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            Messenger.Default.Unregister(this);
         }
     }
 }

@@ -326,7 +326,7 @@ namespace Views
 				{
 					Source = table
 				};
-				BindingOperations.SetBinding(column2, GridViewColumn.HeaderProperty, headerBinding);
+				BindingOperations.SetBinding(column2, Telerik.Windows.Controls.GridViewColumn.HeaderProperty, headerBinding);
 				column2.DataFormatString = table.Table.ValueStringFormat;
 				Style style = new Style(typeof(GridViewHeaderCell), axisLabelStyle);
 				Binding valueInHeaderBinding = new Binding("Type")

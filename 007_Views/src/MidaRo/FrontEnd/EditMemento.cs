@@ -20,6 +20,12 @@ namespace MidaRo.FrontEnd
                 .ToDictionary(property => property, property => property.GetValue(source, null));
         }
 
+        /// <summary>True when no value was recorded.</summary>
+        public bool IsEmpty()
+        {
+            return values.Count == 0;
+        }
+
         public void Restore(T target)
         {
             foreach (KeyValuePair<PropertyInfo, object> value in values)

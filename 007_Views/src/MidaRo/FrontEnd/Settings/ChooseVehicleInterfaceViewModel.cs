@@ -9,7 +9,6 @@ using InTheHand.Net.Bluetooth;
 using InTheHand.Windows.Forms;
 using System.Windows.Forms;
 using MidaRo.Business.Common;
-using MidaRo.Business.Communication;
 using MidaRo.VehicleInterfaceWrappers;
 using MidaRo.FrontEnd.Common;
 using MidaRo.Resources;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using MidaRo.Business.Common;
-using MidaRo.Business.Communication;
 using MidaRo.Business.Data.Updates;
 using MidaRo.Business.Data;
 using MidaRo.FrontEnd.Common;

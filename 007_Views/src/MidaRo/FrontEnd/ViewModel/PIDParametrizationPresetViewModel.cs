@@ -1,5 +1,4 @@
 using MidaRo.Business.Commands.Logging;
-using MidaRo.Business.Communication;
 using MidaRo.Business.Data.Logging;
 
 namespace MidaRo.FrontEnd.ViewModel

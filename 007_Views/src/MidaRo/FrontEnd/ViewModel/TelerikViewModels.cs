@@ -13,7 +13,6 @@ using MidaRo.Business.Data.TuneCustomizer;
 using MidaRo.Business.Dashboard;
 using MidaRo.Business.Data;
 using MidaRo.Business.Data.ECU;
-using MidaRo.Business.Diagnostics;
 
 namespace MidaRo.FrontEnd.ViewModel
 {
@@ -179,7 +178,7 @@ namespace MidaRo.FrontEnd.ViewModel
 
         void Delete()
         {
-            if (!uiContext.AskForConfirmation(Resources.ConfirmDashboardPresetDeletion))
+            if (!uiContext.AskForConfirmation(Resources.Resources.ConfirmDashboardPresetDeletion))
                 return;
 
             PresetManager.Instance.DeletePreset(dashboardPreset);
