@@ -29,7 +29,7 @@ namespace MidaRo.Tests.Vehicles
         public void AVehicleAddedAndUpdatedIsFoundAgainAfterAFreshStart()
         {
             var manager = VehicleManager.Instance;
-            var vehicle = new Vehicle { Name = "Daily", VIN = "JM1BL1S58A1111111", Platform = "MR1", ModelCode = "MR1-101" };
+            var vehicle = new Vehicle { Name = "Daily", VIN = "MRVEHICLETEST0001", Platform = "MR1", ModelCode = "MR1-101" };
             manager.AddVehicle(vehicle);
             Assert.NotEqual(0, vehicle.ID);
 
@@ -55,7 +55,7 @@ namespace MidaRo.Tests.Vehicles
             Assert.Equal(vehicle.ID, fresh.CurrentVehicle.ID);
 
             // Editing another vehicle keeps the current one current.
-            var other = new Vehicle { Name = "Other", VIN = "JM1BL1S58A2222222" };
+            var other = new Vehicle { Name = "Other", VIN = "MRVEHICLETEST0002" };
             fresh.AddVehicle(other);
             other.Notes = "Spare";
             fresh.UpdateVehicle(other);
@@ -108,13 +108,13 @@ namespace MidaRo.Tests.Vehicles
         {
             UserSettings.Current.HardwareInterface = new J2534InterfaceDescription(new XElement("HardwareInterface",
                 new XElement("Name", "MidaRo stand-in"), new XElement("DLLPath", StandInDriverPath())));
-            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", "vin=JM1BL1S58A3333333;calibration_id=MR1-100");
+            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", "vin=MRVEHICLETEST0003;calibration_id=MR1-100");
             var manager = VehicleManager.Instance;
             bool noVehiclesYet = !manager.GetAllVehicles().Any();
 
             bool existing, requiresMigration;
             Vehicle vehicle = manager.IdentifyVehicle(null, out existing, out requiresMigration);
-            Assert.Equal("JM1BL1S58A3333333", vehicle.VIN);
+            Assert.Equal("MRVEHICLETEST0003", vehicle.VIN);
             Assert.Same(PlatformDefinition.GetByCode("MR1"), vehicle.PlatformDefinition);
             Assert.Equal("MR1-101", vehicle.ModelCode);
             Assert.False(existing);
@@ -130,7 +130,7 @@ namespace MidaRo.Tests.Vehicles
             Assert.Single(manager.GetAllVehicles(), v => v.VIN == vehicle.VIN);
 
             // A calibration the definitions do not know keeps its ID as the model code.
-            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", "vin=JM1BL1S58A4444444;calibration_id=ZZ-9");
+            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", "vin=MRVEHICLETEST0004;calibration_id=ZZ-9");
             Vehicle unknown = manager.IdentifyVehicle(null, out existing, out requiresMigration);
             Assert.False(existing);
             Assert.Null(unknown.Platform);
