@@ -34,14 +34,14 @@ namespace MidaRo.Tests.OnlineServices
                 WriteTune(standIn, "1.xml", "Stage 1 boost", "More boost, E85 safe", "MR1", "1.5");
                 WriteTune(standIn, "2.xml", "Economy", "Lean cruise", "MR1", "2");
                 WriteTune(standIn, "3.xml", "Stage 2", "Boost for the stage 2 turbo", "MR2", "1");
-                WriteTune(standIn, "4.xml", "Track", "Stage boost, no speed limiter", "MR1", "3");
+                WriteTune(standIn, "4.xml", "Hillclimb", "Stage boost, no speed limiter", "MR1", "3");
 
                 // Every keyword must be found (in the name or the description), on that platform only.
                 var found = (await TuneDBManager.FindTunesAsync("MR1", "stage BOOST")).ToArray();
-                Assert.Equal(new[] { "Stage 1 boost", "Track" }, found.Select(t => t.Name));
+                Assert.Equal(new[] { "Stage 1 boost", "Hillclimb" }, found.Select(t => t.Name));
                 Assert.Equal(new[] { 1.5m, 3m }, found.Select(t => t.Version));
                 Assert.All(found, t => Assert.Equal("MR1", t.Platform));
-                Assert.Equal(new[] { "Stage 1 boost", "Economy", "Track" }, (await TuneDBManager.FindTunesAsync("MR1", null)).Select(t => t.Name));
+                Assert.Equal(new[] { "Stage 1 boost", "Economy", "Hillclimb" }, (await TuneDBManager.FindTunesAsync("MR1", null)).Select(t => t.Name));
                 Assert.Empty(await TuneDBManager.FindTunesAsync("MR3", ""));
 
                 // As EasyFlashTuneViewModel.Download stores it.
@@ -58,7 +58,7 @@ namespace MidaRo.Tests.OnlineServices
                 using (var context = new LocalDataContext())
                 {
                     LocalTune stored = context.LocalTunes.Single(t => t.ID == id);
-                    Assert.Equal(new[] { "Track", "Stage boost, no speed limiter", "MR1" }, new[] { stored.Name, stored.Description, stored.Platform });
+                    Assert.Equal(new[] { "Hillclimb", "Stage boost, no speed limiter", "MR1" }, new[] { stored.Name, stored.Description, stored.Platform });
                     Assert.Equal(data, stored.TuneData);
                 }
             }
