@@ -108,10 +108,11 @@ namespace MidaRo.Business.Vehicles
 
         /// <summary>
         /// Reads the VIN and the calibration ID of the connected car through the interface chosen
-        /// in the settings (asking for one when none is), and finds platform and model by the calibration ID. A car whose VIN is
-        /// stored already comes back as that vehicle (existingVehicle), with platform and model
-        /// read again; otherwise a new, unsaved vehicle named by its VIN. Settings of older versions
-        /// are to be moved to it (requiresMigration) when it is the first vehicle of all.
+        /// in the settings (asking for one when none is), and finds platform and model by the
+        /// calibration ID. A car whose VIN is stored already comes back as that vehicle
+        /// (existingVehicle), with platform and model read again; otherwise a new, unsaved vehicle
+        /// named by its VIN. Settings of older versions are to be moved to it (requiresMigration)
+        /// when it is the first vehicle of all.
         /// </summary>
         public Vehicle IdentifyVehicle(IUIContext uiContext, out bool existingVehicle, out bool requiresMigration)
         {
