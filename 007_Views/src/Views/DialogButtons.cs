@@ -19,4 +19,28 @@ namespace Views
             DialogResult = true;
         }
     }
+
+    public sealed partial class SectionsWindow
+    {
+        private void OnOkClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+    }
+
+    public sealed partial class PlaceholderWindow
+    {
+        private void OnOkClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+    }
+
+    public sealed partial class TextEntryWindow
+    {
+        private void OnOkClick(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+    }
 }
