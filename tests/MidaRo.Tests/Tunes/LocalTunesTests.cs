@@ -62,7 +62,7 @@ namespace MidaRo.Tests.Tunes
         [Fact]
         public void ACustomizerProfileSavedWithTheVehicleComesBackEqual()
         {
-            var vehicle = new Vehicle { Name = "Customized", VIN = "JM1BL1S58A3333333", Platform = "MR1", ModelCode = "MR1-101" };
+            var vehicle = new Vehicle { Name = "Customized", VIN = "JM1BL1S58A7777777", Platform = "MR1", ModelCode = "MR1-101" };
             VehicleManager.Instance.AddVehicle(vehicle);
 
             // TuneCustomizerViewModel: choices from the available ones, EndEdit saves and updates.
@@ -79,7 +79,7 @@ namespace MidaRo.Tests.Tunes
             vehicle.SaveTuneCustomizerProfile(profile);
             VehicleManager.Instance.UpdateVehicle(vehicle);
 
-            Vehicle stored = new VehicleManager().GetAllVehicles().Single(v => v.VIN == vehicle.VIN);
+            Vehicle stored = new VehicleManager().GetAllVehicles().Single(v => v.ID == vehicle.ID);
             TuneCustomizerProfile loaded = stored.GetTuneCustomizerProfile();
             Assert.Equal(new[] { "Variable valve timing off" }, loaded.ModificationPresets.Select(p => p.Title));
             Assert.Equal(new[] { "Speed limiter" }, loaded.BlockModifications.Select(m => m.Title));
