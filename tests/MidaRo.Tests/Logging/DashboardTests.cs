@@ -25,7 +25,7 @@ namespace MidaRo.Tests.Logging
         [Fact]
         public void APresetSavedIsListedForItsPlatformLoadedExportedImportedAndDeleted()
         {
-            var vehicle = new Vehicle { Name = "Track car", VIN = "JM1BL1S58A5555555", Platform = "MR1", ModelCode = "MR1-100" };
+            var vehicle = new Vehicle { Name = "Track car", VIN = "JM1BL1S58A8000003", Platform = "MR1", ModelCode = "MR1-100" };
             VehicleManager.Instance.AddVehicle(vehicle);
             VehicleManager.Instance.CurrentVehicle = vehicle;
 
@@ -56,7 +56,7 @@ namespace MidaRo.Tests.Logging
             foreach (DashboardPreset preset in PresetManager.Instance.GetAllDashboardPresets())
                 PresetManager.Instance.DeletePreset(preset);
             Assert.Empty(PresetManager.Instance.GetAllDashboardPresets());
-            var flex = new Vehicle { Name = "Flex", VIN = "JM1BL1S58A7777777", Platform = "MR2" };
+            var flex = new Vehicle { Name = "Flex", VIN = "JM1BL1S58A8000005", Platform = "MR2" };
             VehicleManager.Instance.AddVehicle(flex);
             VehicleManager.Instance.CurrentVehicle = flex;
             Assert.Equal("Drag", PresetManager.Instance.GetAllDashboardPresets().Single().Name);
@@ -71,7 +71,7 @@ namespace MidaRo.Tests.Logging
             var customizations = new PIDCustomizationCollection();
             customizations[afr] = new PIDCustomization(afr) { SelectedParametrizationPreset = e85, ParameterValues = { { "Stoichiometric", 9.765 } }, LineColorText = "#FF112233" };
             customizations[speed] = new PIDCustomization(speed) { Unit = MeasurementUnit.GetByName("mph"), AlertWhenExceeds = true, ExceedsValue = 80.5, AlertWhenFallsBelow = true, FallsBelowValue = 2.25, PlaySound = true };
-            var vehicle = new Vehicle { Name = "Flex", VIN = "JM1BL1S58A6666666", Platform = "MR2" };
+            var vehicle = new Vehicle { Name = "Flex", VIN = "JM1BL1S58A8000004", Platform = "MR2" };
             vehicle.SavePIDCustomizations(customizations);
             byte[] saved = vehicle.PIDCustomizations;
             VehicleManager.Instance.AddVehicle(vehicle);

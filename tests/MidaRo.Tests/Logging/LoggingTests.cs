@@ -70,10 +70,10 @@ namespace MidaRo.Tests.Logging
             customizations[Coolant] = new PIDCustomization(Coolant) { AlertWhenFallsBelow = true, FallsBelowValue = 40 };
             var e85 = AFR.Parametrization.Presets.Single(p => p.ID == "E85");
             customizations[AFR] = new PIDCustomization(AFR) { SelectedParametrizationPreset = e85, ParameterValues = e85.ParameterValues.ToDictionary(p => p.Key, p => p.Value) };
-            Vehicle vehicle = AddCurrentVehicle("JM1BL1S58A3333333", customizations);
+            Vehicle vehicle = AddCurrentVehicle("JM1BL1S58A8000001", customizations);
 
             // 1726 rpm, 90 - 40 = 50 °C, 100 km/h, lambda 1.0.
-            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", "vin=JM1BL1S58A3333333;rpm=1726;pid.05=5A;pid.0D=64;pid.24=80000000");
+            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", "vin=JM1BL1S58A8000001;rpm=1726;pid.05=5A;pid.0D=64;pid.24=80000000");
             UserSettings.Current.HardwareInterface = VehicleInterfaceManager.GetAllInterfaces().Single(d => d.Name == "MidaRo stand-in");
 
             var manager = new LoggingManager(null);
@@ -128,7 +128,7 @@ namespace MidaRo.Tests.Logging
         {
             string folder = Path.Combine(TestDataFolder.Use(), "logs-" + Guid.NewGuid().ToString("N"));
             StorageManager.EnsureDirectoryExists(folder);
-            var dataLog = new DataLog { Name = "Pull", Description = "3rd gear", CreatedOn = new DateTime(2026, 12, 1, 10, 0, 0), Platform = "MR1L", VIN = "JM1BL1S58A4444444" };
+            var dataLog = new DataLog { Name = "Pull", Description = "3rd gear", CreatedOn = new DateTime(2026, 12, 1, 10, 0, 0), Platform = "MR1L", VIN = "JM1BL1S58A8000002" };
             dataLog.DataLogPIDs.Add(new DataLogPID { Offset = 0x0C });
             dataLog.DataLogPIDs.Add(new DataLogPID { Offset = 0x05 });
             using (var context = new LocalDataContext())
