@@ -139,16 +139,16 @@ namespace MidaRo.Business.Data.Tunes
         }
 
         /// <summary>
-        /// Compares against another tune's calibration. One of another model of the platform is
-        /// matched table by table, by name; a table it lacks, or holds in another size, shows no
-        /// differences.
+        /// Compares against another tune's calibration (null: its model's stock values). One of
+        /// another model of the platform is matched table by table, by name; a table it lacks, or
+        /// holds in another size, shows no differences.
         /// </summary>
         public void LoadReference(byte[] tableData, string modelCode)
         {
             ModelDefinition model = this.ModelDefinition.Platform.GetModelDefinition(modelCode) ?? this.ModelDefinition;
             if (model == this.ModelDefinition)
             {
-                this.SetReference(tableData);
+                this.SetReference(tableData ?? this.stock);
                 return;
             }
 
