@@ -57,7 +57,7 @@ namespace MidaRo.Business.Dashboard
                 this.pidGrid).Save(fileName);
         }
 
-        public static DashboardPreset LoadFromFile(string fileName)
+        internal static DashboardPreset LoadFromFile(string fileName)
         {
             XElement root = XElement.Load(fileName);
             if (root.Name != RootName || root.Elements().Count() != 1)

@@ -48,11 +48,6 @@ namespace MidaRo.Business.Visual
                 this.brushes = brushes;
             }
 
-            public int Count
-            {
-                get { return this.brushes.Length; }
-            }
-
             public Brush this[int index]
             {
                 get { return this.brushes[((index % this.brushes.Length) + this.brushes.Length) % this.brushes.Length]; }

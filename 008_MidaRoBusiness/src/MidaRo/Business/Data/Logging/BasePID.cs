@@ -103,11 +103,6 @@ namespace MidaRo.Business.Data.Logging
         /// </summary>
         public PIDParametrization Parametrization { get; private set; }
 
-        internal static IEnumerable<BasePID> Catalogue
-        {
-            get { return catalogue; }
-        }
-
         /// <summary>
         /// Null for an ID the program cannot read.
         /// </summary>
