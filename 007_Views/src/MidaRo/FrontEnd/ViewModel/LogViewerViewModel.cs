@@ -408,7 +408,7 @@ namespace MidaRo.FrontEnd.ViewModel
             int format;
             // The format index chosen in the dialog is cast straight to LogChart.CSVExportType, so
             // the filter entries must stay in the enum's order.
-            string filename = this.uiContext.AskToSaveFile(@"MidaRo Samples|*.csv;*.json", StorageManager.MakeValidFilename(chart.Title) + @".csv", string.Empty, out format);
+            string filename = this.uiContext.AskToSaveFile(@"MidaRo Samples|*.csv|Virtual Dyno|*.csv|Excel|*.csv", StorageManager.MakeValidFilename(chart.Title) + @".csv", string.Empty, out format);
             if (filename != null)
             {
                 chart.ExportCSV(filename, (LogChart.CSVExportType)format);
