@@ -22,6 +22,10 @@ namespace MidaRo.FrontEnd.ViewModel
         public SaveLogViewModel(DataLog dataLogEntity)
         {
             this.dataLogEntity = dataLogEntity;
+            // The form starts with what the dashboard named the log and when it was recorded.
+            this.name = dataLogEntity.Name;
+            this.description = dataLogEntity.Description;
+            this.recordedOn = dataLogEntity.CreatedOn;
         }
 
         /// <summary>
