@@ -1,4 +1,6 @@
 using System.Windows.Controls;
+using MidaRo.Business.Vehicles;
+using MidaRo.FrontEnd.ViewModel;
 
 namespace Views
 {
@@ -10,6 +12,13 @@ namespace Views
         public DiagnosticsView()
         {
             InitializeComponent();
+            // The gauge layout is kept with the vehicle; it is saved when the program exits, since
+            // Unloaded is not raised then.
+            Dispatcher.ShutdownStarted += (sender, e) =>
+            {
+                if (DataContext is DashboardViewModel dashboard && VehicleManager.Instance.CurrentVehicle != null)
+                    dashboard.SaveState();
+            };
         }
     }
 }

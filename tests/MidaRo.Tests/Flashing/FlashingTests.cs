@@ -15,6 +15,7 @@ using MidaRo.OBDServices.Services;
 using MidaRo.OBDServices.Tasks;
 using MidaRo.Tests.Business;
 using MidaRo.VehicleInterfaceWrappers;
+using MidaRo.Tests.J2534;
 using Xunit;
 
 namespace MidaRo.Tests.Flashing
@@ -28,7 +29,6 @@ namespace MidaRo.Tests.Flashing
     [Collection("Device environment")]
     public sealed class FlashingTests : IDisposable
     {
-        private const string DeviceKey = @"Software\PassThruSupport.04.04\MidaRo stand-in";
         private const string Vin = "JM1BL1S58A1234567";
         // Model MR1-101's calibration (Platforms.xml) at 8000 (200 bytes); MR1's secrets and profile
         // region at 8400 (400 bytes) in Install/Firmware.xml.
@@ -44,17 +44,7 @@ namespace MidaRo.Tests.Flashing
 
         public FlashingTests()
         {
-            var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(directory.FullName, "MidaRo.sln")))
-                directory = directory.Parent;
-            string driver = Path.Combine(directory.FullName, "stubs", "J2534", "bin", "libmidaro-passthru.so");
-            Assert.True(File.Exists(driver), "Build the stand-in driver first: make -C stubs/J2534");
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(DeviceKey))
-            {
-                key.SetValue("Name", "MidaRo stand-in");
-                key.SetValue("Vendor", "MidaRo");
-                key.SetValue("FunctionLibrary", driver);
-            }
+            StandInDriver.Register();
 
             Directory.CreateDirectory(folder);
             new Random(9).NextBytes(original);
@@ -72,8 +62,7 @@ namespace MidaRo.Tests.Flashing
         public void Dispose()
         {
             vehicleInterface?.Dispose();
-            Registry.LocalMachine.DeleteSubKeyTree(DeviceKey, false);
-            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", null);
+            StandInDriver.Unregister();
             Directory.Delete(folder, true);
         }
 

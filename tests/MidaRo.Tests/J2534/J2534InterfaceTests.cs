@@ -19,30 +19,18 @@ namespace MidaRo.Tests.J2534
     [Collection("Device environment")]
     public sealed class J2534InterfaceTests : IDisposable
     {
-        private const string DeviceKey = @"Software\PassThruSupport.04.04\MidaRo stand-in";
         private const string Car = "vin=JM1BL1S58A1234567;calibration_id=MR1-100;rpm=1726;battery_mv=12600";
         private J2534Interface vehicleInterface;
 
         public J2534InterfaceTests()
         {
-            var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(directory.FullName, "MidaRo.sln")))
-                directory = directory.Parent;
-            string driver = Path.Combine(directory.FullName, "stubs", "J2534", "bin", "libmidaro-passthru.so");
-            Assert.True(File.Exists(driver), "Build the stand-in driver first: make -C stubs/J2534");
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(DeviceKey))
-            {
-                key.SetValue("Name", "MidaRo stand-in");
-                key.SetValue("Vendor", "MidaRo");
-                key.SetValue("FunctionLibrary", driver);
-            }
+            StandInDriver.Register();
         }
 
         public void Dispose()
         {
             vehicleInterface?.Dispose();
-            Registry.LocalMachine.DeleteSubKeyTree(DeviceKey, false);
-            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", null);
+            StandInDriver.Unregister();
         }
 
         /// <summary>

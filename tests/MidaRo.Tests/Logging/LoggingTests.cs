@@ -13,6 +13,7 @@ using MidaRo.Business.Data.Measurement;
 using MidaRo.Business.Vehicles;
 using MidaRo.Tests.Business;
 using MidaRo.VehicleInterfaceWrappers;
+using MidaRo.Tests.J2534;
 using Xunit;
 
 namespace MidaRo.Tests.Logging
@@ -24,7 +25,6 @@ namespace MidaRo.Tests.Logging
     [Collection("Device environment")]
     public sealed class LoggingTests : IDisposable
     {
-        private const string DeviceKey = @"Software\PassThruSupport.04.04\MidaRo stand-in";
         private static readonly BasePID RPM = LoggingManager.GetPIDByID(0x0C);
         private static readonly BasePID Coolant = LoggingManager.GetPIDByID(0x05);
         private static readonly BasePID Speed = LoggingManager.GetPIDByID(0x0D);
@@ -33,23 +33,12 @@ namespace MidaRo.Tests.Logging
         public LoggingTests()
         {
             TestDataFolder.Use();
-            var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(directory.FullName, "MidaRo.sln")))
-                directory = directory.Parent;
-            string driver = Path.Combine(directory.FullName, "stubs", "J2534", "bin", "libmidaro-passthru.so");
-            Assert.True(File.Exists(driver), "Build the stand-in driver first: make -C stubs/J2534");
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(DeviceKey))
-            {
-                key.SetValue("Name", "MidaRo stand-in");
-                key.SetValue("Vendor", "MidaRo");
-                key.SetValue("FunctionLibrary", driver);
-            }
+            StandInDriver.Register();
         }
 
         public void Dispose()
         {
-            Registry.LocalMachine.DeleteSubKeyTree(DeviceKey, false);
-            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", null);
+            StandInDriver.Unregister();
             UserSettings.Current.HardwareInterface = null;
         }
 
