@@ -145,7 +145,7 @@ namespace MidaRo.FrontEnd.ViewModel
 			}
 			private set
 			{
-				Set(ref enableCurrentCarFilter, value, false, "easyFlashEnableCurrentCarFilterErrorMessage");
+				Set(ref enableCurrentCarFilter, value, false, nameof(EnableCurrentCarFilter));
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace MidaRo.FrontEnd.ViewModel
 			}
 			private set
 			{
-				Set(ref searchResults, value, false, "easyFlashSearchResultsErrorMessage");
+				Set(ref searchResults, value, false, nameof(SearchResults));
 			}
 		}
 
@@ -218,7 +218,7 @@ namespace MidaRo.FrontEnd.ViewModel
 			}
 			set
 			{
-				Set(ref selectedPlatform, value, false, "easyFlashSelectPlatformErrorMessage");
+				Set(ref selectedPlatform, value, false, nameof(SelectedPlatform));
 				if (selectedPlatform != null)
 				{
 					userSettings.LastPlatformCode = selectedPlatform.Code;
