@@ -22,6 +22,7 @@ namespace MidaRo.FrontEnd.ViewModel
         private System.Windows.Input.ICommand closeCommand;
         private System.Windows.Input.ICommand changeInterfaceCommand;
         private System.Windows.Input.ICommand openDataFolderCommand;
+        private System.Windows.Input.ICommand updateFirmwareCommand;
 
         public SettingsViewModel(UserSettings userSettings, License license, IUIContext uiContext)
         {
@@ -219,6 +220,21 @@ namespace MidaRo.FrontEnd.ViewModel
                 if (this.openDataFolderCommand == null)
                     this.openDataFolderCommand = new RelayCommand(() => this.OpenDataFolder(), false);
                 return this.openDataFolderCommand;
+            }
+        }
+
+        /// <summary>
+        /// Updates the chosen adapter's own firmware; only an OBDLink SX is updated this way.
+        /// </summary>
+        public System.Windows.Input.ICommand UpdateFirmwareCommand
+        {
+            get
+            {
+                if (this.updateFirmwareCommand == null)
+                    this.updateFirmwareCommand = new RelayCommand(
+                        () => this.uiContext.StartOBDLinkSXFirmwareUpdate(this.userSettings.HardwareInterface),
+                        () => this.userSettings.HardwareInterface is MidaRo.VehicleInterfaceWrappers.ELM327.OBDLinkSXInterfaceDescription);
+                return this.updateFirmwareCommand;
             }
         }
 

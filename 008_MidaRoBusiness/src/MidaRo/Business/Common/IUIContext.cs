@@ -35,6 +35,8 @@ namespace MidaRo.Business.Common
 
         IVehicleInterfaceDescription ShowChooseVehicleInterfaceWindow(IVehicleInterfaceEnumeratorFilter requestedFilter = null);
 
+        void StartOBDLinkSXFirmwareUpdate(IVehicleInterfaceDescription target);
+
         bool AskForConfirmation(string question);
 
         bool? AskForConfirmationWithCancel(string question);
