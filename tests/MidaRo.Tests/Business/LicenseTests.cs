@@ -6,6 +6,8 @@ using Xunit;
 
 namespace MidaRo.Tests.Business
 {
+    // Shares the data folder and the current settings with the other tests of this collection.
+    [Collection("Device environment")]
     public class LicenseTests
     {
         // A licence granting everything, as someone might write it by hand.

@@ -7,6 +7,8 @@ using Xunit;
 
 namespace MidaRo.Tests.Business
 {
+    // Shares the data folder and the current settings with the other tests of this collection.
+    [Collection("Device environment")]
     public class UserSettingsTests
     {
         public UserSettingsTests()

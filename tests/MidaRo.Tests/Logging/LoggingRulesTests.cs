@@ -12,6 +12,8 @@ namespace MidaRo.Tests.Logging
     /// The rules logging rests on: alert thresholds, lowest and highest values, a stream's units and
     /// the value between two samples.
     /// </summary>
+    // Shares the data folder and the current settings with the other tests of this collection.
+    [Collection("Device environment")]
     public sealed class LoggingRulesTests
     {
         private static readonly MeasurementUnit Fahrenheit = MeasurementUnit.GetByName("°F");
