@@ -73,11 +73,7 @@ namespace MidaRo.Tests.Flashing
         private IVehicleInterface Open(string more = Keys)
         {
             vehicleInterface?.Dispose();
-            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", "vin=" + Vin + ";image=" + imagePath + ";dtc_file=" + dtcPath + more);
-            IVehicleInterfaceDescription description = VehicleInterfaceManager.GetAllInterfaces().Single(d => d.Name == "MidaRo stand-in");
-            vehicleInterface = VehicleInterfaceManager.CreateVehicleInterface(description);
-            vehicleInterface.Initialize(0x7E0, 0x7E8);
-            return vehicleInterface;
+            return vehicleInterface = StandInDriver.Open("vin=" + Vin + ";image=" + imagePath + ";dtc_file=" + dtcPath + more);
         }
 
         private InstallManager Manager(InstallManager.FlashingAction action, XmlTune tune = null)

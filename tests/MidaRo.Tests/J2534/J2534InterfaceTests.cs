@@ -33,18 +33,10 @@ namespace MidaRo.Tests.J2534
             StandInDriver.Unregister();
         }
 
-        /// <summary>
-        /// Chooses the stand-in driver from the listed interfaces and opens it as the program does,
-        /// with an ECU holding the given data.
-        /// </summary>
         private J2534Interface Open(string ecuData)
         {
             vehicleInterface?.Dispose();
-            Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", ecuData);
-            IVehicleInterfaceDescription description = VehicleInterfaceManager.GetAllInterfaces().Single(d => d.Name == "MidaRo stand-in");
-            vehicleInterface = (J2534Interface)VehicleInterfaceManager.CreateVehicleInterface(description);
-            vehicleInterface.Initialize(0x7E0, 0x7E8);
-            return vehicleInterface;
+            return vehicleInterface = (J2534Interface)StandInDriver.Open(ecuData);
         }
 
         [Fact]
@@ -103,7 +95,7 @@ namespace MidaRo.Tests.J2534
         public void CheckErrorMapsDriverCodesToExceptionTypes(J2534Error code, VehicleInterfaceExceptionType type, string description)
         {
             Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", Car);
-            using (var api = new J2534APIWrapper(J2534Enumerator.GetAllInterfaces().Single(d => d.Name == "MidaRo stand-in")))
+            using (var api = new J2534APIWrapper((J2534InterfaceDescription)StandInDriver.Description()))
             {
                 api.Close(api.Open(null));
                 var mapped = Assert.Throws<VehicleInterfaceException>(() => api.CheckError((int)code));

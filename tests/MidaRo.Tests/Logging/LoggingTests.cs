@@ -63,7 +63,7 @@ namespace MidaRo.Tests.Logging
 
             // 1726 rpm, 90 - 40 = 50 °C, 100 km/h, lambda 1.0.
             Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", "vin=JM1BL1S58A8000001;rpm=1726;pid.05=5A;pid.0D=64;pid.24=80000000");
-            UserSettings.Current.HardwareInterface = VehicleInterfaceManager.GetAllInterfaces().Single(d => d.Name == "MidaRo stand-in");
+            UserSettings.Current.HardwareInterface = StandInDriver.Description();
 
             var manager = new LoggingManager(null);
             Assert.Contains(AFR, manager.GetAllPIDs());

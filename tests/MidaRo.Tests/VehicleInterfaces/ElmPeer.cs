@@ -40,14 +40,10 @@ namespace MidaRo.Tests.VehicleInterfaces
         /// </summary>
         public ElmPeer(string directory)
         {
-            if ((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").IndexOf("libptypreload", StringComparison.Ordinal) < 0)
-                throw new InvalidOperationException("Serial tests need LD_PRELOAD=<repo>/stubs/ptypreload/bin/libptypreload.so (see README).");
             Directory.CreateDirectory(directory);
-            HostPort = Path.Combine(directory, "host");
-            string devicePort = Path.Combine(directory, "device");
-            socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + HostPort + " pty,raw,echo=0,link=" + devicePort) { UseShellExecute = false });
-            for (int i = 0; i < 100 && !(File.Exists(HostPort) && File.Exists(devicePort)); i++)
-                Thread.Sleep(50);
+            string hostPort, devicePort;
+            socat = ZenraTo.BootloaderStandIn.StartPtyPair(directory, out hostPort, out devicePort);
+            HostPort = hostPort;
             device = new SerialPort(devicePort, 38400);
             device.Open();
             new Thread(() => Serve(device.BaseStream)) { IsBackground = true }.Start();

@@ -1,11 +1,11 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using MidaRo.Business.Common;
 using MidaRo.Business.Data.ECU;
 using MidaRo.Business.Vehicles;
 using MidaRo.Tests.Business;
+using MidaRo.Tests.J2534;
 using MidaRo.VehicleInterfaceWrappers.J2534;
 using Xunit;
 
@@ -107,7 +107,7 @@ namespace MidaRo.Tests.Vehicles
         public void IdentifyVehicleReadsTheCarThroughTheChosenInterfaceAndFindsItAgain()
         {
             UserSettings.Current.HardwareInterface = new J2534InterfaceDescription(new XElement("HardwareInterface",
-                new XElement("Name", "MidaRo stand-in"), new XElement("DLLPath", StandInDriverPath())));
+                new XElement("Name", "MidaRo stand-in"), new XElement("DLLPath", StandInDriver.DriverPath())));
             Environment.SetEnvironmentVariable("MIDARO_J2534_ECU", "vin=MRVEHICLETEST0003;calibration_id=MR1-100");
             var manager = VehicleManager.Instance;
             bool noVehiclesYet = !manager.GetAllVehicles().Any();
@@ -135,14 +135,6 @@ namespace MidaRo.Tests.Vehicles
             Assert.False(existing);
             Assert.Null(unknown.Platform);
             Assert.Equal("ZZ-9", unknown.ModelCode);
-        }
-
-        private static string StandInDriverPath()
-        {
-            var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(directory.FullName, "MidaRo.sln")))
-                directory = directory.Parent;
-            return Path.Combine(directory.FullName, "stubs", "J2534", "bin", "libmidaro-passthru.so");
         }
     }
 }

@@ -30,17 +30,9 @@ namespace MidaRo.Tests.ZenraTo
             string where = "--tcp 0";
             if (!tcp)
             {
-                if ((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").IndexOf("libptypreload", StringComparison.Ordinal) < 0)
-                {
-                    throw new InvalidOperationException("Serial tests need LD_PRELOAD=<repo>/stubs/ptypreload/bin/libptypreload.so (see README).");
-                }
-                HostPort = Path.Combine(_dir, "host");
-                string devicePort = Path.Combine(_dir, "device");
-                Start("socat", "pty,raw,echo=0,link=" + HostPort + " pty,raw,echo=0,link=" + devicePort);
-                for (int i = 0; i < 100 && !(File.Exists(HostPort) && File.Exists(devicePort)); i++)
-                {
-                    Thread.Sleep(50);
-                }
+                string hostPort, devicePort;
+                _processes.Add(StartPtyPair(_dir, out hostPort, out devicePort));
+                HostPort = hostPort;
                 where = "--port " + devicePort;
             }
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZenraToBootloader.exe");
@@ -54,6 +46,25 @@ namespace MidaRo.Tests.ZenraTo
             {
                 TcpPort = int.Parse(ready.Substring(6));
             }
+        }
+
+        /// <summary>
+        /// Starts socat with a pty pair linked as "host" and "device" in the directory.
+        /// </summary>
+        internal static Process StartPtyPair(string directory, out string hostPort, out string devicePort)
+        {
+            if ((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").IndexOf("libptypreload", StringComparison.Ordinal) < 0)
+            {
+                throw new InvalidOperationException("Serial tests need LD_PRELOAD=<repo>/stubs/ptypreload/bin/libptypreload.so (see README).");
+            }
+            hostPort = Path.Combine(directory, "host");
+            devicePort = Path.Combine(directory, "device");
+            var socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + hostPort + " pty,raw,echo=0,link=" + devicePort) { UseShellExecute = false });
+            for (int i = 0; i < 100 && !(File.Exists(hostPort) && File.Exists(devicePort)); i++)
+            {
+                Thread.Sleep(50);
+            }
+            return socat;
         }
 
         private Process Start(string file, string arguments)
