@@ -15,8 +15,6 @@ namespace Telerik.Windows.Controls
     {
         DockedLeft,
         DockedRight,
-        DockedTop,
-        DockedBottom,
     }
 
     public class RadDocking : DockPanel
@@ -103,8 +101,6 @@ namespace Telerik.Windows.Controls
             switch ((DockState)e.NewValue)
             {
                 case DockState.DockedRight: DockPanel.SetDock(container, Dock.Right); break;
-                case DockState.DockedTop: DockPanel.SetDock(container, Dock.Top); container.Orientation = Orientation.Horizontal; break;
-                case DockState.DockedBottom: DockPanel.SetDock(container, Dock.Bottom); container.Orientation = Orientation.Horizontal; break;
                 default: DockPanel.SetDock(container, Dock.Left); break;
             }
         }

@@ -37,10 +37,6 @@ namespace Telerik.Windows.Controls
 
         public static GridViewLength Auto => new GridViewLength(true);
 
-        public double Value => value;
-
-        public bool IsAuto => isAuto;
-
         internal DataGridLength ToDataGridLength() => isAuto ? DataGridLength.Auto : new DataGridLength(value);
     }
 
@@ -148,8 +144,6 @@ namespace Telerik.Windows.Controls
 
     public class GridViewColumnGroup
     {
-        public string Name { get; set; }
-
         public object Header { get; set; }
     }
 
@@ -515,28 +509,12 @@ namespace Telerik.Windows.Data
 
     public enum FilterOperator
     {
-        IsLessThan,
-        IsLessThanOrEqualTo,
         IsEqualTo,
-        IsNotEqualTo,
-        IsGreaterThanOrEqualTo,
-        IsGreaterThan,
-        StartsWith,
-        EndsWith,
-        Contains,
-        DoesNotContain,
-        IsContainedIn,
-        IsNotContainedIn,
-        IsNull,
-        IsNotNull,
-        IsEmpty,
-        IsNotEmpty,
     }
 
     public enum FilterCompositionLogicalOperator
     {
         And,
-        Or,
     }
 
     /// <summary>A descriptor collection whose change notifications can be held back for a batch.</summary>

@@ -13,9 +13,6 @@ namespace Telerik.Windows.Controls
         public static readonly RoutedEvent PreviewSelectionChangedEvent = EventManager.RegisterRoutedEvent(
             "PreviewSelectionChanged", RoutingStrategy.Bubble, typeof(SelectionChangedEventHandler), typeof(RadPanelBar));
 
-        public static readonly RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent(
-            "SelectionChanged", RoutingStrategy.Bubble, typeof(SelectionChangedEventHandler), typeof(RadPanelBar));
-
         public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
             "SelectedItem", typeof(object), typeof(RadPanelBar),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
@@ -24,12 +21,6 @@ namespace Telerik.Windows.Controls
         {
             add { AddHandler(PreviewSelectionChangedEvent, value); }
             remove { RemoveHandler(PreviewSelectionChangedEvent, value); }
-        }
-
-        public event SelectionChangedEventHandler SelectionChanged
-        {
-            add { AddHandler(SelectionChangedEvent, value); }
-            remove { RemoveHandler(SelectionChangedEvent, value); }
         }
 
         public object SelectedItem
@@ -74,7 +65,6 @@ namespace Telerik.Windows.Controls
             if (preview.Handled)
                 return;
             SelectedItem = item;
-            RaiseEvent(new SelectionChangedEventArgs(SelectionChangedEvent, removed, added));
         }
 
         protected override DependencyObject GetContainerForItemOverride()

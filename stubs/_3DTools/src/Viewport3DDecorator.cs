@@ -1,6 +1,6 @@
 // Stand-in for 3DTools' Viewport3DDecorator (not served): a decorator around a Viewport3D that
-// draws extra elements below (PreViewportChildren) and above (PostViewportChildren) the viewport,
-// all laid out over the same area. Only the members the program uses are here.
+// draws extra elements below the viewport (PreViewportChildren), all laid out over the same area.
+// Only the members the program uses are here.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -9,21 +9,17 @@ using System.Windows.Media;
 namespace _3DTools
 {
     [ContentProperty("Content")]
-    public abstract class Viewport3DDecorator : FrameworkElement, IAddChild
+    public abstract class Viewport3DDecorator : FrameworkElement
     {
         private readonly UIElementCollection preViewportChildren;
-        private readonly UIElementCollection postViewportChildren;
         private UIElement content;
 
         protected Viewport3DDecorator()
         {
             preViewportChildren = new UIElementCollection(this, this);
-            postViewportChildren = new UIElementCollection(this, this);
         }
 
         protected UIElementCollection PreViewportChildren => preViewportChildren;
-
-        protected UIElementCollection PostViewportChildren => postViewportChildren;
 
         /// <summary>The decorated element: a Viewport3D or another decorator around one.</summary>
         public UIElement Content
@@ -61,20 +57,13 @@ namespace _3DTools
         }
 
         protected override int VisualChildrenCount =>
-            preViewportChildren.Count + (content != null ? 1 : 0) + postViewportChildren.Count;
+            preViewportChildren.Count + (content != null ? 1 : 0);
 
         protected override Visual GetVisualChild(int index)
         {
             if (index < preViewportChildren.Count)
                 return preViewportChildren[index];
-            index -= preViewportChildren.Count;
-            if (content != null)
-            {
-                if (index == 0)
-                    return content;
-                index--;
-            }
-            return postViewportChildren[index];
+            return content;
         }
 
         protected override Size MeasureOverride(Size availableSize)
@@ -95,15 +84,6 @@ namespace _3DTools
             for (int i = 0; i < VisualChildrenCount; i++)
                 ((UIElement)GetVisualChild(i)).Arrange(new Rect(finalSize));
             return finalSize;
-        }
-
-        void IAddChild.AddChild(object value)
-        {
-            Content = (UIElement)value;
-        }
-
-        void IAddChild.AddText(string text)
-        {
         }
     }
 }
