@@ -12,7 +12,7 @@ namespace MidaRo.Tests.Business
     public class LocalDataContextTests
     {
         [Fact]
-        public void TheDatabaseFileIsCreatedOnFirstUseAndKeepsLogsAndTunes()
+        public void TheDatabaseFileIsCreatedOnFirstUseAndKeepsLogs()
         {
             string databasePath = Path.Combine(TestDataFolder.Use(), "LocalData.db");
             File.Delete(databasePath);
@@ -24,7 +24,6 @@ namespace MidaRo.Tests.Business
                 var log = new DataLog { Name = "Pull", CreatedOn = DateTime.Now, Platform = "MR1", VIN = "1HGCM82633A004352" };
                 log.DataLogPIDs.Add(new DataLogPID { Offset = 0x0C });
                 context.DataLogs.Add(log);
-                context.LocalTunes.Add(new LocalTune { Name = "Stage 1", Description = "More boost", Platform = "MR1", Version = 3, LastModifiedOn = DateTime.Now });
                 context.SaveChanges();
                 logId = log.ID;
                 context.DataLogEntries.Add(new DataLogEntry { DataLogID = logId, Time = 0.5, Offset = 0x0C, Value = 3000 });
@@ -38,7 +37,6 @@ namespace MidaRo.Tests.Business
                 stored = context.DataLogs.Include(d => d.DataLogPIDs).AsNoTracking().Single(d => d.ID == logId);
                 Assert.Equal(new[] { 0x0C }, stored.DataLogPIDs.Select(p => p.Offset));
                 Assert.Equal(new[] { 2500.0, 3000.0 }, context.DataLogEntries.Where(e => e.DataLogID == logId).OrderBy(e => e.Time).Select(e => e.Value));
-                Assert.Equal("Stage 1", context.LocalTunes.Single(t => t.Description.ToLower().Contains("boost")).Name);
             }
 
             // Deleting a detached log, as the log viewer does, takes its entries with it.

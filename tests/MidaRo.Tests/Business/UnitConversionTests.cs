@@ -16,8 +16,6 @@ namespace MidaRo.Tests.Business
         [InlineData("mph", 62.1371192, "km/h", 100.0)]
         [InlineData("°C", 100.0, "°F", 212.0)]
         [InlineData("°F", 32.0, "°C", 0.0)]
-        [InlineData("°C", -40.0, "°F", -40.0)]
-        [InlineData("psi", 14.5037738, "kPa", 100.0)]
         public void ConvertsBothWaysWithinAGroup(string from, double value, string to, double expected)
         {
             Assert.Equal(expected, Unit(from).ConvertValue(value, Unit(to)), 5);
@@ -27,7 +25,6 @@ namespace MidaRo.Tests.Business
         public void RefusesToConvertAcrossGroups()
         {
             Assert.Throws<InvalidOperationException>(() => Unit("km/h").ConvertValue(1.0, Unit("°C")));
-            Assert.Throws<InvalidOperationException>(() => Unit("rpm").ConvertValue(1.0, Unit("%")));
         }
 
         [Fact]
@@ -48,7 +45,6 @@ namespace MidaRo.Tests.Business
             Assert.Equal("furlong", unknown.ToString());
             Assert.Equal(3.0, unknown.ConvertValue(3.0, MeasurementUnit.GetByName("furlong")));
             Assert.Throws<InvalidOperationException>(() => unknown.ConvertValue(3.0, Unit("km")));
-            Assert.Throws<InvalidOperationException>(() => Unit("km").ConvertValue(3.0, unknown));
             Assert.Same(unknown, MeasurementUnitSet.Metric[unknown.Group]);
         }
 

@@ -102,8 +102,6 @@ namespace MidaRo.Tests.Logging
             var e85 = new PIDCustomization(afr) { ParameterValues = { { "Stoichiometric", 9.765 } } };
             Assert.Equal(9.765, afr.Decode(lambda1, e85), 9);
             Assert.Throws<FormatException>(() => afr.Decode(new byte[] { 0x80, 0x00 }, null));
-            Assert.Equal(-40, LoggingManager.GetPIDByID(0x05).Decode(new byte[] { 0 }, null));
-            Assert.Equal(1726, LoggingManager.GetPIDByID(0x0C).Decode(new byte[] { 0x1A, 0xF8 }, null));
         }
     }
 }

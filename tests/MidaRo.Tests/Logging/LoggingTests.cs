@@ -157,10 +157,15 @@ namespace MidaRo.Tests.Logging
                 l.SaveToXml(file);
                 return file;
             }).ToList();
+            // The archive may replace an older file; the temporary folder goes afterwards.
             string zip = Path.Combine(folder, "logs.zip");
+            File.WriteAllText(zip, "an older file");
             StorageManager.CreateArchive(files, zip);
             using (ZipArchive archive = ZipFile.OpenRead(zip))
                 Assert.Equal(new[] { "Pull (1).xml", "Pull.xml" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n));
+            Assert.True(StorageManager.TryDeleteDirectory(temp));
+            Assert.False(Directory.Exists(temp));
+            Assert.False(StorageManager.TryDeleteDirectory(temp));
 
             // A file that is no log is refused; an unknown platform is asked for, and a cancel ends loading.
             File.WriteAllText(Path.Combine(folder, "other.xml"), "<other />");

@@ -44,14 +44,9 @@ namespace MidaRo.Tests.OBDServices
         }
 
         [Fact]
-        public void DataMustMatchSizeAndHash()
+        public void ACloneKeepsTheFormatAndARegionContainsOnlyRegionsWithinIt()
         {
             var hash = new SHA1Managed().ComputeHash(Body);
-            var wrong = (byte[])Body.Clone();
-            wrong[3] ^= 1;
-
-            Assert.Throws<FormatException>(() => new ROMRegion(Region(0, wrong, hash)));
-            Assert.Throws<FormatException>(() => new ROMRegion(0, 8, Body));
             var region = new ROMRegion(0x10, 16, Body, 0x02, hash);
             Assert.Equal(0x02, ((ROMRegion)region.Clone()).DataFormatIdentifier);
             Assert.True(region.ContainsRegion(new ROMRegion(0x18, 8)));

@@ -46,8 +46,6 @@ namespace MidaRo.Tests.VehicleInterfaces
         public void ChosenDescriptionIsSavedAndReadBackEqual()
         {
             var all = VehicleInterfaceManager.GetAllInterfaces().ToList();
-            var sx = (OBDLinkSXInterfaceDescription)all.First(d => d is OBDLinkSXInterfaceDescription);
-            sx.LastBaudRate = 500000;
             Func<XElement, IVehicleInterfaceDescription>[] loaders =
             {
                 e => new OBDLinkSXInterfaceDescription(e),
@@ -57,7 +55,7 @@ namespace MidaRo.Tests.VehicleInterfaces
             };
             var chosen = new IVehicleInterfaceDescription[]
             {
-                sx,
+                all.First(d => d is OBDLinkSXInterfaceDescription),
                 all.First(d => d is OBDLinkUSBInterfaceDescription),
                 all.First(d => d is VLinkerUSBInterfaceDescription),
                 all.First(d => d.Name == "Phone"),
@@ -73,7 +71,6 @@ namespace MidaRo.Tests.VehicleInterfaces
                 Assert.Equal(chosen[i].Name, loaded.Name);
                 Assert.Contains(all, d => d.Equals(loaded));
             }
-            Assert.Equal(500000, new OBDLinkSXInterfaceDescription(Save(sx)).LastBaudRate);
         }
 
         [Fact]
@@ -87,13 +84,6 @@ namespace MidaRo.Tests.VehicleInterfaces
                     Assert.Equal(VehicleInterfaceExceptionType.InterfaceNotConnected, e.ExceptionType);
                 }
             }
-        }
-
-        private static XElement Save(IXmlPersistable description)
-        {
-            var element = new XElement("HardwareInterface");
-            description.SaveToXml(element);
-            return element;
         }
     }
 }

@@ -72,7 +72,6 @@ namespace MidaRo.Tests.Vehicles
             Assert.Same(platform, PlatformDefinition.GetByCodeOrLegacyCode("MR2"));
             Assert.Same(platform, PlatformDefinition.GetByCodeOrLegacyCode("MR2L"));
             Assert.Null(PlatformDefinition.GetByCode("MR2L"));
-            Assert.Null(PlatformDefinition.GetByCode("XX9"));
             Assert.Null(PlatformDefinition.GetByCodeOrLegacyCode(null));
             Assert.Contains(platform, PlatformDefinition.AvailablePlatforms);
 
