@@ -5,7 +5,7 @@ namespace MidaRo.OBDServices.Tasks
     /// <summary>
     /// What a firmware read (IRomRegionReader) reads: the regions (offset and size; a region with a
     /// hash must read back with it), the security level and its secret (hex) that unlock reading,
-    /// an optional secondary boot loader to download first, and the bytes asked for per request.
+    /// and the bytes asked for per request.
     /// </summary>
     public class ReadFirmwareDefinition
     {
@@ -20,15 +20,13 @@ namespace MidaRo.OBDServices.Tasks
 
         public string SecurityKey { get; set; }
 
-        public ROMRegion SecondaryBootLoader { get; set; }
-
         public int BlockSize { get; set; }
     }
 
     /// <summary>
     /// What a firmware write (IFirmwareWriter) writes: the regions with their data, the security
-    /// level and its secret (hex) that unlock programming, an optional secondary boot loader, and
-    /// the most data bytes per TransferData request (the ECU may allow fewer).
+    /// level and its secret (hex) that unlock programming, and the most data bytes per TransferData
+    /// request (the ECU may allow fewer).
     /// </summary>
     public class WriteFirmwareDefinition
     {
@@ -42,8 +40,6 @@ namespace MidaRo.OBDServices.Tasks
         public SecurityLevel SecurityLevel { get; set; }
 
         public string SecurityKey { get; set; }
-
-        public ROMRegion SecondaryBootLoader { get; set; }
 
         public int BlockSize { get; set; }
     }

@@ -9,9 +9,9 @@ using MidaRo.VehicleInterfaceWrappers;
 namespace MidaRo.OBDServices.Tasks
 {
     /// <summary>
-    /// Reads ROM regions: extended (or, with a secondary boot loader, programming) session, unlock,
-    /// the boot loader, the regions block by block, default session, reset. Each region is checked
-    /// for its length and, when the definition gives one, its hash (FormatException).
+    /// Reads ROM regions: extended session, unlock, the regions block by block, default session,
+    /// reset. Each region is checked for its length and, when the definition gives one, its hash
+    /// (FormatException).
     /// </summary>
     internal sealed class RomRegionReader : IRomRegionReader
     {
@@ -19,14 +19,9 @@ namespace MidaRo.OBDServices.Tasks
         {
             var session = new DiagnosticSession(vehicleInterface);
             listener.ReportReadStatus(ReadFirmwareStatus.EnablePrivilegedSession);
-            session.StartSession(definition.SecondaryBootLoader != null ? DiagnosticSession.ProgrammingSession : DiagnosticSession.ExtendedSession);
+            session.StartSession(DiagnosticSession.ExtendedSession);
             listener.ReportReadStatus(ReadFirmwareStatus.UnlockECU);
             session.Unlock(definition.SecurityLevel, definition.SecurityKey);
-            if (definition.SecondaryBootLoader != null)
-            {
-                listener.ReportReadStatus(ReadFirmwareStatus.WriteSBL);
-                FirmwareWriter.Download(session, definition.SecondaryBootLoader, definition.BlockSize, null);
-            }
 
             listener.ReportReadStatus(ReadFirmwareStatus.DownloadData);
             int total = definition.Regions.Sum(r => Blocks(r.Size, definition.BlockSize));
@@ -60,10 +55,9 @@ namespace MidaRo.OBDServices.Tasks
     }
 
     /// <summary>
-    /// Writes firmware: programming session, unlock, the secondary boot loader, erase of every
-    /// region, then each region downloaded (RequestDownload, TransferData blocks, RequestTransferExit),
-    /// default session, reset. Once the erase has begun, a failure leaves the ECU without whole
-    /// firmware.
+    /// Writes firmware: programming session, unlock, erase of every region, then each region
+    /// downloaded (RequestDownload, TransferData blocks, RequestTransferExit), default session, reset.
+    /// Once the erase has begun, a failure leaves the ECU without whole firmware.
     /// </summary>
     internal sealed class FirmwareWriter : IFirmwareWriter
     {
@@ -77,11 +71,6 @@ namespace MidaRo.OBDServices.Tasks
             session.StartSession(DiagnosticSession.ProgrammingSession);
             listener.ReportWriteStatus(WriteFirmwareStatus.UnlockECU);
             session.Unlock(definition.SecurityLevel, definition.SecurityKey);
-            if (definition.SecondaryBootLoader != null)
-            {
-                listener.ReportWriteStatus(WriteFirmwareStatus.WriteSBL);
-                Download(session, definition.SecondaryBootLoader, definition.BlockSize, null);
-            }
 
             listener.ReportWriteStatus(WriteFirmwareStatus.EraseFirmware);
             foreach (ROMRegion region in definition.Regions)
@@ -103,7 +92,7 @@ namespace MidaRo.OBDServices.Tasks
         /// Blocks are at most blockSize bytes and no longer than the ECU allows (its limit counts the
         /// service and the block counter); the counter starts at 1 and wraps after FF to 00.
         /// </summary>
-        internal static void Download(DiagnosticSession session, ROMRegion region, int blockSize, Action blockWritten)
+        private static void Download(DiagnosticSession session, ROMRegion region, int blockSize, Action blockWritten)
         {
             int block = Math.Min(blockSize, session.RequestDownload(region) - 2);
             if (block <= 0)
@@ -112,7 +101,7 @@ namespace MidaRo.OBDServices.Tasks
             for (int offset = 0; offset < region.Data.Length; offset += block)
             {
                 session.TransferData(counter++, region.Data.SubArray(offset, Math.Min(block, region.Data.Length - offset)));
-                blockWritten?.Invoke();
+                blockWritten();
             }
             session.RequestTransferExit();
         }
