@@ -3,7 +3,7 @@
  *
  * MIDARO_J2534_ECU holds either a path to a data file or the data itself (entries split by ';').
  * It is read when the program opens the device. Entries, one "key=value" per line, '#' comments:
- *   request_id=7E0          CAN id the ECU listens on (hex; 7DF, functional, is heard as well)
+ *   request_id=7E0          CAN id the ECU listens on (hex)
  *   response_id=7E8         CAN id it answers from (hex)
  *   vin=...                 service 09 infotype 02 (up to 17 characters, NUL-padded)
  *   calibration_id=...      service 09 infotype 04 (up to 16 characters, NUL-padded)
@@ -69,37 +69,14 @@ static void negative(uint8_t service, uint8_t code)
     reply(r, 3);
 }
 
-/* Support bitmap for PIDs base+1..base+32 (ISO 15031 style: the top bit is base+1). */
-static void bitmap(uint8_t *out, int base, const int *supported)
-{
-    memset(out, 0, 4);
-    for (int p = base + 1; p <= base + 32 && p < 256; p++)
-        if (supported[p]) out[(p - base - 1) / 8] |= 0x80 >> ((p - base - 1) % 8);
-}
-
 static void service01(const uint8_t *req, uint32_t len)
 {
-    uint8_t r[64] = { 0x41 };
-    uint32_t n = 1;
-    int supported[256];
-    for (int p = 0; p < 256; p++) supported[p] = ecu.pid_len[p] > 0;
-    for (int base = 0; base < 256; base += 0x20) /* a bitmap PID is supported if a later PID is */
-        for (int p = base + 1; p < 256; p++) supported[base] |= ecu.pid_len[p] > 0;
-    for (uint32_t i = 1; i < len && i <= 6; i++) {
-        uint8_t pid = req[i];
-        if (pid % 0x20 == 0 && supported[pid]) {
-            r[n++] = pid;
-            bitmap(r + n, pid, supported);
-            n += 4;
-        } else if (ecu.pid_len[pid]) {
-            r[n++] = pid;
-            memcpy(r + n, ecu.pid_data[pid], ecu.pid_len[pid]);
-            n += ecu.pid_len[pid];
-        }
-    }
-    if (len < 2) negative(0x01, 0x13);
-    else if (n == 1) negative(0x01, 0x31);
-    else reply(r, n);
+    uint8_t r[10] = { 0x41 };
+    if (len != 2) { negative(0x01, 0x13); return; }
+    if (!ecu.pid_len[req[1]]) { negative(0x01, 0x31); return; }
+    r[1] = req[1];
+    memcpy(r + 2, ecu.pid_data[req[1]], ecu.pid_len[req[1]]);
+    reply(r, 2 + ecu.pid_len[req[1]]);
 }
 
 static void service09(const uint8_t *req, uint32_t len)
@@ -107,13 +84,7 @@ static void service09(const uint8_t *req, uint32_t len)
     uint8_t r[32] = { 0x49 };
     if (len != 2) { negative(0x09, 0x13); return; }
     r[1] = req[1];
-    if (req[1] == 0x00) {
-        int supported[256] = { 0 };
-        supported[0x02] = ecu.has_vin;
-        supported[0x04] = ecu.has_calid;
-        bitmap(r + 2, 0, supported);
-        reply(r, 6);
-    } else if (req[1] == 0x02 && ecu.has_vin) {
+    if (req[1] == 0x02 && ecu.has_vin) {
         r[2] = 1;
         memcpy(r + 3, ecu.vin, 17);
         reply(r, 20);
@@ -326,7 +297,7 @@ static void ecu_deliver(isotp_t *t, int event, const uint8_t *req, uint32_t len)
 
 void ecu_on_frame(uint32_t id, const uint8_t *data, int len)
 {
-    if (id == ecu.request_id || id == 0x7DF) {
+    if (id == ecu.request_id) {
         ecu.tp.rx_id = id;
         isotp_on_frame(&ecu.tp, data, len);
     }
@@ -414,7 +385,7 @@ static int entry(char *line, char *err, int errlen)
         ecu.pid_len[0x0C] = 2;
     } else if (!strncmp(key, "pid.", 4) && strlen(key) == 6) {
         unsigned pid;
-        int n = sscanf(key + 4, "%2x", &pid) == 1 && pid % 0x20 ? hex_bytes(val, ecu.pid_data[pid], 4) : -1;
+        int n = sscanf(key + 4, "%2x", &pid) == 1 ? hex_bytes(val, ecu.pid_data[pid], 4) : -1;
         if (n <= 0) { snprintf(err, errlen, "ECU data: bad PID entry '%s'", key); return -1; }
         ecu.pid_len[pid] = n;
     } else if (!strcmp(key, "respond") && !strcmp(val, "answer")) ecu.mode = ANSWER;

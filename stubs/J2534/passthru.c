@@ -29,7 +29,7 @@ typedef struct {
 
 typedef struct {
     int used;
-    uint32_t protocol, baud, loopback, bs, stmin;
+    uint32_t protocol;
     filter_t filters[MAX_FILTERS];
     PASSTHRU_MSG *queue;
     int q_head, q_count;
@@ -105,23 +105,18 @@ static void channel_on_frame(channel_t *ch, uint32_t id, const uint8_t *data, in
     put_id(msg, id);
     memcpy(msg + 4, data, len);
     if (ch->protocol == PROTO_CAN) {
-        int pass = 0, block = 0;
         for (int i = 0; i < MAX_FILTERS; i++) {
-            filter_t *f = &ch->filters[i];
-            if (f->used && filter_matches(f, msg, 4 + len)) {
-                if (f->type == PASS_FILTER) pass = 1;
-                if (f->type == BLOCK_FILTER) block = 1;
+            if (ch->filters[i].used && filter_matches(&ch->filters[i], msg, 4 + len)) {
+                enqueue(ch, 0, id, data, len);
+                return;
             }
         }
-        if (pass && !block) enqueue(ch, 0, id, data, len);
         return;
     }
     for (int i = 0; i < MAX_FILTERS; i++) {
         filter_t *f = &ch->filters[i];
         if (f->used && f->type == FLOW_CONTROL_FILTER && filter_matches(f, msg, 4)) {
             f->tp.rx_id = id;
-            f->tp.bs = ch->bs;
-            f->tp.stmin = ch->stmin;
             isotp_on_frame(&f->tp, data, len);
             return;
         }
@@ -326,7 +321,6 @@ EXPORT int32_t PassThruConnect(uint32_t deviceId, uint32_t protocol, uint32_t fl
         channel_t *ch = &channels[slot];
         ch->used = 1;
         ch->protocol = protocol;
-        ch->baud = baud;
         ch->queue = calloc(QUEUE_LEN, sizeof(PASSTHRU_MSG));
         *channelId = CHANNEL_BASE + slot;
     }
@@ -382,7 +376,6 @@ static int write_one(channel_t *ch, PASSTHRU_MSG *m)
     uint32_t id = get_id(m->Data), len = m->DataSize - 4;
     if (ch->protocol == PROTO_CAN) {
         if (len > 8) return fail(ERR_INVALID_MSG, "A CAN frame holds 8 bytes, not %u", len);
-        if (ch->loopback) enqueue(ch, RX_TX_MSG_TYPE, id, m->Data + 4, len);
         bus_send(NODE_DEVICE, id, m->Data + 4, len);
         return STATUS_NOERROR;
     }
@@ -392,7 +385,6 @@ static int write_one(channel_t *ch, PASSTHRU_MSG *m)
     if (!f) return fail(ERR_NO_FLOW_CONTROL, "No flow control filter for CAN id 0x%X", id);
     if (len == 0) return fail(ERR_INVALID_MSG, "The message has no data after the CAN id");
     f->tp.pad = (m->TxFlags & ISO15765_FRAME_PAD) != 0;
-    if (ch->loopback) enqueue(ch, RX_TX_MSG_TYPE, id, m->Data + 4, len);
     isotp_send(&f->tp, m->Data + 4, len);
     if (f->tp.tx_active) {
         f->tp.tx_active = 0;
@@ -433,8 +425,8 @@ EXPORT int32_t PassThruStartMsgFilter(uint32_t channelId, uint32_t type, PASSTHR
             if (f->used && f->type == FLOW_CONTROL_FILTER && (get_id(f->pattern.Data) == get_id(pattern->Data) || get_id(f->fc.Data) == get_id(fc->Data)))
                 rc = fail(ERR_NOT_UNIQUE, "A flow control filter for these CAN ids exists");
         }
-    } else if (type == PASS_FILTER || type == BLOCK_FILTER) {
-        if (fc) rc = fail(ERR_INVALID_MSG, "pFlowControlMsg must be NULL for pass and block filters");
+    } else if (type == PASS_FILTER) {
+        if (fc) rc = fail(ERR_INVALID_MSG, "pFlowControlMsg must be NULL for pass filters");
         else if (mask->DataSize == 0 || mask->DataSize > 12 || mask->DataSize != pattern->DataSize) rc = fail(ERR_INVALID_MSG, "Mask and pattern sizes are invalid");
         else if (mask->ProtocolID != ch->protocol || pattern->ProtocolID != ch->protocol) rc = fail(ERR_MSG_PROTOCOL_ID, "Filter message protocol differs from the channel");
     } else {
@@ -464,36 +456,6 @@ EXPORT int32_t PassThruStartMsgFilter(uint32_t channelId, uint32_t type, PASSTHR
     return rc;
 }
 
-EXPORT int32_t PassThruStopMsgFilter(uint32_t channelId, uint32_t filterId)
-{
-    pthread_mutex_lock(&lock);
-    channel_t *ch = get_channel(channelId);
-    int rc = STATUS_NOERROR;
-    if (!ch) rc = fail(ERR_INVALID_CHANNEL_ID, "Channel %u is not connected", channelId);
-    else if (filterId >= MAX_FILTERS || !ch->filters[filterId].used) rc = fail(ERR_INVALID_FILTER_ID, "Filter %u is not set", filterId);
-    else ch->filters[filterId].used = 0;
-    pthread_mutex_unlock(&lock);
-    return rc;
-}
-
-EXPORT int32_t PassThruStartPeriodicMsg(uint32_t channelId, PASSTHRU_MSG *msg, uint32_t *msgId, uint32_t interval)
-{
-    (void)channelId; (void)msg; (void)msgId; (void)interval;
-    return fail(ERR_NOT_SUPPORTED, "Periodic messages are not supported by the stand-in");
-}
-
-EXPORT int32_t PassThruStopPeriodicMsg(uint32_t channelId, uint32_t msgId)
-{
-    (void)channelId; (void)msgId;
-    return fail(ERR_NOT_SUPPORTED, "Periodic messages are not supported by the stand-in");
-}
-
-EXPORT int32_t PassThruSetProgrammingVoltage(uint32_t deviceId, uint32_t pin, uint32_t voltage)
-{
-    (void)deviceId; (void)pin; (void)voltage;
-    return fail(ERR_NOT_SUPPORTED, "Programming voltage is not supported by the stand-in");
-}
-
 EXPORT int32_t PassThruReadVersion(uint32_t deviceId, char *firmware, char *dll, char *api)
 {
     if (!firmware || !dll || !api) return fail(ERR_NULL_PARAMETER, "A version buffer is NULL");
@@ -514,51 +476,21 @@ EXPORT int32_t PassThruGetLastError(char *description)
     return STATUS_NOERROR;
 }
 
-static int config(channel_t *ch, uint32_t ioctl, SCONFIG_LIST *list)
-{
-    if (!list || (list->NumOfParams && !list->ConfigPtr)) return fail(ERR_NULL_PARAMETER, "The parameter list is NULL");
-    for (uint32_t i = 0; i < list->NumOfParams; i++) {
-        SCONFIG *c = &list->ConfigPtr[i];
-        uint32_t *field;
-        switch (c->Parameter) {
-        case CFG_DATA_RATE: field = &ch->baud; break;
-        case CFG_LOOPBACK: field = &ch->loopback; break;
-        case CFG_ISO15765_BS: field = &ch->bs; break;
-        case CFG_ISO15765_STMIN: field = &ch->stmin; break;
-        default: return fail(ERR_NOT_SUPPORTED, "Parameter 0x%X is not supported", c->Parameter);
-        }
-        if (ioctl == GET_CONFIG) { c->Value = *field; continue; }
-        int valid = c->Parameter == CFG_DATA_RATE ? c->Value == 500000 || c->Value == 250000
-                  : c->Parameter == CFG_LOOPBACK ? c->Value <= 1 : c->Value <= 0xFF;
-        if (!valid)
-            return fail(ERR_INVALID_IOCTL_VALUE, "Value %u is invalid for parameter 0x%X", c->Value, c->Parameter);
-        *field = c->Value;
-    }
-    return STATUS_NOERROR;
-}
-
 EXPORT int32_t PassThruIoctl(uint32_t id, uint32_t ioctl, void *input, void *output)
 {
+    (void)input;
     pthread_mutex_lock(&lock);
     int rc = STATUS_NOERROR;
-    if (ioctl == READ_VBATT || ioctl == READ_PROG_VOLTAGE) {
+    if (ioctl == READ_VBATT) {
         if (!device_open || id != DEVICE_ID) rc = fail(ERR_INVALID_DEVICE_ID, "Device %u is not open", id);
         else if (!output) rc = fail(ERR_NULL_PARAMETER, "pOutput is NULL");
-        else if (ioctl == READ_PROG_VOLTAGE) rc = fail(ERR_NOT_SUPPORTED, "Programming voltage is not supported by the stand-in");
         else *(uint32_t *)output = ecu_battery_mv();
-        pthread_mutex_unlock(&lock);
-        return rc;
-    }
-    channel_t *ch = get_channel(id);
-    if (!ch) rc = fail(ERR_INVALID_CHANNEL_ID, "Channel %u is not connected", id);
-    else switch (ioctl) {
-    case GET_CONFIG:
-    case SET_CONFIG: rc = config(ch, ioctl, input); break;
-    case CLEAR_RX_BUFFER: ch->q_count = 0; break;
-    case CLEAR_TX_BUFFER: /* writes complete at once: nothing waits to be sent */
-    case CLEAR_PERIODIC_MSGS: break;
-    case CLEAR_MSG_FILTERS: for (int i = 0; i < MAX_FILTERS; i++) ch->filters[i].used = 0; break;
-    default: rc = fail(ERR_INVALID_IOCTL_ID, "IOCTL 0x%X is not supported", ioctl);
+    } else if (ioctl == CLEAR_RX_BUFFER) {
+        channel_t *ch = get_channel(id);
+        if (!ch) rc = fail(ERR_INVALID_CHANNEL_ID, "Channel %u is not connected", id);
+        else ch->q_count = 0;
+    } else {
+        rc = fail(ERR_INVALID_IOCTL_ID, "IOCTL 0x%X is not supported", ioctl);
     }
     pthread_mutex_unlock(&lock);
     return rc;
