@@ -11,7 +11,7 @@ namespace FTD2XX_NET
 {
     public class FTDI
     {
-        public const string DevicesVariable = "FTD2XX_DEVICES";
+        private const string DevicesVariable = "FTD2XX_DEVICES";
 
         public enum FT_STATUS
         {

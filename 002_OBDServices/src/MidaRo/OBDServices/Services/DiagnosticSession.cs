@@ -84,7 +84,7 @@ namespace MidaRo.OBDServices.Services
         /// Per seed byte: seed XOR the secret's byte (the secret repeating), rotated left by one bit,
         /// plus the byte's index.
         /// </summary>
-        internal static byte[] ComputeKey(byte[] seed, byte[] secret)
+        private static byte[] ComputeKey(byte[] seed, byte[] secret)
         {
             var key = new byte[seed.Length];
             for (int i = 0; i < seed.Length; i++)
