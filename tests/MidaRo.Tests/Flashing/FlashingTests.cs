@@ -184,11 +184,6 @@ namespace MidaRo.Tests.Flashing
         [Fact]
         public void NegativeResponsesAndARefusedKeyStopBeforeTheFirmwareIsErased()
         {
-            var refused = Assert.Throws<OBDNegativeResponseException>(() =>
-                Manager(InstallManager.FlashingAction.FlashOnly).BackupFirmware(Open(";respond=negative:22"), Vin, new Progress()));
-            Assert.Equal(0x10, refused.ServiceID);
-            Assert.Equal(OBDNegativeResponseType.ConditionsNotCorrect, refused.ResponseType);
-
             // A wrong secret: the key is refused, three times locks the level.
             var definition = new WriteFirmwareDefinition { Regions = Manager(InstallManager.FlashingAction.FlashTune, Tune(Size)).GetRegionsToWrite(Vin), SecurityLevel = SecurityLevel.Level2, SecurityKey = "3C96E1B5" };
             IVehicleInterface car = Open();

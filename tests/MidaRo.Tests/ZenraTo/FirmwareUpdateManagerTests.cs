@@ -50,6 +50,7 @@ namespace MidaRo.Tests.ZenraTo
                         Thread.Sleep(20);
                     }
                     Assert.Equal(100, progress.Max());
+                    Assert.True(progress.Count > 3);
 
                     BootloaderStandIn.WriteFirmwareFile(firmwarePath, BootloaderStandIn.TestImage(100), DeviceID.OBDLink_S);
                     var refused = Assert.Throws<OperationErrorException>(() => new OBDLinkSXFirmwareUpdateManager(adapter).UploadFirmware());

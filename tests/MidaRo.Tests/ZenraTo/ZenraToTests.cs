@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Cyreza.CyrezaLib;
 using Cyreza.FirmwareUpdate;
 using Xunit;
@@ -28,7 +26,7 @@ namespace MidaRo.Tests.ZenraTo
             return bootloader;
         }
 
-        private static void Upload(Bootloader bootloader, byte[] image, ConcurrentBag<int> progress = null)
+        private static void Upload(Bootloader bootloader, byte[] image)
         {
             string path = Path.GetTempFileName();
             try
@@ -38,10 +36,6 @@ namespace MidaRo.Tests.ZenraTo
                 {
                     file.Open();
                     Assert.True(file.IsValid);
-                    if (progress != null)
-                    {
-                        bootloader.ProgressUpdate += (s, e) => progress.Add(e.ProgressPercent);
-                    }
                     bootloader.UploadFirmware(file.FirmwareSet, 1024);
                 }
             }
@@ -65,19 +59,12 @@ namespace MidaRo.Tests.ZenraTo
                 Assert.False(info.ValidFirmwarePresent.Value);
 
                 byte[] image = BootloaderStandIn.TestImage(3000);
-                var progress = new ConcurrentBag<int>();
-                Upload(bootloader, image, progress);
+                Upload(bootloader, image);
 
                 Assert.Equal(image, standIn.Image);
                 info = bootloader.GetDeviceInfo();
                 Assert.True(info.ValidFirmwarePresent.Value);
                 Assert.Equal("STANDIN", info.FwInfo.Value.Designator);
-                for (int i = 0; i < 50 && !progress.Contains(100); i++)
-                {
-                    Thread.Sleep(20);
-                }
-                Assert.Equal(100, progress.Max());
-                Assert.True(progress.Count > 3);
             }
         }
 
