@@ -302,14 +302,6 @@ namespace MidaRo.FrontEnd.TuneEditor
 			get => this.changeTracking == ChangeTrackingMode.Tune;
 		}
 
-		/// <summary>
-		/// The other stored tunes of this tune's platform, by name.
-		/// </summary>
-		public IEnumerable<ComparisonTuneViewModel> TunesForComparison
-		{
-			get => this.tunesForComparison;
-		}
-
 		public bool ShowChangesFromAnotherTune
 		{
 			get => this.changeTracking == ChangeTrackingMode.Tune;
