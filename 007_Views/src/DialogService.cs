@@ -344,11 +344,6 @@ internal sealed partial class DialogService : IUIContext
     }
 
     /// <summary>
-    /// With more than one allowed platform the user must pick one, and cancelling or picking
-    /// nothing throws OperationCanceledException. With one platform its code is returned without a
-    /// dialog; with none the result is null.
-    /// </summary>
-    /// <summary>
     /// Lets the user pick one of the given platforms in the platform chooser; cancelling throws
     /// OperationCanceledException.
     /// </summary>
@@ -362,6 +357,11 @@ internal sealed partial class DialogService : IUIContext
         throw new OperationCanceledException();
     }
 
+    /// <summary>
+    /// With more than one allowed platform the user must pick one, and cancelling or picking
+    /// nothing throws OperationCanceledException. With one platform its code is returned without a
+    /// dialog; with none the result is null.
+    /// </summary>
     public string ChoosePlatform(string displayText = null)
     {
         if (License.Current.AllowedInstalledPlatforms.Count() > 1)
