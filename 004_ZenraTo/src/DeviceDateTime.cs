@@ -1,5 +1,3 @@
-using System;
-
 namespace ZenraTo
 {
     /// <summary>
@@ -18,11 +16,6 @@ namespace ZenraTo
         public DeviceDateTime(byte[] data)
         {
             Bytes = (byte[])data.Clone();
-        }
-
-        public override string ToString()
-        {
-            return BitConverter.ToString(Bytes);
         }
     }
 }

@@ -17,10 +17,5 @@ namespace ZenraTo
         {
             Version = new Version24();
         }
-
-        public override string ToString()
-        {
-            return Designator + " " + Version + " (" + ReleaseDate.ToString("yyyy-MM-dd") + ") " + Description;
-        }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace ZenraTo
 {
     /// <summary>
@@ -12,11 +10,6 @@ namespace ZenraTo
         public OscInfo(byte[] data)
         {
             Bytes = (byte[])data.Clone();
-        }
-
-        public override string ToString()
-        {
-            return BitConverter.ToString(Bytes);
         }
     }
 }

@@ -12,10 +12,5 @@ namespace ZenraTo
         {
             Value = value;
         }
-
-        public override string ToString()
-        {
-            return Value.ToString("X8");
-        }
     }
 }

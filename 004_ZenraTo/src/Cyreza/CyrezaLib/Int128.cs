@@ -35,10 +35,5 @@ namespace Cyreza.CyrezaLib
             }
             return (byte[])_bytes.Clone();
         }
-
-        public override string ToString()
-        {
-            return IsValid ? BitConverter.ToString(_bytes).Replace("-", "") : "invalid";
-        }
     }
 }

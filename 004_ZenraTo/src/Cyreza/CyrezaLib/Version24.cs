@@ -20,10 +20,5 @@ namespace Cyreza.CyrezaLib
             Minor = minor;
             Build = build;
         }
-
-        public override string ToString()
-        {
-            return Major + "." + Minor + "." + Build;
-        }
     }
 }
