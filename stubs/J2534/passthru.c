@@ -1,5 +1,5 @@
 /* Stand-in J2534 pass-thru driver for MidaRo on Linux (a shared library the program loads as it would
- * a vendor's DLL). It exports the PassThru* functions with the J2534-1 04.04 shape, keeps one device
+ * a vendor's DLL). It exports the PassThru* functions the program calls (J2534-1 04.04), keeps one device
  * with CAN and ISO 15765 channels, filters and receive queues, and runs a small CAN bus in-process on
  * which the stand-in ECU (ecu.c) answers. ISO 15765 segmentation, flow control and the indications a
  * driver queues (first frame, transmit done) are done here; a write needs the flow control filter
