@@ -88,11 +88,6 @@ namespace MidaRo.Business.Data.Tunes
             this.SetRaw(this.layout.Clamp(this.layout.ToRaw(value)));
         }
 
-        internal int ToRaw(double value)
-        {
-            return this.layout.ToRaw(value);
-        }
-
         internal bool InRange(double value)
         {
             return this.layout.InRange(this.layout.ToRaw(value));
