@@ -1,8 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.IO;
-using System.Runtime.CompilerServices;
-using System.Text;
 
 /// <summary>
 /// Wraps a task for WPF binding. Status, error and completion properties read the task directly,
