@@ -26,9 +26,9 @@ namespace ZenraTo.Firmware
         public static Version16 MinSupportedVersion { get { return new Version16(1, 0); } }
         public static Version16 MaxSupportedVersion { get { return new Version16(1, 0); } }
 
+        private readonly string _fileName;
         private FileStream _file;
 
-        public string FileName { get; private set; }
         public bool IsFirmwareFile { get; private set; }
         public Version16 Version { get; private set; }
         public IEnumerable<ushort> DeviceIDs { get; private set; }
@@ -45,7 +45,7 @@ namespace ZenraTo.Firmware
             {
                 throw new ArgumentNullException("fileName");
             }
-            FileName = fileName;
+            _fileName = fileName;
             DeviceIDs = new ushort[0];
         }
 
@@ -55,7 +55,7 @@ namespace ZenraTo.Firmware
         /// </summary>
         public void Open()
         {
-            _file = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+            _file = new FileStream(_fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
             var reader = new BinaryReader(_file);
 
             byte[] magic = reader.ReadBytes(Magic.Length);
