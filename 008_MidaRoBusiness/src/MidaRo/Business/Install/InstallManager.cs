@@ -36,12 +36,6 @@ namespace MidaRo.Business.Install
             ReflashBackup
         }
 
-        /// <summary>
-        /// The CAN ids of the engine ECU (ISO 15765-4 physical addressing).
-        /// </summary>
-        private const uint EngineRequestId = 0x7E0;
-        private const uint EngineResponseId = 0x7E8;
-
         private readonly IUIContext uiContext;
         private readonly FlashingAction action;
         private readonly XmlTune tune;
@@ -107,17 +101,7 @@ namespace MidaRo.Business.Install
             IVehicleInterfaceDescription description = UserSettings.Current.HardwareInterface ?? this.uiContext.ShowChooseVehicleInterfaceWindow();
             if (description == null)
                 throw new OperationCanceledException();
-            IVehicleInterface opened = VehicleInterfaceManager.CreateVehicleInterface(description);
-            try
-            {
-                opened.Initialize(EngineRequestId, EngineResponseId);
-            }
-            catch
-            {
-                opened.Dispose();
-                throw;
-            }
-            return opened;
+            return VehicleManager.OpenEngineInterface(description);
         }
 
         /// <summary>

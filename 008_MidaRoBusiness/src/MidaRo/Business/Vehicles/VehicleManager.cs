@@ -123,9 +123,8 @@ namespace MidaRo.Business.Vehicles
 
             string vin;
             string calibrationId;
-            using (IVehicleInterface vehicleInterface = VehicleInterfaceManager.CreateVehicleInterface(description))
+            using (IVehicleInterface vehicleInterface = OpenEngineInterface(description))
             {
-                vehicleInterface.Initialize(EngineRequestId, EngineResponseId);
                 var diagnostics = new DiagnosticServiceManager(vehicleInterface);
                 vin = diagnostics.ReadVIN();
                 calibrationId = diagnostics.ReadCalibrationID();
@@ -147,6 +146,25 @@ namespace MidaRo.Business.Vehicles
             vehicle.Platform = model?.ModelDefinition.Platform.Code;
             vehicle.ModelCode = model?.ModelDefinition.ModelCode ?? calibrationId;
             return vehicle;
+        }
+
+        /// <summary>
+        /// Opens the interface for OBD requests to the engine ECU; one that cannot be set up is
+        /// closed again.
+        /// </summary>
+        internal static IVehicleInterface OpenEngineInterface(IVehicleInterfaceDescription description)
+        {
+            IVehicleInterface opened = VehicleInterfaceManager.CreateVehicleInterface(description);
+            try
+            {
+                opened.Initialize(EngineRequestId, EngineResponseId);
+            }
+            catch
+            {
+                opened.Dispose();
+                throw;
+            }
+            return opened;
         }
     }
 }

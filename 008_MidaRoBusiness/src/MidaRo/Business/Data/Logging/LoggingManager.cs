@@ -22,12 +22,6 @@ namespace MidaRo.Business.Data.Logging
     /// </summary>
     public class LoggingManager : INotifyPropertyChanged, IDisposable
     {
-        /// <summary>
-        /// The CAN ids of the engine ECU for OBD requests (ISO 15765-4 physical addressing).
-        /// </summary>
-        private const uint EngineRequestId = 0x7E0;
-        private const uint EngineResponseId = 0x7E8;
-
         private readonly IUIContext uiContext;
         private readonly List<PIDValueSet> valueSets = new List<PIDValueSet>();
         private readonly object recordLock = new object();
@@ -232,9 +226,8 @@ namespace MidaRo.Business.Data.Logging
         {
             try
             {
-                using (IVehicleInterface vehicleInterface = VehicleInterfaceManager.CreateVehicleInterface(description))
+                using (IVehicleInterface vehicleInterface = VehicleManager.OpenEngineInterface(description))
                 {
-                    vehicleInterface.Initialize(EngineRequestId, EngineResponseId);
                     var command = new ReadPIDCommand(vehicleInterface);
                     this.IsBusy = false;
 
