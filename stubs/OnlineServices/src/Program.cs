@@ -2,7 +2,6 @@
 // 127.0.0.1 that does their work on the files it is given.
 //
 //   mono OnlineServices.exe [--port 47810] [--tunes <folder>] [--update <manifest.xml>]
-//                           [--languages "en=English;de=Deutsch;fr=Français"]
 //
 // Tune database: every file in the --tunes folder is a tune (the program's XML tune file). Its
 // Name, Description, Author, Platform and Version are read from the root element (attributes or
@@ -15,7 +14,7 @@
 // </ReleaseNotes></Update>; the update file (FileName) lies beside it.
 //   GET /update                        the manifest, with FileSize added from the file
 //   GET /update/{FileName}             the file, with its length, sent in 64 KB pieces
-// Translation (texts are English):
+// Translation (texts are English; languages en English, de Deutsch, fr Français):
 //   GET /translate/languages           <Languages><Language Code Name/>...
 //   POST /translate?to=CODE            body <Texts><Text>..</Text>...</Texts>; answers the same
 //                                      form, each text to English as it is, to any other listed
@@ -36,12 +35,11 @@ namespace OnlineServices
     {
         private static string tunesFolder;
         private static string manifestPath;
-        private static Dictionary<string, string> languages = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> languages = new Dictionary<string, string> { { "en", "English" }, { "de", "Deutsch" }, { "fr", "Français" } };
 
         private static int Main(string[] args)
         {
             int port = 47810;
-            string languageList = "en=English;de=Deutsch;fr=Français";
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
@@ -49,16 +47,9 @@ namespace OnlineServices
                     case "--port": port = int.Parse(args[i + 1], CultureInfo.InvariantCulture); break;
                     case "--tunes": tunesFolder = args[i + 1]; break;
                     case "--update": manifestPath = args[i + 1]; break;
-                    case "--languages": languageList = args[i + 1]; break;
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
                 }
             }
-            foreach (string entry in languageList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                string[] parts = entry.Split(new[] { '=' }, 2);
-                languages[parts[0].Trim()] = parts.Length > 1 ? parts[1].Trim() : parts[0].Trim();
-            }
-
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
