@@ -4,8 +4,8 @@
 //   mono OnlineServices.exe [--port 47810] [--tunes <folder>] [--update <manifest.xml>]
 //
 // Tune database: every file in the --tunes folder is a tune (the program's XML tune file). Its
-// Name, Description, Author, Platform and Version are read from the root element (attributes or
-// child elements); tunes are numbered from 1 in file-name order.
+// Name, Description, Author, Platform and Version are read from the root element's child elements;
+// tunes are numbered from 1 in file-name order.
 //   GET /tunes?platform=P&keywords=K   <Tunes><Tune Id Name Description Author Platform Version/>...
 //                                      (platform equal, ignoring case; every keyword found in the
 //                                      name or the description, ignoring case)
@@ -170,21 +170,12 @@ namespace OnlineServices
                 }
                 var tune = new XElement("Tune", new XAttribute("Id", i + 1));
                 foreach (string field in new[] { "Name", "Description", "Author", "Platform", "Version" })
-                    tune.SetAttributeValue(field, Field(root, field) ?? "");
+                    tune.SetAttributeValue(field, (string)root.Element(field) ?? "");
                 string text = (string)tune.Attribute("Name") + " " + (string)tune.Attribute("Description");
                 if (string.Equals((string)tune.Attribute("Platform"), platform, StringComparison.OrdinalIgnoreCase)
                     && words.All(w => text.IndexOf(w, StringComparison.OrdinalIgnoreCase) >= 0))
                     yield return tune;
             }
-        }
-
-        private static string Field(XElement root, string name)
-        {
-            XAttribute attribute = root.Attributes().FirstOrDefault(a => string.Equals(a.Name.LocalName, name, StringComparison.OrdinalIgnoreCase));
-            if (attribute != null)
-                return attribute.Value;
-            XElement element = root.Elements().FirstOrDefault(e => string.Equals(e.Name.LocalName, name, StringComparison.OrdinalIgnoreCase));
-            return element?.Value;
         }
 
         private static void SendXml(HttpListenerContext context, XElement content)
