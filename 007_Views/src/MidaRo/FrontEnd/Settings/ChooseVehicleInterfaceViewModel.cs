@@ -52,7 +52,7 @@ namespace MidaRo.FrontEnd.Settings
         public ChooseVehicleInterfaceViewModel(IUIContext uiContext, IVehicleInterfaceEnumeratorFilter filter)
         {
             this.uiContext = uiContext;
-            this.filter = filter;
+            this.filter = filter ?? new AllVehicleInterfacesFilter();
 
             VehicleInterfaces = new ObservableCollection<VehicleInterfaceViewModel>();
             // The list must be filled before the saved interface is matched; otherwise nothing is
