@@ -170,12 +170,12 @@ namespace MidaRo.FrontEnd.ViewModel
 
         private void Reset()
         {
-            // Defaults load only after the user confirms. The explicit empty-name notification
-            // makes every listener, this view model included, refresh.
+            // Defaults load only after the user confirms. Saving them keeps them, and its
+            // empty-name notification makes every listener, this view model included, refresh.
             if (this.uiContext.AskForConfirmation("Are you sure you want to reset the settings?"))
             {
                 this.userSettings.LoadDefaultSettings();
-                this.userSettings.OnPropertyChanged(string.Empty);
+                this.userSettings.SaveSettings();
             }
         }
 
