@@ -1,6 +1,8 @@
 using System;
 using System.ServiceModel;
+using System.Threading;
 using System.Windows;
+using System.Windows.Threading;
 using Microsoft.Extensions.DependencyInjection;
 using MidaRo.FrontEnd;
 using MidaRo.FrontEnd.LocalServiceReference;
@@ -35,6 +37,9 @@ namespace Views
         {
             ServiceHost localService = new ServiceHost(typeof(LocalService));
             localService.AddServiceEndpoint(typeof(MidaRo.FrontEnd.ILocalService), new NetNamedPipeBinding(), LocalServiceAddress);
+            // The host takes the synchronization context it is opened on, so its calls reach this
+            // thread's dispatcher, which the application and its main window run on.
+            SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
             try
             {
                 localService.Open();
