@@ -3,7 +3,7 @@ using System.Windows;
 namespace Views
 {
     // The OK/Save buttons of dialogs whose XAML confirms them: the dialog closes with a true
-    // result (EditableWindow then commits the edit).
+    // result (EditableWindow then commits the edit). A tune is saved only when its form is valid.
     public sealed partial class ComponentHost
     {
         private void OnOkClick(object sender, RoutedEventArgs e)
@@ -16,7 +16,8 @@ namespace Views
     {
         private void OnSaveClick(object sender, RoutedEventArgs e)
         {
-            DialogResult = true;
+            if (((MidaRo.FrontEnd.TuneEditor.SaveTuneViewModel)DataContext).IsValid)
+                DialogResult = true;
         }
     }
 
