@@ -69,7 +69,7 @@ namespace MidaRo.Tests.Logging
             BasePID speed = LoggingManager.GetPIDByID(0x0D);
             PIDParametrizationPreset e85 = afr.Parametrization.Presets.Single(p => p.ID == "E85");
             var customizations = new PIDCustomizationCollection();
-            customizations[afr] = new PIDCustomization(afr) { SelectedParametrizationPreset = e85, ParameterValues = { { "Stoichiometric", 9.765 } }, LineColorText = "#FF112233" };
+            customizations[afr] = new PIDCustomization(afr) { SelectedParametrizationPreset = e85, ParameterValues = { ["Stoichiometric"] = 9.765 }, LineColorText = "#FF112233" };
             customizations[speed] = new PIDCustomization(speed) { Unit = MeasurementUnit.GetByName("mph"), AlertWhenExceeds = true, ExceedsValue = 80.5, AlertWhenFallsBelow = true, FallsBelowValue = 2.25, PlaySound = true };
             var vehicle = new Vehicle { Name = "Flex", VIN = "JM1BL1S58A8000004", Platform = "MR2" };
             vehicle.SavePIDCustomizations(customizations);

@@ -99,7 +99,7 @@ namespace MidaRo.Tests.Logging
             BasePID afr = LoggingManager.GetPIDByID(0x24);
             byte[] lambda1 = { 0x80, 0x00, 0x00, 0x00 };
             Assert.Equal(14.7, afr.Decode(lambda1, null), 9);
-            var e85 = new PIDCustomization(afr) { ParameterValues = { { "Stoichiometric", 9.765 } } };
+            var e85 = new PIDCustomization(afr) { ParameterValues = { ["Stoichiometric"] = 9.765 } };
             Assert.Equal(9.765, afr.Decode(lambda1, e85), 9);
             Assert.Throws<FormatException>(() => afr.Decode(new byte[] { 0x80, 0x00 }, null));
         }

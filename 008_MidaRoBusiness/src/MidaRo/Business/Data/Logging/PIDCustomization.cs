@@ -17,10 +17,14 @@ namespace MidaRo.Business.Data.Logging
         // (LineColor, in its own file, turns it into a brush).
         private string lineColorText;
 
+        /// <summary>
+        /// Starts from the parametrization's default preset and its values.
+        /// </summary>
         public PIDCustomization(BasePID pid)
         {
             this.PID = pid;
-            this.ParameterValues = new Dictionary<string, double>();
+            this.SelectedParametrizationPreset = this.DefaultPreset;
+            this.ParameterValues = this.DefaultPreset == null ? new Dictionary<string, double>() : new Dictionary<string, double>(this.DefaultPreset.ParameterValues);
         }
 
         public BasePID PID { get; private set; }
@@ -60,8 +64,14 @@ namespace MidaRo.Business.Data.Logging
             get
             {
                 return this.lineColorText != null || this.Unit != null || this.AlertWhenExceeds || this.AlertWhenFallsBelow || this.PlaySound
-                    || this.SelectedParametrizationPreset != null || this.ParameterValues.Count > 0;
+                    || this.SelectedParametrizationPreset != this.DefaultPreset
+                    || !new HashSet<KeyValuePair<string, double>>(this.ParameterValues).SetEquals(this.DefaultPreset?.ParameterValues ?? new Dictionary<string, double>());
             }
+        }
+
+        private PIDParametrizationPreset DefaultPreset
+        {
+            get { return this.PIDParametrization?.Presets.FirstOrDefault(p => p.IsDefault); }
         }
 
         internal string LineColorText
@@ -124,8 +134,8 @@ namespace MidaRo.Business.Data.Logging
             if (unit != null)
                 customization.Unit = MeasurementUnit.GetByName(unit);
             string preset = (string)element.Attribute("preset");
-            if (preset != null && pid.Parametrization != null)
-                customization.SelectedParametrizationPreset = pid.Parametrization.Presets.FirstOrDefault(p => p.ID == preset);
+            customization.SelectedParametrizationPreset = preset == null ? null : pid.Parametrization?.Presets.FirstOrDefault(p => p.ID == preset);
+            customization.ParameterValues.Clear();
             foreach (XElement parameter in element.Elements("Parameter"))
                 customization.ParameterValues[(string)parameter.Attribute("id")] = (double)parameter.Attribute("value");
             return customization;
