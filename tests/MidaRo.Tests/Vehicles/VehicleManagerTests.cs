@@ -61,6 +61,15 @@ namespace MidaRo.Tests.Vehicles
             fresh.UpdateVehicle(other);
             Assert.Equal(vehicle.ID, new VehicleManager().CurrentVehicle.ID);
             Assert.Null(new VehicleManager().GetAllVehicles().Single(v => v.ID == other.ID).PlatformDefinition);
+
+            // What the log viewer saves on the current vehicle, read by VIN, is kept when the
+            // dashboard writes the current vehicle back at exit.
+            Vehicle byVin = manager.GetAllVehicles().Single(v => v.VIN == vehicle.VIN);
+            byVin.PIDCustomizations = new byte[] { 6 };
+            manager.UpdateVehicle(byVin);
+            manager.CurrentVehicle.SetDashboardLayout(new XElement("PassiveGaugeGridLayout"));
+            manager.UpdateVehicle(manager.CurrentVehicle);
+            Assert.Equal(new byte[] { 6 }, new VehicleManager().GetAllVehicles().Single(v => v.ID == vehicle.ID).PIDCustomizations);
         }
 
         [Fact]

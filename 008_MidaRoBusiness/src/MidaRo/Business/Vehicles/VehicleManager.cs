@@ -94,7 +94,9 @@ namespace MidaRo.Business.Vehicles
 
         /// <summary>
         /// Writes all of the vehicle's values over the stored ones with the same ID. Whether it is
-        /// the current vehicle stays as CurrentVehicle says.
+        /// the current vehicle stays as CurrentVehicle says; the current vehicle written through
+        /// another instance becomes CurrentVehicle, so what was saved is what is read and written
+        /// next.
         /// </summary>
         public void UpdateVehicle(Vehicle vehicle)
         {
@@ -104,6 +106,8 @@ namespace MidaRo.Business.Vehicles
                 context.Vehicles.Update(vehicle);
                 context.SaveChanges();
             }
+            if (vehicle.IsActive)
+                this.currentVehicle = vehicle;
         }
 
         /// <summary>
