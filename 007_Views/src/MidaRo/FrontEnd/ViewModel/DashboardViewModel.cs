@@ -207,17 +207,14 @@ namespace MidaRo.FrontEnd.ViewModel
                     var dataLog = LoggingManager.DataLog;
                     // Now save the log
                     dataLog.Name = $"{PIDGauges.LastPresetName} - {DateTime.Now.ToString("yyyy-MM-dd HH:mm")}";
-                    if (AutosaveLogs)
+                    // A short-lived context is used per save. The log is stored with this name
+                    // even when autosave is off, so a save dialog closed unanswered leaves it named.
+                    using (var context = new LocalDataContext())
                     {
-                        // A short-lived context is used per save, so the log is written only when
-                        // autosave is on.
-                        using (var context = new LocalDataContext())
-                        {
-                            context.DataLogs.Update(dataLog);
-                            context.SaveChanges();
-                        }
+                        context.DataLogs.Update(dataLog);
+                        context.SaveChanges();
                     }
-                    else
+                    if (!AutosaveLogs)
                     {
                         // The user names the log or discards it in the save dialog.
                         Application.Current.Dispatcher.Invoke(() =>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using MidaRo.Business.Data.ECU;
 using MidaRo.Business.Data.LocalData;
+using MidaRo.Business.Data.Logging;
 using MidaRo.Business.Data.Tunes;
 using MidaRo.VehicleInterfaceWrappers;
 
@@ -24,6 +25,11 @@ namespace MidaRo.Business.Common
         void ShowErrorMessage(string message);
 
         void ShowExceptionMessage(Exception exception);
+
+        /// <summary>
+        /// Shows a log that has just been recorded and stored.
+        /// </summary>
+        void NotifyDataLogged(BaseDataLog currentLog);
 
         void ShowTuneEditor(LocalTune selectedLocalTune);
 

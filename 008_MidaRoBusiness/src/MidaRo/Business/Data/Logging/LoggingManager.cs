@@ -203,7 +203,8 @@ namespace MidaRo.Business.Data.Logging
         }
 
         /// <summary>
-        /// Stores the entries not stored yet; DataLog stays as the log just recorded.
+        /// Stores the entries not stored yet; DataLog stays as the log just recorded, and the UI
+        /// context is handed it as stored once the listeners of IsRecording have named it.
         /// </summary>
         public void StopRecording()
         {
@@ -215,6 +216,11 @@ namespace MidaRo.Business.Data.Logging
                 this.Flush();
             }
             this.IsRecording = false;
+
+            var recorded = new BaseDataLog();
+            using (var context = new LocalDataContext())
+                recorded.LoadFromDB(this.DataLog, context.DataLogEntries.Where(e => e.DataLogID == this.DataLog.ID).OrderBy(e => e.Time).ToArray());
+            this.uiContext?.NotifyDataLogged(recorded);
         }
 
         public void Dispose()
