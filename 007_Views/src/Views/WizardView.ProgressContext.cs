@@ -48,6 +48,12 @@ namespace Views
             public void UpdateProgress(int currentPhase, int totalPhases) => innerContext.UpdateProgress(currentPhase, totalPhases);
 
             public void SetCanCancel(bool value) => innerContext.SetCanCancel(value);
+
+            public void UpdateTimeRemaining(System.TimeSpan timeRemaining) => innerContext.UpdateTimeRemaining(timeRemaining);
+
+            public void UpdateBatteryVoltage(float batteryVoltage) => innerContext.UpdateBatteryVoltage(batteryVoltage);
+
+            public void SetDefiniteProgress(bool value) => innerContext.SetDefiniteProgress(value);
         }
     }
 }

@@ -131,7 +131,7 @@ namespace MidaRo.Tests.Flashing
             XmlTune tune = Tune(Size);
             var progress = new Progress();
 
-            Manager(InstallManager.FlashingAction.FlashTune, tune).FlashTune(Open(), Vin, progress);
+            Manager(InstallManager.FlashingAction.FlashTune, tune).FlashTune(Open(Keys + ";battery_mv=12600"), Vin, progress);
 
             int n = vehicle.TuneCustomizerProfile.Length;
             byte[] length = { (byte)(n >> 24), (byte)(n >> 16), (byte)(n >> 8), (byte)n };
@@ -143,6 +143,7 @@ namespace MidaRo.Tests.Flashing
             Assert.Equal(original.Skip(Profile + 0x400), Image(Profile + 0x400, original.Length));
             Assert.False(progress.CanCancel);
             Assert.Equal(2, progress.Steps);
+            Assert.Equal(12.6f, progress.BatteryVoltage, 3);
 
             // The ECU now holds MidaRo firmware: a new backup keeps the stock one.
             Manager(InstallManager.FlashingAction.FlashOriginalTune).BackupFirmware(Open(), Vin, new Progress());
@@ -229,6 +230,7 @@ namespace MidaRo.Tests.Flashing
         {
             public readonly List<string> Statuses = new List<string>();
             public int Steps;
+            public float BatteryVoltage;
             public bool CanCancel = true;
 
             public bool Canceled { get; set; }
@@ -242,6 +244,12 @@ namespace MidaRo.Tests.Flashing
             public void UpdateProgress(int currentPhase, int totalPhases) { Steps = totalPhases; }
 
             public void SetCanCancel(bool value) { CanCancel = value; }
+
+            public void UpdateTimeRemaining(TimeSpan timeRemaining) { }
+
+            public void UpdateBatteryVoltage(float batteryVoltage) { BatteryVoltage = batteryVoltage; }
+
+            public void SetDefiniteProgress(bool value) { }
 
             public bool CanContinueRead(int current, int total) { return true; }
 

@@ -19,5 +19,11 @@ namespace MidaRo.Business.Common
         void UpdateProgress(int currentPhase, int totalPhases);
 
         void SetCanCancel(bool value);
+
+        void UpdateTimeRemaining(System.TimeSpan timeRemaining);
+
+        void UpdateBatteryVoltage(float batteryVoltage);
+
+        void SetDefiniteProgress(bool value);
     }
 }

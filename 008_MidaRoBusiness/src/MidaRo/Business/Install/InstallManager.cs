@@ -113,7 +113,7 @@ namespace MidaRo.Business.Install
         {
             FirmwareLayout layout = this.Layout;
             FirmwareOrigin origin = new FirmwareOriginDetector().DetectOrigin(vehicleInterface, layout.CreateOriginDefinition());
-            ROMRegionList regions = new RomRegionReader().ReadRomRegions(vehicleInterface, layout.CreateReadDefinition(), new ProgressListener(progress));
+            ROMRegionList regions = new RomRegionReader().ReadRomRegions(vehicleInterface, layout.CreateReadDefinition(), new ProgressListener(progress, vehicleInterface));
             if (origin == FirmwareOrigin.Stock)
             {
                 XElement backup = regions.ToXElement("Backup");
@@ -135,7 +135,7 @@ namespace MidaRo.Business.Install
         internal void FlashTune(IVehicleInterface vehicleInterface, string vin, IProgressContext progress)
         {
             WriteFirmwareDefinition definition = this.Layout.CreateWriteDefinition(this.GetRegionsToWrite(vin));
-            var listener = new ProgressListener(progress);
+            var listener = new ProgressListener(progress, vehicleInterface);
             try
             {
                 new FirmwareWriter().WriteFirmware(vehicleInterface, definition, listener);
@@ -222,24 +222,32 @@ namespace MidaRo.Business.Install
         }
 
         /// <summary>
-        /// Shows the reader's and writer's stages and progress; a cancel stops a read, and a write
-        /// can no longer be cancelled once the erase begins.
+        /// Shows the reader's and writer's stages and progress, with the battery voltage at each
+        /// step; a cancel stops a read, and a write can no longer be cancelled once the erase begins.
         /// </summary>
         private sealed class ProgressListener : IReadFirmwareListener, IWriteFirmwareListener
         {
             private readonly IProgressContext progress;
+            private readonly IVehicleInterface vehicleInterface;
 
-            public ProgressListener(IProgressContext progress)
+            public ProgressListener(IProgressContext progress, IVehicleInterface vehicleInterface)
             {
                 this.progress = progress;
+                this.vehicleInterface = vehicleInterface;
             }
 
             public bool FirmwareErased { get; private set; }
 
             public bool CanContinueRead(int current, int total)
             {
-                this.progress.UpdateProgress(current, total);
+                this.UpdateProgress(current, total);
                 return !this.progress.Canceled;
+            }
+
+            private void UpdateProgress(int current, int total)
+            {
+                this.progress.UpdateProgress(current, total);
+                this.progress.UpdateBatteryVoltage(this.vehicleInterface.GetBatteryVoltage());
             }
 
             public void ReportReadStatus(ReadFirmwareStatus status)
@@ -249,7 +257,7 @@ namespace MidaRo.Business.Install
 
             public void ReportWriteProgress(int current, int total)
             {
-                this.progress.UpdateProgress(current, total);
+                this.UpdateProgress(current, total);
             }
 
             public void ReportWriteStatus(WriteFirmwareStatus status)
