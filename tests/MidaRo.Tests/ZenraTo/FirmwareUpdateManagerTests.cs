@@ -33,7 +33,7 @@ namespace MidaRo.Tests.ZenraTo
                 try
                 {
                     var adapter = (OBDLinkSXInterfaceDescription)new OBDLinkSXEnumerator().EnumerateInterfaces().Single();
-                    adapter.LastBaudRate = 115200;
+                    adapter.LastBaudRate = 500000;
                     byte[] image = BootloaderStandIn.TestImage(5000);
                     BootloaderStandIn.WriteFirmwareFile(firmwarePath, image, DeviceID.OBDLink_SX);
 
