@@ -1,5 +1,6 @@
 // Stand-in for Telerik UI for WPF (not served): tab, button, ribbon and input controls as thin
 // subclasses of the WPF controls they stand for. Only the members the program uses are here.
+using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -55,6 +56,20 @@ namespace Telerik.Windows.Controls
         {
             popup = new Popup { PlacementTarget = this, Placement = PlacementMode.Bottom, StaysOpen = false };
             popup.Closed += (s, e) => IsOpen = false;
+            // The drop-down lies in the button's logical tree, as in the real control's template: its
+            // content takes the button's data context and finds the window above it.
+            AddLogicalChild(popup);
+        }
+
+        protected override IEnumerator LogicalChildren
+        {
+            get
+            {
+                var children = new ArrayList { popup };
+                for (IEnumerator content = base.LogicalChildren; content != null && content.MoveNext();)
+                    children.Add(content.Current);
+                return children.GetEnumerator();
+            }
         }
 
         public bool IsOpen
