@@ -169,7 +169,7 @@ namespace Views
 
                 ContentFrame.Navigate(new Uri(
 
-                    ((MessageStep)step).anw(), UriKind.RelativeOrAbsolute));
+                    ((MessageStep)step).anw(), UriKind.RelativeOrAbsolute), step);
 
 
 
@@ -424,6 +424,11 @@ namespace Views
             if (e.Content is ISubscribable)
 
                 ((ISubscribable)e.Content).AddHandler(OnPageAction);
+
+            // A message page shows its step's title: the step comes with the navigation.
+            if (e.ExtraData is MessageStep)
+
+                ((FrameworkElement)e.Content).DataContext = e.ExtraData;
 
         }
 
