@@ -23,6 +23,9 @@ namespace MidaRo.Business.Data.Logging
     public class LoggingManager : INotifyPropertyChanged, IDisposable
     {
         private readonly IUIContext uiContext;
+        // The thread the manager was made on (the dashboard's), where the UI context is told of a
+        // recorded log; recording also stops on the reading thread when the interface fails.
+        private readonly SynchronizationContext uiThread = SynchronizationContext.Current;
         private readonly List<PIDValueSet> valueSets = new List<PIDValueSet>();
         private readonly object recordLock = new object();
         private readonly List<DataLogEntry> pendingEntries = new List<DataLogEntry>();
@@ -220,7 +223,10 @@ namespace MidaRo.Business.Data.Logging
             var recorded = new BaseDataLog();
             using (var context = new LocalDataContext())
                 recorded.LoadFromDB(this.DataLog, context.DataLogEntries.Where(e => e.DataLogID == this.DataLog.ID).OrderBy(e => e.Time).ToArray());
-            this.uiContext?.NotifyDataLogged(recorded);
+            if (this.uiThread != null)
+                this.uiThread.Post(state => this.uiContext?.NotifyDataLogged(recorded), null);
+            else
+                this.uiContext?.NotifyDataLogged(recorded);
         }
 
         public void Dispose()
