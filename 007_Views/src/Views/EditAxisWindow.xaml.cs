@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
+using System.Windows.Data;
+using Telerik.Windows.Controls;
 using MidaRo.FrontEnd.TuneEditor;
 
 namespace Views
@@ -12,6 +16,18 @@ namespace Views
             : base(viewModel)
         {
             InitializeComponent();
+            AddPointColumns(AxisXGrid, viewModel.AxisX);
+            AddPointColumns(AxisYGrid, viewModel.AxisY);
+        }
+
+        /// <summary>
+        /// One column per point of the axis (a 2D table has no Y axis), headed by its stock value.
+        /// </summary>
+        private static void AddPointColumns(RadGridView grid, IEnumerable<EditAxisRowViewModel> axis)
+        {
+            EditAxisRowViewModel row = axis?.FirstOrDefault();
+            for (int i = 0; row != null && i < row.Axis.Length; i++)
+                grid.Columns.Add(new GridViewDataColumn { Header = row.StockAxis[i], DataMemberBinding = new Binding($"Axis[{i}].Value") });
         }
 
         private void OnOkClick(object sender, RoutedEventArgs e)

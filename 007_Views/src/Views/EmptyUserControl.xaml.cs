@@ -3,13 +3,13 @@ using System.Windows.Controls;
 namespace Views
 {
     /// <summary>
-    /// Placeholder control without content.
+    /// The tune editor's view of a block-toggle table: the table's name.
     /// </summary>
     public sealed partial class EmptyUserControl : UserControl
     {
         public EmptyUserControl()
         {
-            // Loads XAML that holds only an empty grid.
+            // Loads XAML that holds the table's name.
             InitializeComponent();
         }
     }

@@ -99,6 +99,9 @@ namespace Views
 			}
 			Messenger.Default.Register<EditAxis2DMessage>(this, this.OnEditAxisRequested);
 			Messenger.Default.Register<EditAxes3DMessage>(this, this.OnEditAxisNotification);
+			// The view model selected its first table before this window subscribed, so it is shown
+			// here.
+			this.OnViewModelPropertyChanged(viewModel, new PropertyChangedEventArgs(nameof(TuneEditorViewModel.SelectedTable)));
 		}
 
 		/// <summary>

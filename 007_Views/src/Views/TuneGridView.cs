@@ -329,7 +329,8 @@ namespace Views
 				BindingOperations.SetBinding(column2, Telerik.Windows.Controls.GridViewColumn.HeaderProperty, headerBinding);
 				column2.DataFormatString = table.Table.ValueStringFormat;
 				Style style = new Style(typeof(GridViewHeaderCell), axisLabelStyle);
-				Binding valueInHeaderBinding = new Binding("Type")
+				// The axis headers are in italics while the axis differs from the reference.
+				Binding valueInHeaderBinding = new Binding(nameof(ITableEditSurface.AxisXDifferentFromReference))
 				{
 					Source = table,
 					Converter = valueAxisLabelStyleConverter

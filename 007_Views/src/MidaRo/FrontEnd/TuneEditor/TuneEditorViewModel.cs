@@ -260,6 +260,11 @@ namespace MidaRo.FrontEnd.TuneEditor
 			}
 		}
 
+		/// <summary>
+		/// The other local tunes of this platform, which the view offers to compare with.
+		/// </summary>
+		public IEnumerable<ComparisonTuneViewModel> TunesForComparison => this.tunesForComparison;
+
 		public bool AreAnyTunesForComparison
 		{
 			get => this.areAnyTunesForComparison;
