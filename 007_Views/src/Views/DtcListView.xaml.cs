@@ -1,3 +1,4 @@
+using System.Windows;
 using MidaRo.FrontEnd.ViewModel;
 
 namespace Views
@@ -13,6 +14,12 @@ namespace Views
         internal DtcListView(DTCListViewModel viewModel) : base(viewModel)
         {
             InitializeComponent();
+        }
+
+        private void OnOkClick(object sender, RoutedEventArgs e)
+        {
+            // A true result makes EditableWindow end the edit, which keeps the ticked DTCs.
+            DialogResult = true;
         }
     }
 }

@@ -27,5 +27,11 @@ namespace Views
             i.Owner = this;
             bool? b = i.ShowDialog();
         }
+
+        private void OnOkClick(object sender, RoutedEventArgs e)
+        {
+            // A true result makes EditableWindow end the edit, which saves the profile.
+            DialogResult = true;
+        }
     }
 }
