@@ -1,6 +1,6 @@
 // Stand-in for Telerik UI for WPF (not served): the cartesian chart with its axes and a line
-// series with category and value bindings. Nothing gives the series items, so the stand-in draws
-// nothing. Only the members the program uses are here.
+// series with its items and category and value bindings. The stand-in draws nothing. Only the
+// members the program uses are here.
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
@@ -46,6 +46,15 @@ namespace Telerik.Windows.Controls.ChartView
 
     public abstract class CartesianSeries : FrameworkElement
     {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
+            "ItemsSource", typeof(System.Collections.IEnumerable), typeof(CartesianSeries));
+
+        public System.Collections.IEnumerable ItemsSource
+        {
+            get { return (System.Collections.IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
         public DataPointBinding CategoryBinding { get; set; }
 
         public DataPointBinding ValueBinding { get; set; }
