@@ -1,8 +1,10 @@
 // Stand-in for Telerik UI for WPF (not served): RadGridView as a DataGrid whose columns are
-// Telerik-style column objects (each shown through a DataGrid text column), with sort and group
+// Telerik-style column objects (each shown through a DataGrid text column; a grid that declares none
+// gets one per property of its items, as Telerik's does), with sort and group
 // descriptors applied to the items view, filter descriptors kept per column, and cell info for the
 // selection. Only the types and members the program uses are here.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -188,6 +190,7 @@ namespace Telerik.Windows.Controls
     {
         private readonly ObservableCollection<GridViewCellInfo> selectedCells = new ObservableCollection<GridViewCellInfo>();
         private bool syncingSelection;
+        private bool generatedColumns;
 
         public RadGridView()
         {
@@ -276,6 +279,35 @@ namespace Telerik.Windows.Controls
                 return;
             foreach (GridViewColumn column in Columns)
                 CellLoaded(this, new CellEventArgs(new GridViewCell { Column = column, ParentRow = e.Row, DataContext = e.Row.Item }));
+        }
+
+        protected override void OnInitialized(EventArgs e)
+        {
+            base.OnInitialized(e);
+            GenerateColumns();
+        }
+
+        protected override void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
+        {
+            base.OnItemsSourceChanged(oldValue, newValue);
+            if (IsInitialized)
+                GenerateColumns();
+        }
+
+        /// <summary>
+        /// Once the markup's columns are read: with none declared (or only generated ones), one column
+        /// per property of the items, named and bound by the property (read-only if it is).
+        /// </summary>
+        private void GenerateColumns()
+        {
+            if (generatedColumns)
+                Columns.Clear();
+            else if (Columns.Count > 0)
+                return;
+            foreach (ItemPropertyInfo property in ((IItemProperties)Items).ItemProperties ?? Enumerable.Empty<ItemPropertyInfo>())
+                Columns.Add(new GridViewDataColumn { Header = property.Name, DataMemberBinding = new Binding(property.Name),
+                    IsReadOnly = (property.Descriptor as PropertyDescriptor)?.IsReadOnly ?? false });
+            generatedColumns = Columns.Count > 0;
         }
 
         private GridViewCellInfo ToCellInfo(DataGridCellInfo cell)
