@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 using MidaRo.Business.Vehicles;
 using MidaRo.FrontEnd.ViewModel;
@@ -19,6 +20,13 @@ namespace Views
                 if (DataContext is DashboardViewModel dashboard && VehicleManager.Instance.CurrentVehicle != null)
                     dashboard.SaveState();
             };
+        }
+
+        /// <summary>The PID chosen in the catalogue goes into the first empty gauge slot.</summary>
+        private void OnAddGaugeClick(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is DashboardViewModel dashboard && PIDCatalogue.SelectedItem is PIDViewModel pid)
+                dashboard.InsertGaugeIntoFirstEmptySlot(pid.PID);
         }
     }
 }

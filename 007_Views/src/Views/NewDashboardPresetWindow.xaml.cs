@@ -16,5 +16,11 @@ namespace Views
             this.InitializeComponent();
             this.DataContext = viewModel;
         }
+
+        /// <summary>Closes the dialog once the save command has run.</summary>
+        private void OnSaveClick(object sender, RoutedEventArgs e)
+        {
+            Dispatcher.BeginInvoke(new System.Action(Close));
+        }
     }
 }

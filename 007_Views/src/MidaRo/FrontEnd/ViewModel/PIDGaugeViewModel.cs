@@ -35,7 +35,11 @@ namespace MidaRo.FrontEnd.ViewModel
 
         #region Properties
 
-        internal PIDValueSet ValueSet
+        /// <summary>
+        /// Public, so the gauge's value, unit and alerts bind through the value set, which
+        /// notifies their changes.
+        /// </summary>
+        public PIDValueSet ValueSet
         {
             get { return this.valueSet; }
         }
