@@ -90,6 +90,13 @@ internal sealed partial class DialogService : IUIContext
         win.ShowDialog();
     }
 
+    public bool ShowCustomizePIDWindow(PIDCustomization customization)
+    {
+        CustomizePidView win = new CustomizePidView(new CustomizePIDViewModel(customization));
+        win.Owner = System.Windows.Application.Current.MainWindow;
+        return win.ShowDialog() == true;
+    }
+
     /// <summary>
     /// The window comes from the dependency-injection container and is shown modeless. AutoMode is
     /// switched off before showing.

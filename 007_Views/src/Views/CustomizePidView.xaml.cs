@@ -14,5 +14,11 @@ namespace Views
         {
             InitializeComponent();
         }
+
+        /// <summary>OK closes with a true result, so the base window commits the edit.</summary>
+        private void OnOkClick(object sender, System.Windows.RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }

@@ -28,5 +28,12 @@ namespace Views
             if (DataContext is DashboardViewModel dashboard && PIDCatalogue.SelectedItem is PIDViewModel pid)
                 dashboard.InsertGaugeIntoFirstEmptySlot(pid.PID);
         }
+
+        /// <summary>Customizes the PID the gauge shows.</summary>
+        private void OnCustomizeGaugeClick(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is DashboardViewModel dashboard && ((FrameworkElement)sender).DataContext is PIDGaugeViewModel gauge)
+                dashboard.CustomizePID(gauge.PIDViewModel.PID);
+        }
     }
 }

@@ -555,6 +555,31 @@ namespace MidaRo.FrontEnd.ViewModel
             return false;
         }
 
+        /// <summary>
+        /// Opens the customization of a gauge's PID. On OK it is kept on the current vehicle as the
+        /// log viewer keeps a line colour (LineGraphViewModel.LineColor), and PidHolder has the
+        /// dashboard and the log viewer take it up.
+        /// </summary>
+        public void CustomizePID(BasePID pid)
+        {
+            var vehicle = VehicleManager.Instance.CurrentVehicle;
+            var customizations = vehicle.GetPIDCustomizations();
+            var customization = customizations.GetForPID(pid) ?? new PIDCustomization(pid);
+            if (!uiContext.ShowCustomizePIDWindow(customization))
+                return;
+
+            if (customization.IsAnythingCustomized)
+                customizations[pid] = customization;
+            else
+                customizations.Remove(pid);
+            vehicle.SavePIDCustomizations(customizations);
+            VehicleManager.Instance.UpdateVehicle(vehicle);
+
+            var message = new PidHolder();
+            message.SetPid(pid);
+            MessengerInstance.Send(message);
+        }
+
         public void Dispose()
         {
             // Dispose the LoggingManager

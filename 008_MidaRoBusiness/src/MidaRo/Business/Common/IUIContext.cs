@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using MidaRo.Business.Data.ECU;
 using MidaRo.Business.Data.LocalData;
+using MidaRo.Business.Data.Logging;
 using MidaRo.Business.Data.Tunes;
 using MidaRo.VehicleInterfaceWrappers;
 
@@ -32,6 +33,12 @@ namespace MidaRo.Business.Common
         void ShowNewTuneEditor(string platformCode, string modelCode);
 
         void ShowTuneCustomizerWindow();
+
+        /// <summary>
+        /// Lets the user edit the customization of a PID; true when confirmed (a cancel leaves it
+        /// as it was).
+        /// </summary>
+        bool ShowCustomizePIDWindow(PIDCustomization customization);
 
         IVehicleInterfaceDescription ShowChooseVehicleInterfaceWindow(IVehicleInterfaceEnumeratorFilter requestedFilter = null);
 
