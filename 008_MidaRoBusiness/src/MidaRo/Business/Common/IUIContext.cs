@@ -39,6 +39,12 @@ namespace MidaRo.Business.Common
 
         void ShowTuneCustomizerWindow();
 
+        /// <summary>
+        /// Lets the user edit the customization of a PID; true when confirmed (a cancel leaves it
+        /// as it was).
+        /// </summary>
+        bool ShowCustomizePIDWindow(PIDCustomization customization);
+
         IVehicleInterfaceDescription ShowChooseVehicleInterfaceWindow(IVehicleInterfaceEnumeratorFilter requestedFilter = null);
 
         void StartOBDLinkSXFirmwareUpdate(IVehicleInterfaceDescription target);
