@@ -1,5 +1,6 @@
 // Stand-in for Telerik UI for WPF (not served): RadGridView as a DataGrid whose columns are
-// Telerik-style column objects (each shown through a DataGrid text column; a grid that declares none
+// Telerik-style column objects (each shown through a DataGrid text column whose cells and header are
+// GridViewCell and GridViewHeaderCell elements with the column's styles; a grid that declares none
 // gets one per property of its items, as Telerik's does), with sort and group
 // descriptors applied to the items view, filter descriptors kept per column, and cell info for the
 // selection. Only the types and members the program uses are here.
@@ -12,6 +13,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using Telerik.Windows.Controls.GridView;
@@ -44,19 +46,30 @@ namespace Telerik.Windows.Controls
 
     public class GridViewColumn : DependencyObject
     {
-        public static readonly DependencyProperty HeaderProperty = Register("Header", typeof(object), null, (c, v) => c.Inner.Header = v);
+        public static readonly DependencyProperty HeaderProperty = Register("Header", typeof(object), null, (c, v) => c.HeaderCell.Content = v);
         public static readonly DependencyProperty WidthProperty = Register("Width", typeof(GridViewLength), GridViewLength.Auto, (c, v) => c.Inner.Width = ((GridViewLength)v).ToDataGridLength());
         public static readonly DependencyProperty IsVisibleProperty = Register("IsVisible", typeof(bool), true, (c, v) => c.Inner.Visibility = (bool)v ? Visibility.Visible : Visibility.Collapsed);
         public static readonly DependencyProperty VisibilityProperty = Register("Visibility", typeof(Visibility), Visibility.Visible, (c, v) => c.Inner.Visibility = (Visibility)v);
         public static readonly DependencyProperty IsReadOnlyProperty = Register("IsReadOnly", typeof(bool), false, (c, v) => c.Inner.IsReadOnly = (bool)v);
         public static readonly DependencyProperty CellStyleProperty = Register("CellStyle", typeof(Style), null, null);
-        public static readonly DependencyProperty HeaderCellStyleProperty = Register("HeaderCellStyle", typeof(Style), null, null);
+        public static readonly DependencyProperty HeaderCellStyleProperty = Register("HeaderCellStyle", typeof(Style), null, (c, v) => c.HeaderCell.Style = (Style)v);
 
         private string uniqueName;
         private ColumnFilterDescriptor filterDescriptor;
 
+        public GridViewColumn()
+        {
+            Inner = new CellColumn(this);
+            HeaderCell = new GridViewHeaderCell { Column = this };
+            HeaderCell.Loaded += (s, e) => Owner?.RaiseCellLoaded(HeaderCell);
+            Inner.Header = HeaderCell;
+        }
+
         /// <summary>The DataGrid column that shows this column.</summary>
-        internal DataGridColumn Inner { get; } = new DataGridTextColumn();
+        internal DataGridColumn Inner { get; }
+
+        /// <summary>The header's content: the cell that shows the header with the header cell style.</summary>
+        internal GridViewHeaderCell HeaderCell { get; }
 
         internal RadGridView Owner { get; set; }
 
@@ -129,12 +142,15 @@ namespace Telerik.Windows.Controls
             }
         }
 
+        /// <summary>
+        /// The cells show the member through a copy of its binding with the format: a binding in use
+        /// can't be changed, and the format may change while the binding stays.
+        /// </summary>
         private void ApplyBinding()
         {
             var binding = dataMemberBinding as Binding;
-            if (binding != null && !string.IsNullOrEmpty(dataFormatString) && binding.StringFormat == null)
-                binding.StringFormat = dataFormatString;
-            ((DataGridTextColumn)Inner).Binding = dataMemberBinding;
+            ((DataGridTextColumn)Inner).Binding = binding == null || string.IsNullOrEmpty(dataFormatString) ? dataMemberBinding
+                : new Binding { Path = binding.Path, Mode = binding.Mode, Converter = binding.Converter, ValidatesOnExceptions = binding.ValidatesOnExceptions, StringFormat = dataFormatString };
         }
     }
 
@@ -178,6 +194,35 @@ namespace Telerik.Windows.Controls
         }
     }
 
+    /// <summary>A DataGrid text column whose cells show their content in a GridViewCell with the column's cell style.</summary>
+    internal sealed class CellColumn : DataGridTextColumn
+    {
+        private readonly GridViewColumn column;
+
+        public CellColumn(GridViewColumn column)
+        {
+            this.column = column;
+        }
+
+        protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem)
+        {
+            var shown = new GridViewCell { Column = column, Content = base.GenerateElement(cell, dataItem), Style = column.CellStyle };
+            shown.Loaded += (s, e) =>
+            {
+                shown.ParentRow = DataGridRow.GetRowContainingElement(cell);
+                column.Owner?.RaiseCellLoaded(shown);
+            };
+            // A press that the program's own handler took (marked handled) keeps the selection that
+            // handler made, as in Telerik's grid: the DataGrid cell around would select itself on it.
+            shown.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler((s, e) =>
+            {
+                if (e.Handled && column.Owner != null)
+                    column.Owner.KeepSelection = true;
+            }), true);
+            return shown;
+        }
+    }
+
     public static class RadGridViewCommands
     {
         public static readonly RoutedUICommand MoveDown = new RoutedUICommand("Move down", "MoveDown", typeof(RadGridViewCommands));
@@ -194,7 +239,6 @@ namespace Telerik.Windows.Controls
 
         public RadGridView()
         {
-            SelectionUnit = DataGridSelectionUnit.Cell;
             Columns.CollectionChanged += OnColumnsChanged;
             SortDescriptors.CollectionChanged += (s, e) => ApplySortAndGroup();
             SortDescriptors.NotificationsResumed += ApplySortAndGroup;
@@ -205,6 +249,8 @@ namespace Telerik.Windows.Controls
             CommandBindings.Add(new CommandBinding(RadGridViewCommands.MoveUp, (s, e) => Move(-1, 0)));
             CommandBindings.Add(new CommandBinding(RadGridViewCommands.MoveLeft, (s, e) => Move(0, -1)));
             CommandBindings.Add(new CommandBinding(RadGridViewCommands.MoveRight, (s, e) => Move(0, 1)));
+            AddHandler(MouseLeftButtonDownEvent, new MouseButtonEventHandler((s, e) => KeepSelection = false), true);
+            AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(OnHeaderReleased), true);
         }
 
         public event EventHandler<CellEventArgs> CellLoaded;
@@ -223,6 +269,9 @@ namespace Telerik.Windows.Controls
 
         public new ObservableCollection<GridViewCellInfo> SelectedCells => selectedCells;
 
+        /// <summary>Set while a press on a cell that the program handled goes by: the grid's own selection on it is undone.</summary>
+        internal bool KeepSelection { get; set; }
+
         /// <summary>The container of the current cell, or null.</summary>
         public new GridViewCell CurrentCell
         {
@@ -232,7 +281,7 @@ namespace Telerik.Windows.Controls
                 if (!current.IsValid)
                     return null;
                 var row = ItemContainerGenerator.ContainerFromItem(current.Item) as GridViewRow;
-                return (current.Column?.GetCellContent(row)?.Parent as DataGridCell)?.Content as GridViewCell
+                return current.Column?.GetCellContent(row) as GridViewCell
                     ?? new GridViewCell { Column = Columns.FirstOrDefault(c => c.Inner == current.Column), ParentRow = row, DataContext = current.Item };
             }
         }
@@ -249,8 +298,9 @@ namespace Telerik.Windows.Controls
                 return;
             List<GridViewCellInfo> added = e.AddedCells.Select(ToCellInfo).ToList();
             List<GridViewCellInfo> removed = e.RemovedCells.Select(ToCellInfo).ToList();
-            var args = new GridViewSelectedCellsChangingEventArgs(added, removed);
-            SelectedCellsChanging?.Invoke(this, args);
+            var args = new GridViewSelectedCellsChangingEventArgs(added, removed) { Cancel = KeepSelection };
+            if (!KeepSelection)
+                SelectedCellsChanging?.Invoke(this, args);
             syncingSelection = true;
             try
             {
@@ -258,6 +308,8 @@ namespace Telerik.Windows.Controls
                 {
                     foreach (DataGridCellInfo cell in e.AddedCells)
                         base.SelectedCells.Remove(cell);
+                    foreach (DataGridCellInfo cell in e.RemovedCells)
+                        base.SelectedCells.Add(cell);
                     return;
                 }
                 foreach (GridViewCellInfo cell in removed)
@@ -271,13 +323,19 @@ namespace Telerik.Windows.Controls
             }
         }
 
-        protected override void OnLoadingRow(DataGridRowEventArgs e)
+        internal void RaiseCellLoaded(GridViewCellBase cell)
         {
-            base.OnLoadingRow(e);
-            if (CellLoaded == null)
-                return;
-            foreach (GridViewColumn column in Columns)
-                CellLoaded(this, new CellEventArgs(new GridViewCell { Column = column, ParentRow = e.Row, DataContext = e.Row.Item }));
+            CellLoaded?.Invoke(this, new CellEventArgs(cell));
+        }
+
+        /// <summary>
+        /// A header's button takes the mouse on a press, so the release reaches the header alone: it
+        /// is raised again on the header cell inside, which Telerik's grid shows as the header.
+        /// </summary>
+        private static void OnHeaderReleased(object sender, MouseButtonEventArgs e)
+        {
+            if ((e.OriginalSource as DataGridColumnHeader)?.Content is GridViewHeaderCell cell)
+                cell.RaiseEvent(new MouseButtonEventArgs(e.MouseDevice, e.Timestamp, e.ChangedButton) { RoutedEvent = MouseLeftButtonUpEvent });
         }
 
         /// <summary>
@@ -408,8 +466,27 @@ namespace Telerik.Windows.Controls.GridView
         public DataGridRow ParentRow { get; internal set; }
     }
 
+    /// <summary>A value cell: its content on its background, which gives way to the grid's selection colour while its cell is selected.</summary>
     public class GridViewCell : GridViewCellBase
     {
+        private static readonly ControlTemplate CellTemplate = CreateTemplate();
+
+        public GridViewCell()
+        {
+            Template = CellTemplate;
+        }
+
+        private static ControlTemplate CreateTemplate()
+        {
+            var back = new FrameworkElementFactory(typeof(Border), "Back");
+            back.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            back.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            var selected = new DataTrigger { Binding = new Binding("IsSelected") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(DataGridCell), 1) }, Value = true };
+            selected.Setters.Add(new Setter(Border.BackgroundProperty, null, "Back"));
+            var template = new ControlTemplate(typeof(GridViewCell)) { VisualTree = back };
+            template.Triggers.Add(selected);
+            return template;
+        }
     }
 
     public class GridViewHeaderCell : GridViewCellBase
