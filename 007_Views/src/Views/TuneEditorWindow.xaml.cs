@@ -97,6 +97,8 @@ namespace Views
 			{
 				E85CalculatorPane.IsHidden = true;
 			}
+			// The ribbon's value box gives the value that Write puts into the selected cells.
+			this.ValueUpDown.ValueChanged += (s, e) => this.Table2DView.TableGrid.DirectValue = this.Table3DView.TableGrid.DirectValue = (float)e.NewValue;
 			Messenger.Default.Register<EditAxis2DMessage>(this, this.OnEditAxisRequested);
 			Messenger.Default.Register<EditAxes3DMessage>(this, this.OnEditAxisNotification);
 			// The view model selected its first table before this window subscribed, so it is shown

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace Telerik.Windows.Controls
@@ -126,8 +127,20 @@ namespace Telerik.Windows.Controls
     {
     }
 
+    /// <summary>A number box: the value in a text box, with buttons that step it up and down by SmallChange.</summary>
     public class RadNumericUpDown : RangeBase
     {
+        private static readonly ControlTemplate BoxTemplate = (ControlTemplate)XamlReader.Parse(
+            "<ControlTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'><DockPanel>" +
+            "<UniformGrid DockPanel.Dock='Right' Rows='2'><RepeatButton Tag='1' Content='+' /><RepeatButton Tag='-1' Content='-' /></UniformGrid>" +
+            "<TextBox MinWidth='60' Text='{Binding Value, RelativeSource={RelativeSource TemplatedParent}}' /></DockPanel></ControlTemplate>");
+
+        public RadNumericUpDown()
+        {
+            Template = BoxTemplate;
+            AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler((s, e) =>
+                Value += SmallChange * int.Parse((string)((FrameworkElement)e.OriginalSource).Tag)));
+        }
     }
 
     public static class ParentOfTypeExtensions
