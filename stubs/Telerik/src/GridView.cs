@@ -150,7 +150,7 @@ namespace Telerik.Windows.Controls
         {
             var binding = dataMemberBinding as Binding;
             ((DataGridTextColumn)Inner).Binding = binding == null || string.IsNullOrEmpty(dataFormatString) ? dataMemberBinding
-                : new Binding { Path = binding.Path, Mode = binding.Mode, Converter = binding.Converter, ValidatesOnExceptions = binding.ValidatesOnExceptions, StringFormat = dataFormatString };
+                : new Binding { Path = binding.Path, ValidatesOnExceptions = binding.ValidatesOnExceptions, StringFormat = dataFormatString };
         }
     }
 
@@ -298,7 +298,7 @@ namespace Telerik.Windows.Controls
                 return;
             List<GridViewCellInfo> added = e.AddedCells.Select(ToCellInfo).ToList();
             List<GridViewCellInfo> removed = e.RemovedCells.Select(ToCellInfo).ToList();
-            var args = new GridViewSelectedCellsChangingEventArgs(added, removed) { Cancel = KeepSelection };
+            var args = new GridViewSelectedCellsChangingEventArgs(added) { Cancel = KeepSelection };
             if (!KeepSelection)
                 SelectedCellsChanging?.Invoke(this, args);
             syncingSelection = true;
@@ -505,15 +505,12 @@ namespace Telerik.Windows.Controls.GridView
 
     public class GridViewSelectedCellsChangingEventArgs : CancelEventArgs
     {
-        public GridViewSelectedCellsChangingEventArgs(IList<GridViewCellInfo> addedCells, IList<GridViewCellInfo> removedCells)
+        public GridViewSelectedCellsChangingEventArgs(IList<GridViewCellInfo> addedCells)
         {
             AddedCells = addedCells;
-            RemovedCells = removedCells;
         }
 
         public IList<GridViewCellInfo> AddedCells { get; }
-
-        public IList<GridViewCellInfo> RemovedCells { get; }
     }
 
     public class ColumnSortDescriptor : ISortDescriptor
