@@ -181,7 +181,8 @@ namespace Telerik.Windows.Controls
 
         public GridViewColumn Column { get; }
 
-        public bool IsCurrent => grid != null && Equals(grid.CurrentItem, Item) && grid.CurrentColumn == Column?.Inner;
+        /// <summary>Whether this is the current cell; during a press, the cell that was current before it.</summary>
+        public bool IsCurrent => grid != null && grid.IsCurrent(Item, Column);
 
         public override bool Equals(object obj)
         {
@@ -236,6 +237,7 @@ namespace Telerik.Windows.Controls
         private readonly ObservableCollection<GridViewCellInfo> selectedCells = new ObservableCollection<GridViewCellInfo>();
         private bool syncingSelection;
         private bool generatedColumns;
+        private DataGridCellInfo? currentBeforePress;
 
         public RadGridView()
         {
@@ -250,6 +252,8 @@ namespace Telerik.Windows.Controls
             CommandBindings.Add(new CommandBinding(RadGridViewCommands.MoveLeft, (s, e) => Move(0, -1)));
             CommandBindings.Add(new CommandBinding(RadGridViewCommands.MoveRight, (s, e) => Move(0, 1)));
             AddHandler(MouseLeftButtonDownEvent, new MouseButtonEventHandler((s, e) => KeepSelection = false), true);
+            AddHandler(PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler((s, e) => currentBeforePress = base.CurrentCell), true);
+            AddHandler(PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler((s, e) => currentBeforePress = null), true);
             AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(OnHeaderReleased), true);
         }
 
@@ -323,6 +327,16 @@ namespace Telerik.Windows.Controls
             }
         }
 
+        /// <summary>
+        /// Whether the cell is current. A pressed cell takes the focus, and with it becomes current,
+        /// before it selects itself: until the release, the cell current before the press is meant.
+        /// </summary>
+        internal bool IsCurrent(object item, GridViewColumn column)
+        {
+            DataGridCellInfo current = currentBeforePress ?? base.CurrentCell;
+            return Equals(current.Item, item) && current.Column == column?.Inner;
+        }
+
         internal void RaiseCellLoaded(GridViewCellBase cell)
         {
             CellLoaded?.Invoke(this, new CellEventArgs(cell));
@@ -356,6 +370,8 @@ namespace Telerik.Windows.Controls
         protected override void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
         {
             base.OnItemsSourceChanged(oldValue, newValue);
+            // DataGrid drops its selected cells with its items; so does the grid's own list.
+            selectedCells.Clear();
             if (IsInitialized)
                 GenerateColumns();
         }
