@@ -233,6 +233,11 @@ namespace Views
 			GridViewCell cell = (GridViewCell)sender;
 			for (int j = 1; j < base.Columns.Count; j++)
 			{
+				// Hidden columns left over from a wider table are skipped.
+				if (!base.Columns[j].IsVisible)
+				{
+					continue;
+				}
 				GridViewCellInfo cellInfo = new GridViewCellInfo(((RadRowItem)cell.ParentRow).Item, base.Columns[j], this);
 				if (!base.SelectedCells.Contains(cellInfo))
 				{
@@ -290,6 +295,11 @@ namespace Views
 				Style valueCellStyle = (Style)TryFindResource("ValueCellStyle");
 				object tooltipBinding = TryFindResource("ValueTooltipBinding");
 				IValueConverter deltaToFontWeightConverter = (IValueConverter)TryFindResource("ValueCompareWithRefConverter");
+				// Columns hidden for a narrower table shown before are all needed now.
+				for (int j = 0; j < base.Columns.Count; j++)
+				{
+					base.Columns[j].IsVisible = true;
+				}
 				for (int k = base.Columns.Count; k < headerColumnCount; k++)
 				{
 					GridViewDataColumn column = new GridViewDataColumn();
