@@ -108,6 +108,18 @@ namespace Telerik.Windows.Controls
 
     public class RadPaneGroup : TabControl
     {
+        /// <summary>A hidden pane is not shown: the group shows its next pane instead.</summary>
+        internal void ShowVisiblePane()
+        {
+            if (SelectedItem is RadPane pane && pane.IsHidden)
+                SelectedItem = Items.OfType<RadPane>().Skip(SelectedIndex + 1).Concat(Items.OfType<RadPane>()).FirstOrDefault(p => !p.IsHidden);
+        }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            ShowVisiblePane();
+        }
     }
 
     public class RadPane : TabItem
@@ -124,6 +136,7 @@ namespace Telerik.Windows.Controls
         private static void OnIsHiddenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((RadPane)d).Visibility = (bool)e.NewValue ? Visibility.Collapsed : Visibility.Visible;
+            (ItemsControl.ItemsControlFromItemContainer(d) as RadPaneGroup)?.ShowVisiblePane();
         }
     }
 }
