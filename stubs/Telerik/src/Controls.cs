@@ -127,9 +127,14 @@ namespace Telerik.Windows.Controls
     {
     }
 
-    /// <summary>A number box: the value in a text box, with buttons that step it up and down by SmallChange.</summary>
+    /// <summary>A number box: the value in a text box, with buttons that step it up and down by SmallChange (1 unless set).</summary>
     public class RadNumericUpDown : RangeBase
     {
+        static RadNumericUpDown()
+        {
+            SmallChangeProperty.OverrideMetadata(typeof(RadNumericUpDown), new FrameworkPropertyMetadata(1.0));
+        }
+
         private static readonly ControlTemplate BoxTemplate = (ControlTemplate)XamlReader.Parse(
             "<ControlTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'><DockPanel>" +
             "<UniformGrid DockPanel.Dock='Right' Rows='2'><RepeatButton Tag='1' Content='+' /><RepeatButton Tag='-1' Content='-' /></UniformGrid>" +
