@@ -192,8 +192,8 @@ internal abstract partial class ElmCommandBase
     public void DrainPendingData()
     {
         Stream stream = GetStream();
-        // The NetworkStream check has to look past the logging wrapper, so the type test runs on
-        // the inner stream.
+        // The NetworkStream and serial checks have to look past the logging wrapper, so the type
+        // tests run on the inner stream.
         LoggingStream loggingStream = GetStream() as LoggingStream;
         if (loggingStream != null)
         {
@@ -208,7 +208,7 @@ internal abstract partial class ElmCommandBase
             return;
         }
 
-        KeepAliveSource keepAliveSource = GetStream() as KeepAliveSource;
+        KeepAliveSource keepAliveSource = stream as KeepAliveSource;
         if (keepAliveSource != null)
         {
             keepAliveSource.Purge();

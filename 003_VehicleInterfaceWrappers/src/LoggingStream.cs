@@ -36,12 +36,12 @@ internal sealed class LoggingStream : Stream
     public override long Position { get { return stream.Position; } set { stream.Position = value; } }
 
     public override void Flush() { stream.Flush(); }
-    public override void Close() { stream.Close(); }
+    public override void Close() { stream.Close(); writer.Close(); }
 
     /// <summary>
-    /// Only the inner stream is disposed; the log writer is never closed here.
+    /// The inner stream and the log writer are disposed together.
     /// </summary>
-    protected override void Dispose(bool disposing) { if (disposing) stream.Dispose(); }
+    protected override void Dispose(bool disposing) { if (disposing) { stream.Dispose(); writer.Dispose(); } }
 
     // log when we receive the data
     public override int Read(byte[] buffer, int offset, int count)

@@ -101,8 +101,7 @@ internal sealed class VehicleInterface : IDisposable, IVehicleInterface
         if (m_connection.CanSendMultiFrameMessages())
             caps |= VehicleInterfaceCapabilities.CanSendMultiFrameMessages;
 
-        // The flag is set when long messages are not supported, the reverse of the other checks.
-        if (!m_connection.SupportsLongMessages())
+        if (m_connection.SupportsLongMessages())
             caps |= VehicleInterfaceCapabilities.CanSendMessagesLongerThan2K;
 
         if (m_transport.IsReliable())

@@ -88,6 +88,34 @@ namespace MidaRo.Tests.VehicleInterfaces
         }
 
         [Fact]
+        public void LateBytesAreDroppedBeforeTheNextCommandWhenTheTrafficIsLogged()
+        {
+            string directory = Path.Combine(Path.GetTempPath(), "elm-" + Guid.NewGuid().ToString("N"));
+            using (var usb = new ElmPeer(directory))
+            {
+                Environment.SetEnvironmentVariable("FTD2XX_DEVICES", "SX0009|OBDLink SX|" + usb.HostPort);
+                try
+                {
+                    usb.Reply("010C", "410C1AF8");
+                    var sx = VehicleInterfaceManager.GetAllInterfaces().OfType<OBDLinkSXInterfaceDescription>().Single();
+                    sx.LastBaudRate = 500000;
+                    vehicleInterface = VehicleInterfaceManager.CreateVehicleInterface(sx, new LoggingConfiguration { LogPath = Path.Combine(directory, "log") });
+                    vehicleInterface.Initialize(0x7E0, 0x7E8);
+
+                    usb.Send("410D32\r\r>");
+                    System.Threading.Thread.Sleep(300);
+                    Assert.Equal(new byte[] { 0x41, 0x0C, 0x1A, 0xF8 }, vehicleInterface.PerformRequest(new byte[] { 0x01, 0x0C }, 0, 1000).Data);
+                    Assert.NotEmpty(Directory.GetFiles(Path.Combine(directory, "log")));
+                    vehicleInterface.Dispose();
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("FTD2XX_DEVICES", null);
+                }
+            }
+        }
+
+        [Fact]
         public void VinMustBe17BytesAndStopsAtPadding()
         {
             peer.Reply("0902", "490201" + Hex(Vin.Substring(0, 16)) + "00", "490201" + Hex(Vin.Substring(0, 16)));
@@ -125,7 +153,7 @@ namespace MidaRo.Tests.VehicleInterfaces
         public void BusyResponseBlockingOnlyFromFirmware21()
         {
             var old = Open();
-            Assert.Equal(VehicleInterfaceCapabilities.None, old.GetCapabilities() & (VehicleInterfaceCapabilities.CanHandleBusyResponses | VehicleInterfaceCapabilities.ReliableConnection));
+            Assert.Equal(VehicleInterfaceCapabilities.None, old.GetCapabilities() & (VehicleInterfaceCapabilities.CanHandleBusyResponses | VehicleInterfaceCapabilities.ReliableConnection | VehicleInterfaceCapabilities.CanSendMessagesLongerThan2K));
             var e = Assert.Throws<VehicleInterfaceException>(() => old.PerformRequest(new byte[] { 0x01, 0x00 }, 0, 0, null, true));
             Assert.Equal(VehicleInterfaceExceptionType.BusyResponsesNotSupported, e.ExceptionType);
             Assert.DoesNotContain("0100", peer.Received);

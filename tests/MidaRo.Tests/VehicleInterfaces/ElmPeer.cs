@@ -123,6 +123,15 @@ namespace MidaRo.Tests.VehicleInterfaces
             }
         }
 
+        /// <summary>
+        /// Sends text unasked on the pty, as an adapter's late output.
+        /// </summary>
+        public void Send(string text)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(text);
+            device.BaseStream.Write(bytes, 0, bytes.Length);
+        }
+
         public void Dispose()
         {
             listener.Stop();

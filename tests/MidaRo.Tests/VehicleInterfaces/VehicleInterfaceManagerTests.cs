@@ -68,6 +68,7 @@ namespace MidaRo.Tests.VehicleInterfaces
                 var loaded = loaders[i](XElement.Parse(element.ToString()));
 
                 Assert.Equal(chosen[i], loaded);
+                Assert.Equal(chosen[i].GetHashCode(), loaded.GetHashCode());
                 Assert.Equal(chosen[i].Name, loaded.Name);
                 Assert.Contains(all, d => d.Equals(loaded));
             }

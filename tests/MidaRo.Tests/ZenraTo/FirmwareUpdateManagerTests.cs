@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using MidaRo.VehicleInterfaceWrappers.ELM327;
 using Xunit;
@@ -21,6 +23,25 @@ namespace MidaRo.Tests.ZenraTo
         {
             public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
             public void Log(string message) { Lines.Enqueue(message); }
+        }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        private static string Target(string link)
+        {
+            var buffer = new byte[256];
+            int length = readlink(link, buffer, buffer.Length);
+            return length < 0 ? null : Encoding.ASCII.GetString(buffer, 0, length);
+        }
+
+        /// <summary>
+        /// How many of this process's file descriptors have the port open.
+        /// </summary>
+        private static int OpenHandles(string port)
+        {
+            string device = Target(port);
+            return Directory.GetFiles("/proc/self/fd").Count(fd => Target(fd) == device);
         }
 
         [Fact]
@@ -56,6 +77,8 @@ namespace MidaRo.Tests.ZenraTo
                     var refused = Assert.Throws<OperationErrorException>(() => new OBDLinkSXFirmwareUpdateManager(adapter).UploadFirmware());
                     Assert.Contains("not intended for device", refused.Message);
                     Assert.Equal(image, standIn.Image);
+                    // The refused attempt releases the port as the finished one does.
+                    Assert.Equal(0, OpenHandles(standIn.HostPort));
                 }
                 finally
                 {

@@ -265,24 +265,34 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
                 SerialPort serialPort = valueTuple.Item2;
                 VariableSpeedStream variableStream = valueTuple.Item3;
                 this._logger?.Log("Found Device");
-                global::ZenraTo.ZenraTo zenraTo = new global::ZenraTo.ZenraTo();
-                zenraTo.ProgressUpdate += new EventHandler<OperationProgressUpdateEventArgs>(this.OnDeviceProgressUpdate);
-                this._logger?.Log("Connected to ZenraTo");
-                zenraTo.Connect(item.Stream, item.Resetter);
-                this._logger?.Log("Increasing baud rate...");
-                // Both the port and the wrapping stream must see the new rate. The stream is
-                // rebound to the port's base stream after the change, and its baud rate is copied
-                // from the port.
-                serialPort.BaudRate = 115200;
-                variableStream.BaseStream = serialPort.BaseStream;
-                variableStream.BaudRate = serialPort.BaudRate;
-                this.ValidateDevice(zenraTo.GetDeviceInfo(), firmwareFile);
-                this._logger?.Log("Starting Firmware upload ...");
-                // The second argument is a chunk or block size of 1024 passed to the bootloader.
-                zenraTo.UploadFirmware(firmwareFile.FirmwareSet, 1024);
-                this._logger?.Log("Firmware upload complete");
-                this._logger?.Log("Resetting Device ...");
-                zenraTo.Disconnect();
+                try
+                {
+                    global::ZenraTo.ZenraTo zenraTo = new global::ZenraTo.ZenraTo();
+                    zenraTo.ProgressUpdate += new EventHandler<OperationProgressUpdateEventArgs>(this.OnDeviceProgressUpdate);
+                    this._logger?.Log("Connected to ZenraTo");
+                    zenraTo.Connect(item.Stream, item.Resetter);
+                    this._logger?.Log("Increasing baud rate...");
+                    // Both the port and the wrapping stream must see the new rate. The stream is
+                    // rebound to the port's base stream after the change, and its baud rate is copied
+                    // from the port.
+                    serialPort.BaudRate = 115200;
+                    variableStream.BaseStream = serialPort.BaseStream;
+                    variableStream.BaudRate = serialPort.BaudRate;
+                    this.ValidateDevice(zenraTo.GetDeviceInfo(), firmwareFile);
+                    this._logger?.Log("Starting Firmware upload ...");
+                    // The second argument is a chunk or block size of 1024 passed to the bootloader.
+                    zenraTo.UploadFirmware(firmwareFile.FirmwareSet, 1024);
+                    this._logger?.Log("Firmware upload complete");
+                    this._logger?.Log("Resetting Device ...");
+                    zenraTo.Disconnect();
+                }
+                catch
+                {
+                    // A failed connect, check or upload releases the port, so a later attempt can
+                    // open it.
+                    item.Stream.Close();
+                    throw;
+                }
                 this._logger?.Log("Done");
                 item.Stream.Close();
             }

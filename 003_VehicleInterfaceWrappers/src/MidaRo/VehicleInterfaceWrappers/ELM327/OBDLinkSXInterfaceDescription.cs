@@ -113,11 +113,11 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
         }
 
         /// <summary>
-        /// Hash codes are per instance, so two equal descriptions can still hash differently.
+        /// Hashes the serial number, as Equals compares it, so equal descriptions hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.SerialNumber != null ? this.SerialNumber.GetHashCode() : 0;
         }
 
         public override string ToString()
