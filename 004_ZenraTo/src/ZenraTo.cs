@@ -310,12 +310,12 @@ namespace ZenraTo {
             bool keepUploading = true;
             while (keepUploading) {
                 try {
-                    StartNewOperation(new UploadFirmware(_packetstream, _firmware.FirmwareStream, ChunkSize), UploadFirmware_ProgressUpdate);
-
                     // Firmware validity is cleared before any data is sent so a failed upload
                     // never leaves stale validity cached.
                     _deviceInfo.ValidFirmwarePresent.IsValid = false;
                     _deviceInfo.FwInfo.IsValid = false;
+
+                    StartNewOperation(new UploadFirmware(_packetstream, _firmware.FirmwareStream, ChunkSize), UploadFirmware_ProgressUpdate);
                     bool completed = false;
                     while (!completed) {
                         // A negative NextFirmwareIndex marks the last image in the chain; only
@@ -353,6 +353,7 @@ namespace ZenraTo {
                                 _firmware = _firmwareSet.GetFirmware(_firmware.NextFirmwareIndex);
                             }
                             else {
+                                UpdateState(false);
                                 throw new OperationErrorException("Firmware file next index is invalid");
                             }
 
@@ -499,9 +500,8 @@ namespace ZenraTo {
         public DeviceInfo GetDeviceInfo() {
             var result = new DeviceInfo();
             _deviceInfo.CopyTo(result);
-            // Clears the busy flag, which is needed because UpdateDeviceInfo calls this after
-            // CheckIfBusy has set it.
-            IsActive = false;
+            // Leaves the busy flag alone: UpdateDeviceInfo, UploadFirmware and EraseFirmware call
+            // this after CheckIfBusy has set it, and clear it themselves when they finish.
             return result;
         }
 

@@ -93,6 +93,12 @@ namespace ZenraTo.Firmware
 
 		public int Read(byte[] buffer, int offset, int count)
 		{
+			// A base stream left before the window is moved to its start first.
+			if (Position < 0)
+			{
+				Position = 0;
+			}
+
 			if (Position >= Length)
 			{
 				return 0;

@@ -21,11 +21,18 @@ namespace ZenraTo.Responses
             }
         }
 
-        /// <summary>
-        /// Unlike the other getters, this does not reject NACK or invalid responses.
-        /// </summary>
         public Version24 GetMinFwVer()
         {
+            if (IsNack)
+            {
+                throw new InvalidOperationException("Response in not an ACK.");
+            }
+
+            if (IsInvalid)
+            {
+                throw new InvalidOperationException("Response is not valid.");
+            }
+
             if (_data.Length == 0)
             {
                 return new Version24();

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Cyreza.CyrezaLib;
 using Cyreza.FirmwareUpdate;
 using Xunit;
@@ -88,6 +90,52 @@ namespace MidaRo.Tests.ZenraTo
                     File.Delete(path);
                     Assert.Equal(verificationFails ? fallback : normal, standIn.Image);
                 }
+            }
+
+            // A next index past the list fails the upload and leaves the bootloader idle.
+            using (var standIn = new BootloaderStandIn(""))
+            {
+                Device device;
+                var bootloader = Connect(standIn, out device);
+                string path = BootloaderStandIn.WriteFirmwareFile(Path.GetTempFileName(), new[] { DeviceID.OBDLink_SX }, new BootloaderStandIn.Entry(0, 5, -1, normal));
+                using (var file = new FirmwareFile(path))
+                {
+                    file.Open();
+                    Assert.Throws<OperationErrorException>(() => bootloader.UploadFirmware(file.FirmwareSet, 1024));
+                }
+                File.Delete(path);
+                Assert.True(bootloader.IsIdle);
+                Assert.Equal(16, bootloader.GetFeatures().Length);
+            }
+        }
+
+        [Fact]
+        public void A_firmware_window_is_read_from_its_offset()
+        {
+            var firmware = new FirmwareStream(new MemoryStream(Enumerable.Range(0, 16).Select(i => (byte)i).ToArray()), 4, 8);
+            Assert.Equal(new byte[] { 4, 5, 6, 7, 8, 9, 10, 11 }, firmware.ReadBytes(20));
+        }
+
+        [Fact]
+        public void Reading_the_device_info_during_an_upload_keeps_the_bootloader_busy()
+        {
+            using (var standIn = new BootloaderStandIn("--max-chunk 64"))
+            {
+                Device device;
+                var bootloader = Connect(standIn, out device);
+                byte[] image = BootloaderStandIn.TestImage(64 * 500);
+                var upload = Task.Run(() => Upload(bootloader, image));
+                while (bootloader.IsIdle && !upload.IsCompleted)
+                {
+                    Thread.Sleep(1);
+                }
+
+                bootloader.GetDeviceInfo();
+                bool busy = bootloader.IsActive;
+                Assert.False(upload.IsCompleted);
+                Assert.True(busy);
+                upload.Wait();
+                Assert.Equal(image, standIn.Image);
             }
         }
 
