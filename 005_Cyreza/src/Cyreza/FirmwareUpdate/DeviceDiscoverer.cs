@@ -58,10 +58,11 @@ namespace Cyreza.FirmwareUpdate
             var attempts = 1;
             for (int i = 0; i < attempts; i++)
             {
+                System.Net.Sockets.TcpClient client = null;
                 try
                 {
                     var address = GetTcpDeviceAddress();
-                    var client = new System.Net.Sockets.TcpClient();
+                    client = new System.Net.Sockets.TcpClient();
                     client.Client.Blocking = true;
                     client.NoDelay = true;
                     client.Client.NoDelay = true;
@@ -77,6 +78,9 @@ namespace Cyreza.FirmwareUpdate
                 catch (System.Net.Sockets.SocketException e)
                 {
                     _logger.Trace(e, e.Message);
+                    // The failed client is closed and not kept as the current one.
+                    client?.Close();
+                    CurrentClient = null;
                     continue;
                 }
             }
