@@ -143,6 +143,8 @@ namespace MidaRo.Charts {
       // Each mouse move redraws the adorners so they track the pointer.
       plotter.MouseMove += OnMouseMovePlotter;
       plotter.CurrentPositionChanged += OnCurrentPositionChanged;
+      // Data set before the template was applied is shown now.
+      OnDataChanged(Data);
 
       base.OnApplyTemplate();
     }
@@ -184,9 +186,13 @@ namespace MidaRo.Charts {
 
     /// <summary>
     /// Bindings are cleared before the axis children are removed, so the old axes no longer follow
-    /// this chart or its data.
+    /// this chart or its data. Before the template is applied there is nothing to update yet, and
+    /// null data only clears the chart.
     /// </summary>
     private void OnDataChanged(IEnumerable<LogSeriesDataSource> e) {
+      if (plotter == null)
+        return;
+
       foreach (UIElement child in leftVerticalAxisPanel.Children)
         BindingOperations.ClearAllBindings(child);
       leftVerticalAxisPanel.Children.Clear();
@@ -196,6 +202,8 @@ namespace MidaRo.Charts {
       rightVerticalAxisPanel.Children.Clear();
 
       plotter.ClearSeries();
+      if (e == null)
+        return;
 
       var switcher = true;
       // Axes alternate sides. The first series goes on the left, the second on the right, the
@@ -280,9 +288,9 @@ namespace MidaRo.Charts {
       }
 
       public static void DoStepBackwards(object e, ExecutedRoutedEventArgs x) {
-        // A command parameter overrides PositionStep. It is parsed with the current culture and
-        // throws if it is not a number.
-        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString());
+        // A command parameter overrides PositionStep. It is written with a decimal point, so it
+        // is parsed with the invariant culture, and throws if it is not a number.
+        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString(), CultureInfo.InvariantCulture);
         
         DoChangeCurrentPosition((LogChart)e, -s);
       }
@@ -298,7 +306,7 @@ namespace MidaRo.Charts {
       }
 
       public static void DoJumpBackwards(object e, ExecutedRoutedEventArgs x) {
-        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString());
+        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString(), CultureInfo.InvariantCulture);
         
         // A jump is ten steps, for example 1.0 with the default step of 0.1.
         DoChangeCurrentPosition((LogChart)e, -s * 10);
@@ -313,12 +321,12 @@ namespace MidaRo.Charts {
       }
 
       public static void DoStepForward(object e, ExecutedRoutedEventArgs x) {
-        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString());
+        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString(), CultureInfo.InvariantCulture);
         DoChangeCurrentPosition((LogChart)e, s);
       }
 
       public static void DoJumpForward(object e, ExecutedRoutedEventArgs x) {
-        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString());
+        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString(), CultureInfo.InvariantCulture);
         
         DoChangeCurrentPosition((LogChart)e, s * 10);
       }
@@ -382,13 +390,14 @@ namespace MidaRo.Charts {
 
       public static void DoToggleVerticalAxisVisibility(object e, ExecutedRoutedEventArgs x) {
         var logChart = (LogChart)e;
-        // The toggle reads the left panel only and sets both panels to match it.
+        // The toggle reads the left panel only and sets both panels to match it. SetCurrentValue
+        // keeps their binding to ShowVerticalAxes, which still shows or hides them afterwards.
         if (logChart.leftVerticalAxisPanel.Visibility == Visibility.Visible) {
-          logChart.leftVerticalAxisPanel.Visibility = Visibility.Collapsed;
-          logChart.rightVerticalAxisPanel.Visibility = Visibility.Collapsed;
+          logChart.leftVerticalAxisPanel.SetCurrentValue(VisibilityProperty, Visibility.Collapsed);
+          logChart.rightVerticalAxisPanel.SetCurrentValue(VisibilityProperty, Visibility.Collapsed);
         } else {
-          logChart.leftVerticalAxisPanel.Visibility = Visibility.Visible;
-          logChart.rightVerticalAxisPanel.Visibility = Visibility.Visible;
+          logChart.leftVerticalAxisPanel.SetCurrentValue(VisibilityProperty, Visibility.Visible);
+          logChart.rightVerticalAxisPanel.SetCurrentValue(VisibilityProperty, Visibility.Visible);
         }
       }
 

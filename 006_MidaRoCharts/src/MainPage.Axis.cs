@@ -104,12 +104,20 @@ namespace MidaRo.Charts
             e.Handled = true;
         }
 
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            // Losing the capture (another window, for example) ends the drag as a release does.
+            dragging = false;
+            base.OnLostMouseCapture(e);
+        }
+
         protected override void OnPreviewMouseWheel(MouseWheelEventArgs e)
         {
             // One notch (Delta 120) gives a factor of 1.2 and two notches give 2.4. Scrolling up
             // divides the value range scale by this factor, and scrolling down multiplies it, so
-            // one notch down undoes one notch up.
-            double scale = Math.Abs(e.Delta / 120) * 1.2;
+            // one notch down undoes one notch up. A delta below one notch counts as one, so the
+            // scale is never 0.
+            double scale = Math.Max(1, Math.Abs(e.Delta / 120)) * 1.2;
             if (e.Delta < 0)
             {
                 scale = 1 / scale;

@@ -40,8 +40,10 @@ namespace MidaRo.Charts
 
 		private void PositionChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
 		{
-			// If no full render has happened yet, the stored size and range are defaults, and a
-			// zero-length range makes the computed x not a number.
+			// Until the first full render the stored size and range are defaults, and a zero-length
+			// range would make x not a number; that render draws the line.
+			if (this.lastVisibleRange.Length == 0)
+				return;
 			Render(this.lastControlSize, this.lastVisibleRange);
 		}
 
