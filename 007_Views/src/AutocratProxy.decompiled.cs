@@ -27,7 +27,6 @@ internal sealed partial class ResourceScope : IBlockTransform, IDisposable
 		this.forward = forward;
 		this.header = header;
 		this.leaveOpen = leaveOpen;
-		this.leaveOpen = true;
 		// Block sizes depend on both the header's block id and the direction.
 		int blockId = header.GetDescriptor().GetBlockId();
 		inputBlockSize = CalculateInputBlockSize(blockId, forward);

@@ -37,6 +37,7 @@ internal sealed class GlassFrameHelper
                 // margin of 10 at 144 DPI becomes 15.
                 var dpiScaleX = graphics.DpiX / 96.0f;
                 var dpiScaleY = graphics.DpiY / 96.0f;
+                graphics.Dispose();
 
                 var newMargin = new GlassMargins()
                 {

@@ -601,8 +601,8 @@ internal sealed class ResizableMemoryStream : Stream
         }
 
         return this.buffer[newPosition - 1]                     |
-                this.buffer[newPosition - 4] << 8               |
-                this.buffer[newPosition - 2] << 24              |
+                this.buffer[newPosition - 2] << 8               |
+                this.buffer[newPosition - 4] << 24              |
                 this.buffer[newPosition - 3] << 16;
     }
     #endregion Overrides

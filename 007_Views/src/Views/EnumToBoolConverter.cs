@@ -27,7 +27,11 @@ namespace Views
 		{
 			if (parameter is string with_params_enum_as_text)
 			{
-				// The bool is ignored, and the named member is always written back.
+				// Only a checked button writes its member back; an unchecked one leaves the source.
+				if (!(value is bool isChecked) || !isChecked)
+				{
+					return Binding.DoNothing;
+				}
 				return Enum.Parse(targetType, with_params_enum_as_text);
 			}
 			return DependencyProperty.UnsetValue;

@@ -135,10 +135,11 @@ namespace Views
             }
 
             // Translation comes before scaling, so each axis maps onto 0..1. For example, X from
-            // 500 to 6500 puts 3500 at 0.5.
+            // 500 to 6500 puts 3500 at 0.5. An axis with no spread (one column or row, or equal
+            // values) keeps scale 1, so it lies at 0.
             var tg = new Transform3DGroup();
             tg.Children.Add(new TranslateTransform3D(-minX, -minY, -minZ));
-            tg.Children.Add(new ScaleTransform3D(1d / (maxX - minX), 1d / (maxY - minY), 1d / (maxZ - minZ)));
+            tg.Children.Add(new ScaleTransform3D(maxX > minX ? 1d / (maxX - minX) : 1d, maxY > minY ? 1d / (maxY - minY) : 1d, maxZ > minZ ? 1d / (maxZ - minZ) : 1d));
             g.Transform = tg;
 
             var g2 = new Model3DGroup();

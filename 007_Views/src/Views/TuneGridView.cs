@@ -215,6 +215,9 @@ namespace Views
 
 		private void CellLoaded(object sender, CellEventArgs e)
 		{
+			// A loaded or recycled cell keeps no handler from an earlier load.
+			e.Cell.RemoveHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(HeaderCellMouseLeftButtonUp));
+			e.Cell.RemoveHandler(UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(TheCellMouseLeftButtonDown));
 			if (e.Cell is GridViewHeaderCell && e.Cell.Column != null)
 			{
 				e.Cell.AddHandler(UIElement.MouseLeftButtonUpEvent, new MouseButtonEventHandler(HeaderCellMouseLeftButtonUp), handledEventsToo: true);

@@ -116,8 +116,11 @@ namespace MidaRo.FrontEnd.TuneEditor
         {
             var result = await ServiceLocator.Current.GetInstance<ITranslationService>().GetSupportedLanguages();
             // Sets the field directly, so loading does not re-save or broadcast the stored choice.
-            // It is null when no language has the saved code.
+            // It is null when no language has the saved code. The view and Translate's state are
+            // then told of it.
             this.selectedLanguage = result.SingleOrDefault(item => item.Code == UserSettings.Current.TranslationLanguage);
+            OnPropertyChanged(nameof(this.SelectedLanguage));
+            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
             return result;
         }
 

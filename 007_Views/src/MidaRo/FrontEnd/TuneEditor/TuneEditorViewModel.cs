@@ -610,8 +610,8 @@ namespace MidaRo.FrontEnd.TuneEditor
 		}
 
 		/// <summary>
-		/// Cancel returns false and keeps the window open. Yes saves and then closes, and No closes
-		/// without saving. A forced close skips the question.
+		/// Cancel returns false and keeps the window open. Yes saves and then closes (an invalid tune
+		/// stays open), and No closes without saving. A forced close skips the question.
 		/// </summary>
 		public bool CheckIfWindowCanBeClosed()
 		{
@@ -621,7 +621,12 @@ namespace MidaRo.FrontEnd.TuneEditor
 				if (!result.HasValue)
 					return false;
 				else if (result.Value)
+				{
+					// A tune that Save could not take (no name) keeps the window open to be fixed.
+					if (!this.IsValid)
+						return false;
 					this.Save();
+				}
 			}
 
 			return true;

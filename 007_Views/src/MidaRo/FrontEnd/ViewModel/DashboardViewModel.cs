@@ -126,19 +126,20 @@ namespace MidaRo.FrontEnd.ViewModel
                 ListPresets();
             });
 
-            // Switching vehicles rebuilds categories, grid and presets from the new vehicle's
-            // data.
+            // Switching vehicles rebuilds customizations, categories, grid and presets from the new
+            // vehicle's data.
             MessengerInstance.Register<VehicleChangedMessage>(this, message =>
             {
+                this.pidCustomizations = VehicleManager.Instance.CurrentVehicle.GetPIDCustomizations();
                 LoadDashboard();
             });
 
             MessengerInstance.Register<PidHolder>(this, message =>
             {
                 this.pidCustomizations = VehicleManager.Instance.CurrentVehicle.GetPIDCustomizations();
-                // Customizations are reloaded for all PIDs, but only value sets currently in alert
-                // are given the new settings.
-                foreach (var valueSet in LoggingManager.PIDValueSets.Where(valueSet => valueSet.HasAlert))
+                // Customizations are reloaded for all PIDs, and every value set is given its new
+                // settings.
+                foreach (var valueSet in LoggingManager.PIDValueSets)
                 {
                     valueSet.UpdateCustomization(pidCustomizations.GetForPID(valueSet.PID));
                 }
@@ -483,8 +484,11 @@ namespace MidaRo.FrontEnd.ViewModel
         {
             if (PIDGauges[x, y] != null)
             { // Already has a gauge there, remove the old one cleanly
+                PIDGauges[x, y].ValueSet.PropertyChanged -= valueSet_PropertyChanged;
                 LoggingManager.RemovePIDValueSet(PIDGauges[x, y].ValueSet);
                 PIDGauges[x, y] = null;
+                // The alarm sounds on only while a remaining gauge still asks for it.
+                valueSet_PropertyChanged(this, new PropertyChangedEventArgs(nameof(PIDValueSet.HasAlert)));
             }
         }
 
@@ -582,9 +586,14 @@ namespace MidaRo.FrontEnd.ViewModel
             // Dispose the LoggingManager
             if (LoggingManager != null)
             {
-                // Only the LoggingManager is disposed here.
+                LoggingManager.PropertyChanged -= LoggingManager_PropertyChanged;
                 LoggingManager.Dispose();
             }
+            // The alarm, its sound and the message registrations go with the dashboard.
+            this.soundPlayer.Stop();
+            this.soundPlayer.Stream.Dispose();
+            this.soundPlayer.Dispose();
+            MessengerInstance.Unregister(this);
         }
     }
 }

@@ -54,7 +54,7 @@ namespace MidaRo.FrontEnd.ViewModel
 
         void Download()
         {
-            PlatformDefinition platform = PlatformDefinition.GetByCode(tune.Platform);
+            PlatformDefinition platform = PlatformDefinition.GetByCodeOrLegacyCode(tune.Platform);
             if (platform != null)
             {
                 LocalTune myTune = new LocalTune(DownloadTune());

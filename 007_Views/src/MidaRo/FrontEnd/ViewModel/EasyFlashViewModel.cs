@@ -362,8 +362,8 @@ namespace MidaRo.FrontEnd.ViewModel
 				}
 				else
 				{
-					// With a single platform the user is not asked.
-					platformCode = AvailablePlatforms.First().Code;
+					// With a single platform the user is not asked; with none, nothing opens.
+					platformCode = AvailablePlatforms.FirstOrDefault()?.Code;
 				}
 			}
 			// An empty code means no platform was chosen, so no editor opens.

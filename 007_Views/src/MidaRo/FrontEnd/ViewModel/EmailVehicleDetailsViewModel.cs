@@ -60,9 +60,9 @@ namespace MidaRo.FrontEnd.ViewModel
         private void OpenEmailClient()
         {
             var text = Details + Environment.NewLine + CustomNote;
-            // The body is URL-encoded so that line breaks, '&' and '?' in the details or note do
-            // not cut off or split the mailto query.
-            text = System.Net.WebUtility.UrlEncode(text);
+            // The body is percent-encoded so that line breaks, '&' and '?' in the details or note do
+            // not cut off or split the mailto query, and spaces stay spaces (%20, not '+').
+            text = Uri.EscapeDataString(text);
             
             // The mailto URI goes to the shell, which opens whichever mail handler is registered.
             System.Diagnostics.Process.Start($"mailto:{recipient}?subject=Flash File Request&body={text}");

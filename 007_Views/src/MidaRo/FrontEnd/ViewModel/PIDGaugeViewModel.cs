@@ -45,8 +45,8 @@ namespace MidaRo.FrontEnd.ViewModel
         }
 
         /// <summary>
-        /// CurrentValue, HasAlert and HadAlert are read at get time. Their changes are not
-        /// forwarded below, so bindings to them do not refresh from this class.
+        /// CurrentValue, HasAlert and HadAlert are read at get time; their changes are forwarded
+        /// below.
         /// </summary>
         public ConvertedValue CurrentValue
         {
@@ -81,8 +81,7 @@ namespace MidaRo.FrontEnd.ViewModel
 
         private void pidValueSet_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Only MinValue and MaxValue changes are re-raised. All other property names are
-            // ignored.
+            // The value and alert changes are re-raised. All other property names are ignored.
             switch (e.PropertyName)
             {
                 case "MinValue":
@@ -90,6 +89,15 @@ namespace MidaRo.FrontEnd.ViewModel
                     return;
                 case "MaxValue":
                     this.RaisePropertyChanged("MaxValue");
+                    return;
+                case "CurrentValue":
+                    this.RaisePropertyChanged("CurrentValue");
+                    return;
+                case "HasAlert":
+                    this.RaisePropertyChanged("HasAlert");
+                    return;
+                case "HadAlert":
+                    this.RaisePropertyChanged("HadAlert");
                     return;
             }
         }
@@ -107,8 +115,7 @@ namespace MidaRo.FrontEnd.ViewModel
 
         private void ResetAlert()
         {
-            // Only delegates. Any alert display change relies on the value set, since this class
-            // does not raise HasAlert or HadAlert.
+            // Only delegates. The value set's HasAlert and HadAlert changes are re-raised here.
             this.valueSet.ResetAlert();
         }
         #endregion

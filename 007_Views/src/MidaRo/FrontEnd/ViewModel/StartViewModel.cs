@@ -444,7 +444,7 @@ namespace MidaRo.FrontEnd.ViewModel
             // The handler reloads the profile from VehicleManager each time the vehicle changes.
             MessengerInstance.Register<VehicleChangedMessage>(this, (message) =>
             {
-                this.customizerProfile = VehicleManager.Instance.CurrentVehicle.GetTuneCustomizerProfile();
+                this.customizerProfile = VehicleManager.Instance.CurrentVehicle?.GetTuneCustomizerProfile();
                 // An empty property name tells WPF that every property changed, so all the getters
                 // below are read again against the new profile.
                 this.RaisePropertyChanged(string.Empty);
