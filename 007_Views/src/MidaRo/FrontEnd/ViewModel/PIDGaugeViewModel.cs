@@ -91,13 +91,9 @@ namespace MidaRo.FrontEnd.ViewModel
                     this.RaisePropertyChanged("MaxValue");
                     return;
                 case "CurrentValue":
-                    this.RaisePropertyChanged("CurrentValue");
-                    return;
                 case "HasAlert":
-                    this.RaisePropertyChanged("HasAlert");
-                    return;
                 case "HadAlert":
-                    this.RaisePropertyChanged("HadAlert");
+                    this.RaisePropertyChanged(e.PropertyName);
                     return;
             }
         }
