@@ -104,7 +104,7 @@ namespace MidaRo.Charts
             // Non-solid brushes fall back to black as the base colour for the sample dots.
             var fftColor = (_dataSource.LineColor is SolidColorBrush) ? (_dataSource.LineColor as SolidColorBrush).Color : Colors.Black;
 
-            var pointBrush = new SolidColorBrush(Business.Visual.HSBColor.ShiftBrighness(fftColor, -70));
+            var pointBrush = new SolidColorBrush(Business.Visual.HSBColor.ShiftBrightness(fftColor, -70));
             pointBrush.Freeze();
 
             // Screen points are rebuilt only when size, time range or value scale changes, or when
