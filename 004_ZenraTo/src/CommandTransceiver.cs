@@ -70,9 +70,9 @@ namespace ZenraTo {
             // Read timeouts are rethrown unchanged so the retry loop can tell them apart from
             // stream failures.
             try {
-                byte[] incommingPacket = stream.GetPacket();
-                var returnResponse = _responseFactory.PacketToResponse(incommingPacket);
-                logger.Trace("Rx: {0} [{1}]", PacketStream.PacketToString(incommingPacket), returnResponse);
+                byte[] incomingPacket = stream.GetPacket();
+                var returnResponse = _responseFactory.PacketToResponse(incomingPacket);
+                logger.Trace("Rx: {0} [{1}]", PacketStream.PacketToString(incomingPacket), returnResponse);
                 return returnResponse;
             } catch (TimeoutException e) {
                 logger.Trace("Read Timeout", e);

@@ -43,7 +43,7 @@ namespace ZenraTo.Responses
                     response = new GetMinFwVersionResponse(genericResponse);
                     break;                
                 case Commands.CommandIDs.BASE_CYREZA_BL_SEND_CHUNK:
-                    response = new SendChuckResponse(genericResponse);
+                    response = new SendChunkResponse(genericResponse);
                     break;
                 case Commands.CommandIDs.BASE_CYREZA_BL_FW_INFO:
                     response = new GetFwInfoResponse(genericResponse);

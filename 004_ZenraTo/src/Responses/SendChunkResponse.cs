@@ -3,9 +3,9 @@ using ZenraTo.Commands;
 
 namespace ZenraTo.Responses
 {
-    internal class SendChuckResponse : DeviceResponse
+    internal class SendChunkResponse : DeviceResponse
     {
-        public SendChuckResponse(DeviceResponse response)
+        public SendChunkResponse(DeviceResponse response)
             : base(response)
         {
             if (_command != CommandIDs.BASE_CYREZA_BL_SEND_CHUNK)
