@@ -72,7 +72,7 @@ namespace Cyreza.FirmwareUpdate
 
                     client.Client.ReceiveTimeout = 5000;
                     client.SendTimeout = 1000;
-                    stream = new TimoutRecoveryStream(client.GetStream(), RecoverTcpClient);
+                    stream = new TimeoutRecoveryStream(client.GetStream(), RecoverTcpClient);
                     break;
                 }
                 catch (System.Net.Sockets.SocketException e)
@@ -93,7 +93,7 @@ namespace Cyreza.FirmwareUpdate
             return stream;
         }
 
-        private bool RecoverTcpClient(TimoutRecoveryStream caller, Exception e)
+        private bool RecoverTcpClient(TimeoutRecoveryStream caller, Exception e)
         {
 
             if (caller.BaseStream is System.Net.Sockets.NetworkStream

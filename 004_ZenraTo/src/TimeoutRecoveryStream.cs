@@ -9,15 +9,15 @@ namespace ZenraTo
     /// the call tried again on the new stream, false to let the exception through. It may also
     /// throw an exception of its own (e.g. a TimeoutException so the command is resent).
     /// </summary>
-    public class TimoutRecoveryStream : Stream
+    public class TimeoutRecoveryStream : Stream
     {
-        public delegate bool RecoveryHandler(TimoutRecoveryStream caller, Exception e);
+        public delegate bool RecoveryHandler(TimeoutRecoveryStream caller, Exception e);
 
         private readonly RecoveryHandler _recover;
 
         public Stream BaseStream { get; set; }
 
-        public TimoutRecoveryStream(Stream stream, RecoveryHandler recover)
+        public TimeoutRecoveryStream(Stream stream, RecoveryHandler recover)
         {
             if (stream == null)
             {
