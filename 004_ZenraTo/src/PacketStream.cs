@@ -70,10 +70,10 @@ namespace ZenraTo {
             packet = new List<byte>(StuffData(packet.ToArray()));
 
             //add sync bytes
-            packet.InsertRange(0, new byte[] { 0x55, 0x55 });
+            packet.InsertRange(0, new byte[] { PacketControlByte.STX, PacketControlByte.STX });
 
             //add EOT
-            packet.Add(0x04);
+            packet.Add(PacketControlByte.ETX);
 
             Write(packet.ToArray(), 0, packet.Count);
             return packet.Count;
@@ -89,10 +89,10 @@ namespace ZenraTo {
             List<byte> result = new List<byte>();
             foreach (var item in data) {
                 switch (item) {
-                    case 0x5:
-                    case 0x04:
-                    case 0x55:
-                        result.Add(0x5);
+                    case PacketControlByte.DLE:
+                    case PacketControlByte.ETX:
+                    case PacketControlByte.STX:
+                        result.Add(PacketControlByte.DLE);
                         break;
                 }
                 result.Add(item);
@@ -147,7 +147,7 @@ namespace ZenraTo {
                 var currentByte = (byte)(readByte);
                 if (!packetStart) {
                     //wait for SYNC bytes 0x55,0x55
-                    if (prevByte == 0x55 && currentByte == 0x55) {
+                    if (prevByte == PacketControlByte.STX && currentByte == PacketControlByte.STX) {
                         if(rxJunkCount > 1) {
                             _logger.Trace("Junk received before STX: {0} bytes [{1}]", rxJunkCount, string.Join(",", junk.Select(x => x.ToString("X2")).ToArray()));
                         }
@@ -168,16 +168,16 @@ namespace ZenraTo {
                 else {
                     // The byte after an escape 0x05 is kept as data even when it is 0x04, 0x05 or
                     // 0x55.
-                    if (prevByte == 0x5) {
+                    if (prevByte == PacketControlByte.DLE) {
                         data.Add(currentByte);
                         prevByte = 0;
                     }
                     else {
                         // An unescaped 0x04 ends the frame; an unescaped 0x05 only marks the next
                         // byte as escaped.
-                        if (currentByte == 4)
+                        if (currentByte == PacketControlByte.ETX)
                             packetEnd = true;
-                        else if (currentByte == 5) //ignore repeat stuffing byte[0x05]
+                        else if (currentByte == PacketControlByte.DLE) //ignore repeat stuffing byte[0x05]
                             prevByte = currentByte;
                         else
                             data.Add(currentByte);

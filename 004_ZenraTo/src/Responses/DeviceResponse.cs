@@ -182,7 +182,7 @@ namespace ZenraTo.Responses
             if (_isValid)
             {
                 // Write-flash NACKs with error byte 1 are shown as a CRC NACK.
-                if (!_isAck && Command == BaseCommandIDs.BASE_CYREZA_BL_WRITE_FLASH && _data[0] == 1)
+                if (!_isAck && Command == BaseCommandIDs.BASE_CYREZA_BL_WRITE_FLASH && (ErrorCode)_data[0] == ErrorCode.Crc)
                 {
                     result = "CRC NACK";
                 }
