@@ -35,7 +35,7 @@ namespace ZenraTo.Responses
 			// Both bytes 0xFF are reported as revision 0.0.
 			if (_data[0] == byte.MaxValue && _data[1] == byte.MaxValue)
 			{
-				return new Version16((byte)0, (byte)0);
+				return new Version16(0, 0);
 			}
 
 			return new Version16(_data[0], _data[1]);
