@@ -131,7 +131,7 @@ namespace Cyreza.FirmwareUpdate
         public Device DiscoverDevice(ushort deviceID)
         {
             
-            if (deviceID == 0x1152)
+            if (deviceID == DeviceID.OBDLink_MX_WiFi)
             {
                 return GetTcpDevice(deviceID);
             }
@@ -166,24 +166,24 @@ namespace Cyreza.FirmwareUpdate
                
         public static IDeviceResetter GetDeviceResetter(ushort deviceID, Stream stream)
         {
-            if ((deviceID >= 0x1100 && deviceID <= 0x11FF)
-                || (deviceID >= 0x2000 && deviceID <= 0x2FFF))
+            if ((deviceID >= DeviceID.OBDLinkFamilyMin && deviceID <= DeviceID.OBDLinkFamilyMax)
+                || (deviceID >= DeviceID.OBDLink2FamilyMin && deviceID <= DeviceID.OBDLink2FamilyMax))
             {
-                if (deviceID == 0x1150 || deviceID == 0x1151)
+                if (deviceID == DeviceID.OBDLink_MX_BT || deviceID == DeviceID.OBDLink_MX_BT1)
                 {
                     return new Cyreza11xxBluetoothResetter(stream);
                 }
-                else if (deviceID == 0x1152)
+                else if (deviceID == DeviceID.OBDLink_MX_WiFi)
                 {
                     return new TcpComPortResetter(stream);
                 }
                 return new Cyreza11xxResetter(stream);
             }
-            else if (deviceID >= 0x1200 && deviceID <= 0x13FF)
+            else if (deviceID >= DeviceID.EcuSimFamilyMin && deviceID <= DeviceID.EcuSimFamilyMax)
             {
                 return new EcuSimResetter(stream);
             }
-            else if (deviceID == 0x9001)
+            else if (deviceID == DeviceID.STM_GPIO_1)
             {
                 return new UtilityIcResetter(stream);
             }
@@ -195,12 +195,12 @@ namespace Cyreza.FirmwareUpdate
         {
             switch (deviceID)
             {
-                case 0x1152:
+                case DeviceID.OBDLink_MX_WiFi:
                     return DeviceCommunicationMethod.TCP;
-                case 0x1150:
-                case 0x1151:
+                case DeviceID.OBDLink_MX_BT:
+                case DeviceID.OBDLink_MX_BT1:
                 case 0x1153:
-                case 0x1155:
+                case DeviceID.OBDLink_LX_BT:
                 default:
                     return DeviceCommunicationMethod.SerialPort;
             }
