@@ -36,8 +36,7 @@ namespace Cyreza.FirmwareUpdate
             this.VariableStream.SerialPort = SerialPort;
 
             var resetter = GetDeviceResetter(deviceID, this.VariableStream);
-            var device = new Device(this.VariableStream, resetter);
-            return device;
+            return new Device(this.VariableStream, resetter);
         }
 
         private Stream SetupCommunicationMethod()
@@ -143,8 +142,7 @@ namespace Cyreza.FirmwareUpdate
         {
             var stream = SetupTcpStream();
             var resetter = GetDeviceResetter(deviceID, stream);
-            var device = new Device(stream, resetter);
-            return device;
+            return new Device(stream, resetter);
         }
 
         public Stream SetupSerialPortStream(string serialPortName, int baudRate, ushort deviceID)
@@ -160,8 +158,7 @@ namespace Cyreza.FirmwareUpdate
             this.VariableStream = new ZenraTo.IO.VariableSpeedStream(stream, baudRate);
 
             var resetter = GetDeviceResetter(deviceID, this.VariableStream);
-            var device = new Device(this.VariableStream, resetter);
-            return device;
+            return new Device(this.VariableStream, resetter);
         }
                
         public static IDeviceResetter GetDeviceResetter(ushort deviceID, Stream stream)
@@ -237,9 +234,7 @@ namespace Cyreza.FirmwareUpdate
 
         private IPEndPoint ParsePort(byte[] packet, IPEndPoint hostIP)
         {
-            var raw1 = packet[8];
-            var raw2 = packet[9];
-            var port = new byte[] { raw1, raw2 };
+            var port = new byte[] { packet[8], packet[9] };
 
             if (BitConverter.IsLittleEndian)
             {
