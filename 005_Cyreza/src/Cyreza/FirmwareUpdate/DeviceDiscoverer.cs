@@ -36,8 +36,7 @@ namespace Cyreza.FirmwareUpdate
             this.VariableStream.SerialPort = SerialPort;
 
             var resetter = GetDeviceResetter(deviceID, this.VariableStream);
-            var device = new Device(this.VariableStream, resetter);
-            return device;
+            return new Device(this.VariableStream, resetter);
         }
 
         private Stream SetupCommunicationMethod()
@@ -72,7 +71,7 @@ namespace Cyreza.FirmwareUpdate
 
                     client.Client.ReceiveTimeout = 5000;
                     client.SendTimeout = 1000;
-                    stream = new TimoutRecoveryStream(client.GetStream(), RecoverTcpClient);
+                    stream = new TimeoutRecoveryStream(client.GetStream(), RecoverTcpClient);
                     break;
                 }
                 catch (System.Net.Sockets.SocketException e)
@@ -93,7 +92,7 @@ namespace Cyreza.FirmwareUpdate
             return stream;
         }
 
-        private bool RecoverTcpClient(TimoutRecoveryStream caller, Exception e)
+        private bool RecoverTcpClient(TimeoutRecoveryStream caller, Exception e)
         {
 
             if (caller.BaseStream is System.Net.Sockets.NetworkStream
@@ -131,7 +130,7 @@ namespace Cyreza.FirmwareUpdate
         public Device DiscoverDevice(ushort deviceID)
         {
             
-            if (deviceID == 0x1152)
+            if (deviceID == DeviceID.OBDLink_MX_WiFi)
             {
                 return GetTcpDevice(deviceID);
             }
@@ -143,8 +142,7 @@ namespace Cyreza.FirmwareUpdate
         {
             var stream = SetupTcpStream();
             var resetter = GetDeviceResetter(deviceID, stream);
-            var device = new Device(stream, resetter);
-            return device;
+            return new Device(stream, resetter);
         }
 
         public Stream SetupSerialPortStream(string serialPortName, int baudRate, ushort deviceID)
@@ -160,30 +158,29 @@ namespace Cyreza.FirmwareUpdate
             this.VariableStream = new ZenraTo.IO.VariableSpeedStream(stream, baudRate);
 
             var resetter = GetDeviceResetter(deviceID, this.VariableStream);
-            var device = new Device(this.VariableStream, resetter);
-            return device;
+            return new Device(this.VariableStream, resetter);
         }
                
         public static IDeviceResetter GetDeviceResetter(ushort deviceID, Stream stream)
         {
-            if ((deviceID >= 0x1100 && deviceID <= 0x11FF)
-                || (deviceID >= 0x2000 && deviceID <= 0x2FFF))
+            if ((deviceID >= DeviceID.OBDLinkFamilyMin && deviceID <= DeviceID.OBDLinkFamilyMax)
+                || (deviceID >= DeviceID.OBDLink2FamilyMin && deviceID <= DeviceID.OBDLink2FamilyMax))
             {
-                if (deviceID == 0x1150 || deviceID == 0x1151)
+                if (deviceID == DeviceID.OBDLink_MX_BT || deviceID == DeviceID.OBDLink_MX_BT1)
                 {
                     return new Cyreza11xxBluetoothResetter(stream);
                 }
-                else if (deviceID == 0x1152)
+                else if (deviceID == DeviceID.OBDLink_MX_WiFi)
                 {
                     return new TcpComPortResetter(stream);
                 }
                 return new Cyreza11xxResetter(stream);
             }
-            else if (deviceID >= 0x1200 && deviceID <= 0x13FF)
+            else if (deviceID >= DeviceID.EcuSimFamilyMin && deviceID <= DeviceID.EcuSimFamilyMax)
             {
                 return new EcuSimResetter(stream);
             }
-            else if (deviceID == 0x9001)
+            else if (deviceID == DeviceID.STM_GPIO_1)
             {
                 return new UtilityIcResetter(stream);
             }
@@ -195,12 +192,12 @@ namespace Cyreza.FirmwareUpdate
         {
             switch (deviceID)
             {
-                case 0x1152:
+                case DeviceID.OBDLink_MX_WiFi:
                     return DeviceCommunicationMethod.TCP;
-                case 0x1150:
-                case 0x1151:
+                case DeviceID.OBDLink_MX_BT:
+                case DeviceID.OBDLink_MX_BT1:
                 case 0x1153:
-                case 0x1155:
+                case DeviceID.OBDLink_LX_BT:
                 default:
                     return DeviceCommunicationMethod.SerialPort;
             }
@@ -237,9 +234,7 @@ namespace Cyreza.FirmwareUpdate
 
         private IPEndPoint ParsePort(byte[] packet, IPEndPoint hostIP)
         {
-            var raw1 = packet[8];
-            var raw2 = packet[9];
-            var port = new byte[] { raw1, raw2 };
+            var port = new byte[] { packet[8], packet[9] };
 
             if (BitConverter.IsLittleEndian)
             {
