@@ -1,6 +1,3 @@
-using MidaRo.OBDServices.Tasks;
-using MidaRo.VehicleInterfaceWrappers;
-
 /// <summary>
 /// Maps one data block to its transformed form.
 /// </summary>

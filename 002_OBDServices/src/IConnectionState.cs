@@ -1,6 +1,3 @@
-using MidaRo.OBDServices.Tasks;
-using MidaRo.VehicleInterfaceWrappers;
-
 /// <summary>
 /// Contract for the state of a link to a vehicle interface.
 /// </summary>
