@@ -38,9 +38,8 @@ namespace MidaRo.OBDServices
                 String value = (String)(regionElement);
                 if (!String.IsNullOrEmpty(value))
                 {
-                    byte[] data = Convert.FromBase64String(value);
                     // The hash is set before the data, so base64 content is checked against it.
-                    this.UpdateData(data);
+                    this.UpdateData(Convert.FromBase64String(value));
                 }
 
             }
