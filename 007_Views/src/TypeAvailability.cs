@@ -2,7 +2,7 @@ using System;
 
 internal static class TypeAvailability
 {
-    private static readonly bool isInDesignMode;
+    private static readonly bool typeAvailable;
     static TypeAvailability()
     {
         try
@@ -10,21 +10,16 @@ internal static class TypeAvailability
             // Passing false makes GetType return null instead of throwing when the type is
             // missing. The catch turns any other load failure into false. The result is computed
             // once per process.
-            bool b = Type.GetType("System.ComponentModel.DesignerProperties, System.Windows, Version=4.0.0.0, Culture=neutral, PublicKeyToken=7cec85d7bea7798e", false) != null;
-            isInDesignMode = b;
-            return;
+            typeAvailable = Type.GetType("System.ComponentModel.DesignerProperties, System.Windows, Version=4.0.0.0, Culture=neutral, PublicKeyToken=7cec85d7bea7798e", false) != null;
         }
         catch
         {
-            bool b = false;
-            isInDesignMode = b;
-            return;
+            typeAvailable = false;
         }
     }
 
     public static bool IsTypeAvailable()
     {
-        bool b = isInDesignMode;
-        return b;
+        return typeAvailable;
     }
 }
