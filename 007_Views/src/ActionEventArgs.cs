@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// Carries the ButtonAction a wizard page reports to the wizard. SetAction and asj(action) are the
-/// two names its pages set it by; asj() reads it.
+/// Carries the ButtonAction a wizard page reports to the wizard. Its pages set it by SetAction;
+/// GetAction reads it.
 /// </summary>
 public sealed class ActionEventArgs : EventArgs
 {
@@ -13,12 +13,7 @@ public sealed class ActionEventArgs : EventArgs
         this.action = value;
     }
 
-    public void asj(ButtonAction value)
-    {
-        this.action = value;
-    }
-
-    public ButtonAction asj()
+    public ButtonAction GetAction()
     {
         return this.action;
     }

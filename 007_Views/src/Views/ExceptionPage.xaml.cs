@@ -25,7 +25,7 @@ namespace Views
             if (this.ActionSelected != null)
             {
                 var args = new ActionEventArgs();
-                args.asj(c);
+                args.SetAction(c);
                 this.ActionSelected(this, args);
             }
         }

@@ -60,7 +60,7 @@ namespace Views
 
                 var args = new ActionEventArgs();
 
-                args.asj(step);
+                args.SetAction(step);
 
                 CanNavigateForwardChanged(
 

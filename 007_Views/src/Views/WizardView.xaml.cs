@@ -439,7 +439,7 @@ namespace Views
         {
 
             // The chosen action stays readable through GetCurrentStep after the window closes.
-            SetCurrentStep(e.asj());
+            SetCurrentStep(e.GetAction());
 
             Close();
 
