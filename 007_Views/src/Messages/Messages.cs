@@ -60,7 +60,7 @@ internal sealed class CloseViewRequest
 }
 
 /// <summary>Closes the About window.</summary>
-internal sealed class CloseMessage2
+internal sealed class CloseAboutMessage
 {
 }
 
@@ -108,7 +108,7 @@ internal sealed class SaveLogMessage
         this.dataLog = dataLog;
     }
 
-    public DataLog abq()
+    public DataLog GetDataLog()
     {
         return dataLog;
     }

@@ -10,7 +10,7 @@ internal sealed class NewPresetMessage
         this.pidGrid = pidGrid;
     }
 
-    public PIDGaugeGridViewModel yw()
+    public PIDGaugeGridViewModel GetPidGrid()
     {
         return pidGrid;
     }

@@ -15,9 +15,9 @@ namespace Views
         public AboutWindow()
         {
             this.InitializeComponent();
-            // Any CloseMessage2 sent through the default messenger closes this window, wherever it
+            // Any CloseAboutMessage sent through the default messenger closes this window, wherever it
             // was sent from.
-            Messenger.Default.Register<CloseMessage2>(this, this.OnCloseMessage, false);
+            Messenger.Default.Register<CloseAboutMessage>(this, this.OnCloseMessage, false);
         }
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
@@ -34,7 +34,7 @@ namespace Views
             System.Diagnostics.Process.Start("https://www.vendor.example/");
         }
 
-        private void OnCloseMessage(CloseMessage2 message)
+        private void OnCloseMessage(CloseAboutMessage message)
         {
             this.Close();
         }

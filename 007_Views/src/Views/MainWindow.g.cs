@@ -223,13 +223,13 @@ namespace Views {
         }
         
         private void OnSaveLog(SaveLogMessage c) {
-            SaveLogDialog frm = new SaveLogDialog(new MidaRo.FrontEnd.ViewModel.SaveLogViewModel(c.abq()));
+            SaveLogDialog frm = new SaveLogDialog(new MidaRo.FrontEnd.ViewModel.SaveLogViewModel(c.GetDataLog()));
             frm.Owner = this;
             System.Nullable<bool> ls = frm.ShowDialog();
         }
         
         private void OnNewPreset(NewPresetMessage c) {
-            NewPresetWindow frm = new NewPresetWindow(new MidaRo.FrontEnd.ViewModel.NewDashboardPresetViewModel(c.yw()));
+            NewPresetWindow frm = new NewPresetWindow(new MidaRo.FrontEnd.ViewModel.NewDashboardPresetViewModel(c.GetPidGrid()));
             frm.Owner = this;
             System.Nullable<bool> ls = frm.ShowDialog();
         }

@@ -95,7 +95,7 @@ namespace MidaRo.FrontEnd.ViewModel
         private void Close()
         {
             // Closing goes through the messenger, so the view model never refers to its window.
-            MessengerInstance.Send(new CloseMessage2());
+            MessengerInstance.Send(new CloseAboutMessage());
         }
 
 
