@@ -5,7 +5,7 @@ using MidaRo.Business.Data.Tunes;
 using MidaRo.Business.Install;
 using Views;
 
-// The flashing wizards of DialogService (moved here from DialogService.cs unchanged).
+// The flashing wizards of DialogService.
 internal sealed partial class DialogService
 {
     /// <summary>
@@ -85,7 +85,7 @@ internal sealed partial class DialogService
         // If the unit was bricked and the user says Yes, a reflash of the backup starts. If the
         // user says No, or nothing was bricked, the wizard's final step decides where to navigate.
         if (bricked && AskForConfirmation("Once the failure condition resolved do you want to retry flashing?")) ShowFlashAndClearWindow(System.Windows.Application.Current.MainWindow);
-        else ShowProgressWindow(window.GetCurrentStep());
+        else OpenRequestedWindow(window.GetCurrentStep());
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ internal sealed partial class DialogService
         }
 
         if (bricked && AskForConfirmation("Once the failure condition resolved do you want to retry flashing?")) ShowFlashAndClearWindow(owner);
-        else ShowProgressWindow(window.GetCurrentStep());
+        else OpenRequestedWindow(window.GetCurrentStep());
     }
 
     /// <summary>
@@ -183,7 +183,7 @@ internal sealed partial class DialogService
         }
 
         if (bricked && AskForConfirmation("Once the failure condition resolved do you want to retry flashing?")) ShowFlashAndClearWindow(owner);
-        else ShowProgressWindow(window.GetCurrentStep());
+        else OpenRequestedWindow(window.GetCurrentStep());
     }
 
     /// <summary>
@@ -219,14 +219,14 @@ internal sealed partial class DialogService
             window.ShowDialog();
         }
 
-        ShowProgressWindow(window.GetCurrentStep());
+        OpenRequestedWindow(window.GetCurrentStep());
     }
 
     /// <summary>
     /// Any ButtonAction other than these three does nothing. ReflashWindow starts a new
     /// backup-and-flash wizard owned by the main window.
     /// </summary>
-    private void ShowProgressWindow(ButtonAction result)
+    private void OpenRequestedWindow(ButtonAction result)
     {
         switch (result)
         {
