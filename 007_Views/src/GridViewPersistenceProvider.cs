@@ -63,9 +63,9 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 			foreach (GridViewColumn gridViewColumn in radGridView.Columns)
 			{
 				r columnSetting = new r();
-				columnSetting.nu(gridViewColumn.UniqueName);
-				columnSetting.nu(gridViewColumn.DisplayIndex);
-				columnSetting.nu(gridViewColumn.Width);
+				columnSetting.SetUniqueName(gridViewColumn.UniqueName);
+				columnSetting.SetDisplayIndex(gridViewColumn.DisplayIndex);
+				columnSetting.SetWidth(gridViewColumn.Width);
 				list.Add(columnSetting);
 			}
 			return list;
@@ -78,8 +78,8 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 			foreach (ColumnSortDescriptor columnSortDescriptor in radGridView.SortDescriptors)
 			{
 				cn sortSetting = new cn();
-				sortSetting.abb(columnSortDescriptor.Column.UniqueName);
-				sortSetting.abb(columnSortDescriptor.SortDirection);
+				sortSetting.SetColumnName(columnSortDescriptor.Column.UniqueName);
+				sortSetting.SetSortDirection(columnSortDescriptor.SortDirection);
 				list2.Add(sortSetting);
 			}
 			return list2;
@@ -90,8 +90,8 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 			foreach (ColumnGroupDescriptor columnGroupDescriptor in radGridView.GroupDescriptors)
 			{
 				iy groupSetting = new iy();
-				groupSetting.bcx(columnGroupDescriptor.Column.UniqueName);
-				groupSetting.bcx(columnGroupDescriptor.SortDirection);
+				groupSetting.SetColumnName(columnGroupDescriptor.Column.UniqueName);
+				groupSetting.SetSortDirection(columnGroupDescriptor.SortDirection);
 				list3.Add(groupSetting);
 			}
 			return list3;
@@ -105,25 +105,25 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 		foreach (IColumnFilterDescriptor columnFilterDescriptor in radGridView.FilterDescriptors)
 		{
 			ga filterSetting = new ga();
-			filterSetting.atw(columnFilterDescriptor.Column.UniqueName);
-			filterSetting.cnf().AddRange(columnFilterDescriptor.DistinctFilter.DistinctValues);
+			filterSetting.SetColumnName(columnFilterDescriptor.Column.UniqueName);
+			filterSetting.GetDistinctValues().AddRange(columnFilterDescriptor.DistinctFilter.DistinctValues);
 			// Only active field filters are stored. An inactive one stays null, and RestoreValue
 			// skips a null filter.
 			if (columnFilterDescriptor.FieldFilter.Filter1.IsActive)
 			{
-				filterSetting.atw(new dm());
-				filterSetting.cng().amg(columnFilterDescriptor.FieldFilter.Filter1.Operator);
-				filterSetting.cng().Value = columnFilterDescriptor.FieldFilter.Filter1.Value;
-				filterSetting.cng().amg(columnFilterDescriptor.FieldFilter.Filter1.IsCaseSensitive);
+				filterSetting.SetFilter1(new dm());
+				filterSetting.GetFilter1().SetOperator(columnFilterDescriptor.FieldFilter.Filter1.Operator);
+				filterSetting.GetFilter1().Value = columnFilterDescriptor.FieldFilter.Filter1.Value;
+				filterSetting.GetFilter1().SetIsCaseSensitive(columnFilterDescriptor.FieldFilter.Filter1.IsCaseSensitive);
 			}
 			// The logical operator is saved even when neither field filter is active.
-			filterSetting.atw(columnFilterDescriptor.FieldFilter.LogicalOperator);
+			filterSetting.SetLogicalOperator(columnFilterDescriptor.FieldFilter.LogicalOperator);
 			if (columnFilterDescriptor.FieldFilter.Filter2.IsActive)
 			{
-				filterSetting.atx(new dm());
-				filterSetting.atx().amg(columnFilterDescriptor.FieldFilter.Filter2.Operator);
-				filterSetting.atx().Value = columnFilterDescriptor.FieldFilter.Filter2.Value;
-				filterSetting.atx().amg(columnFilterDescriptor.FieldFilter.Filter2.IsCaseSensitive);
+				filterSetting.SetFilter2(new dm());
+				filterSetting.GetFilter2().SetOperator(columnFilterDescriptor.FieldFilter.Filter2.Operator);
+				filterSetting.GetFilter2().Value = columnFilterDescriptor.FieldFilter.Filter2.Value;
+				filterSetting.GetFilter2().SetIsCaseSensitive(columnFilterDescriptor.FieldFilter.Filter2.IsCaseSensitive);
 			}
 			list4.Add(filterSetting);
 		}
@@ -138,9 +138,9 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 		{
 			foreach (r columnSetting in value as List<r>)
 			{
-				GridViewColumn gridViewColumn = radGridView.Columns[columnSetting.nu()];
-				gridViewColumn.DisplayIndex = columnSetting.cjq();
-				gridViewColumn.Width = columnSetting.cjr();
+				GridViewColumn gridViewColumn = radGridView.Columns[columnSetting.GetUniqueName()];
+				gridViewColumn.DisplayIndex = columnSetting.GetDisplayIndex();
+				gridViewColumn.Width = columnSetting.GetWidth();
 			}
 			return;
 		}
@@ -152,11 +152,11 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 			radGridView.SortDescriptors.Clear();
 			foreach (cn sortSetting in value as List<cn>)
 			{
-				GridViewColumn column = radGridView.Columns[sortSetting.abb()];
+				GridViewColumn column = radGridView.Columns[sortSetting.GetColumnName()];
 				radGridView.SortDescriptors.Add(new ColumnSortDescriptor
 				{
 					Column = column,
-					SortDirection = sortSetting.clq()
+					SortDirection = sortSetting.GetSortDirection()
 				});
 			}
 			radGridView.SortDescriptors.ResumeNotifications();
@@ -180,25 +180,25 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 			}
 			foreach (ga filterSetting in value as List<ga>)
 			{
-				IColumnFilterDescriptor columnFilterDescriptor = radGridView.Columns[filterSetting.atw()].ColumnFilterDescriptor;
-				foreach (object distinctValue in filterSetting.cnf())
+				IColumnFilterDescriptor columnFilterDescriptor = radGridView.Columns[filterSetting.GetColumnName()].ColumnFilterDescriptor;
+				foreach (object distinctValue in filterSetting.GetDistinctValues())
 				{
 					columnFilterDescriptor.DistinctFilter.AddDistinctValue(distinctValue);
 				}
 				// A null entry means Filter1 was inactive when saved. The column keeps whatever
 				// ClearFilters left.
-				if (filterSetting.cng() != null)
+				if (filterSetting.GetFilter1() != null)
 				{
-					columnFilterDescriptor.FieldFilter.Filter1.Operator = filterSetting.cng().amg();
-					columnFilterDescriptor.FieldFilter.Filter1.Value = filterSetting.cng().Value;
-					columnFilterDescriptor.FieldFilter.Filter1.IsCaseSensitive = filterSetting.cng().clx();
+					columnFilterDescriptor.FieldFilter.Filter1.Operator = filterSetting.GetFilter1().GetOperator();
+					columnFilterDescriptor.FieldFilter.Filter1.Value = filterSetting.GetFilter1().Value;
+					columnFilterDescriptor.FieldFilter.Filter1.IsCaseSensitive = filterSetting.GetFilter1().GetIsCaseSensitive();
 				}
-				columnFilterDescriptor.FieldFilter.LogicalOperator = filterSetting.cnh();
-				if (filterSetting.atx() != null)
+				columnFilterDescriptor.FieldFilter.LogicalOperator = filterSetting.GetLogicalOperator();
+				if (filterSetting.GetFilter2() != null)
 				{
-					columnFilterDescriptor.FieldFilter.Filter2.Operator = filterSetting.atx().amg();
-					columnFilterDescriptor.FieldFilter.Filter2.Value = filterSetting.atx().Value;
-					columnFilterDescriptor.FieldFilter.Filter2.IsCaseSensitive = filterSetting.atx().clx();
+					columnFilterDescriptor.FieldFilter.Filter2.Operator = filterSetting.GetFilter2().GetOperator();
+					columnFilterDescriptor.FieldFilter.Filter2.Value = filterSetting.GetFilter2().Value;
+					columnFilterDescriptor.FieldFilter.Filter2.IsCaseSensitive = filterSetting.GetFilter2().GetIsCaseSensitive();
 				}
 			}
 			radGridView.FilterDescriptors.ResumeNotifications();
@@ -209,11 +209,11 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 		radGridView.GroupDescriptors.Clear();
 		foreach (iy groupSetting in value as List<iy>)
 		{
-			GridViewColumn column2 = radGridView.Columns[groupSetting.bcx()];
+			GridViewColumn column2 = radGridView.Columns[groupSetting.GetColumnName()];
 			radGridView.GroupDescriptors.Add(new ColumnGroupDescriptor
 			{
 				Column = column2,
-				SortDirection = groupSetting.cov()
+				SortDirection = groupSetting.GetSortDirection()
 			});
 		}
 		radGridView.GroupDescriptors.ResumeNotifications();

@@ -15,17 +15,17 @@ internal sealed class r
     private int displayIndex;
     private GridViewLength width;
 
-    public void nu(string value) { uniqueName = value; }
+    public void SetUniqueName(string value) { uniqueName = value; }
 
-    public void nu(int value) { displayIndex = value; }
+    public void SetDisplayIndex(int value) { displayIndex = value; }
 
-    public void nu(GridViewLength value) { width = value; }
+    public void SetWidth(GridViewLength value) { width = value; }
 
-    public string nu() { return uniqueName; }
+    public string GetUniqueName() { return uniqueName; }
 
-    public int cjq() { return displayIndex; }
+    public int GetDisplayIndex() { return displayIndex; }
 
-    public GridViewLength cjr() { return width; }
+    public GridViewLength GetWidth() { return width; }
 }
 
 /// <summary>A sort: column unique name and direction.</summary>
@@ -35,13 +35,13 @@ internal sealed class cn
     private string columnName;
     private ListSortDirection sortDirection;
 
-    public void abb(string value) { columnName = value; }
+    public void SetColumnName(string value) { columnName = value; }
 
-    public void abb(ListSortDirection value) { sortDirection = value; }
+    public void SetSortDirection(ListSortDirection value) { sortDirection = value; }
 
-    public string abb() { return columnName; }
+    public string GetColumnName() { return columnName; }
 
-    public ListSortDirection clq() { return sortDirection; }
+    public ListSortDirection GetSortDirection() { return sortDirection; }
 }
 
 /// <summary>A group: column unique name and direction.</summary>
@@ -51,13 +51,13 @@ internal sealed class iy
     private string columnName;
     private ListSortDirection? sortDirection;
 
-    public void bcx(string value) { columnName = value; }
+    public void SetColumnName(string value) { columnName = value; }
 
-    public void bcx(ListSortDirection? value) { sortDirection = value; }
+    public void SetSortDirection(ListSortDirection? value) { sortDirection = value; }
 
-    public string bcx() { return columnName; }
+    public string GetColumnName() { return columnName; }
 
-    public ListSortDirection? cov() { return sortDirection; }
+    public ListSortDirection? GetSortDirection() { return sortDirection; }
 }
 
 /// <summary>A column filter: unique name, distinct values, two field filters and their operator.</summary>
@@ -70,23 +70,23 @@ internal sealed class ga
     private dm filter2;
     private FilterCompositionLogicalOperator logicalOperator;
 
-    public void atw(string value) { columnName = value; }
+    public void SetColumnName(string value) { columnName = value; }
 
-    public void atw(dm value) { filter1 = value; }
+    public void SetFilter1(dm value) { filter1 = value; }
 
-    public void atw(FilterCompositionLogicalOperator value) { logicalOperator = value; }
+    public void SetLogicalOperator(FilterCompositionLogicalOperator value) { logicalOperator = value; }
 
-    public void atx(dm value) { filter2 = value; }
+    public void SetFilter2(dm value) { filter2 = value; }
 
-    public string atw() { return columnName; }
+    public string GetColumnName() { return columnName; }
 
-    public List<object> cnf() { return distinctValues; }
+    public List<object> GetDistinctValues() { return distinctValues; }
 
-    public dm cng() { return filter1; }
+    public dm GetFilter1() { return filter1; }
 
-    public dm atx() { return filter2; }
+    public dm GetFilter2() { return filter2; }
 
-    public FilterCompositionLogicalOperator cnh() { return logicalOperator; }
+    public FilterCompositionLogicalOperator GetLogicalOperator() { return logicalOperator; }
 }
 
 /// <summary>A field filter: operator, value and case sensitivity.</summary>
@@ -98,11 +98,11 @@ internal sealed class dm
 
     public object Value { get; set; }
 
-    public void amg(FilterOperator value) { filterOperator = value; }
+    public void SetOperator(FilterOperator value) { filterOperator = value; }
 
-    public void amg(bool value) { isCaseSensitive = value; }
+    public void SetIsCaseSensitive(bool value) { isCaseSensitive = value; }
 
-    public FilterOperator amg() { return filterOperator; }
+    public FilterOperator GetOperator() { return filterOperator; }
 
-    public bool clx() { return isCaseSensitive; }
+    public bool GetIsCaseSensitive() { return isCaseSensitive; }
 }
