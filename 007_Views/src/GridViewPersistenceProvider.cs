@@ -57,7 +57,7 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 		string name = customPropertyInfo.Name;
 		if (name == StringTable.ale(-1919775680))
 		{
-			List<r> list = new List<r>();
+			List<r> columnSettings = new List<r>();
 			// Every column is stored, including hidden ones, so restoring can set order and width
 			// by unique name.
 			foreach (GridViewColumn gridViewColumn in radGridView.Columns)
@@ -66,13 +66,13 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 				columnSetting.SetUniqueName(gridViewColumn.UniqueName);
 				columnSetting.SetDisplayIndex(gridViewColumn.DisplayIndex);
 				columnSetting.SetWidth(gridViewColumn.Width);
-				list.Add(columnSetting);
+				columnSettings.Add(columnSetting);
 			}
-			return list;
+			return columnSettings;
 		}
 		if (name == StringTable.ale(-1919775658))
 		{
-			List<cn> list2 = new List<cn>();
+			List<cn> sortSettings = new List<cn>();
 			// The foreach casts each descriptor, so every sort descriptor must be a
 			// ColumnSortDescriptor.
 			foreach (ColumnSortDescriptor columnSortDescriptor in radGridView.SortDescriptors)
@@ -80,28 +80,28 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 				cn sortSetting = new cn();
 				sortSetting.SetColumnName(columnSortDescriptor.Column.UniqueName);
 				sortSetting.SetSortDirection(columnSortDescriptor.SortDirection);
-				list2.Add(sortSetting);
+				sortSettings.Add(sortSetting);
 			}
-			return list2;
+			return sortSettings;
 		}
 		if (name == StringTable.ale(-1919775636))
 		{
-			List<iy> list3 = new List<iy>();
+			List<iy> groupSettings = new List<iy>();
 			foreach (ColumnGroupDescriptor columnGroupDescriptor in radGridView.GroupDescriptors)
 			{
 				iy groupSetting = new iy();
 				groupSetting.SetColumnName(columnGroupDescriptor.Column.UniqueName);
 				groupSetting.SetSortDirection(columnGroupDescriptor.SortDirection);
-				list3.Add(groupSetting);
+				groupSettings.Add(groupSetting);
 			}
-			return list3;
+			return groupSettings;
 		}
 		// Any name other than the four handled here yields null.
 		if (!(name == StringTable.ale(-1919775621)))
 		{
 			return null;
 		}
-		List<ga> list4 = new List<ga>();
+		List<ga> filterSettings = new List<ga>();
 		foreach (IColumnFilterDescriptor columnFilterDescriptor in radGridView.FilterDescriptors)
 		{
 			ga filterSetting = new ga();
@@ -125,9 +125,9 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 				filterSetting.GetFilter2().Value = columnFilterDescriptor.FieldFilter.Filter2.Value;
 				filterSetting.GetFilter2().SetIsCaseSensitive(columnFilterDescriptor.FieldFilter.Filter2.IsCaseSensitive);
 			}
-			list4.Add(filterSetting);
+			filterSettings.Add(filterSetting);
 		}
-		return list4;
+		return filterSettings;
 	}
 
 	public void RestoreValue(CustomPropertyInfo customPropertyInfo, object context, object value)
@@ -171,11 +171,11 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 			// Filters are cleared column by column, and only where a filter is active.
 			// FilterDescriptors itself is never cleared as a whole.
 			radGridView.FilterDescriptors.SuspendNotifications();
-			foreach (GridViewColumn gridViewColumn2 in radGridView.Columns)
+			foreach (GridViewColumn gridViewColumn in radGridView.Columns)
 			{
-				if (gridViewColumn2.ColumnFilterDescriptor.IsActive)
+				if (gridViewColumn.ColumnFilterDescriptor.IsActive)
 				{
-					gridViewColumn2.ClearFilters();
+					gridViewColumn.ClearFilters();
 				}
 			}
 			foreach (ga filterSetting in value as List<ga>)
@@ -209,10 +209,10 @@ public sealed class GridViewPersistenceProvider : ICustomPropertyProvider, IPers
 		radGridView.GroupDescriptors.Clear();
 		foreach (iy groupSetting in value as List<iy>)
 		{
-			GridViewColumn column2 = radGridView.Columns[groupSetting.GetColumnName()];
+			GridViewColumn column = radGridView.Columns[groupSetting.GetColumnName()];
 			radGridView.GroupDescriptors.Add(new ColumnGroupDescriptor
 			{
-				Column = column2,
+				Column = column,
 				SortDirection = groupSetting.GetSortDirection()
 			});
 		}
