@@ -3,9 +3,9 @@ using MidaRo.Business.Data.LocalData;
 /// <summary>
 /// Asks the main window to show one of its sections or dialogs (MainWindow2.NavigateToSection).
 /// </summary>
-internal sealed class ManageVehiclesRequestMessage
+internal sealed class NavigationRequestMessage
 {
-    public ManageVehiclesRequestMessage(DialogService.WindowKind module)
+    public NavigationRequestMessage(DialogService.WindowKind module)
     {
         Module = module;
     }
