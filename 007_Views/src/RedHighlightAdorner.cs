@@ -27,10 +27,10 @@ sealed class RedHighlightAdorner : Adorner
         // The rectangle covers the adorned element's render size from its top-left corner. The
         // 3-unit pen is centred on that edge, so half of it is drawn outside the element.
         Rect renderRect = new Rect(this.AdornedElement.RenderSize);
-        Brush penBrush = new SolidColorBrush(Colors.Red);
-        penBrush.Opacity = 0.5;
-        Pen testPen = new Pen(new SolidColorBrush(Colors.Red) { Opacity = 0.8 }, 3);
+        Brush fillBrush = new SolidColorBrush(Colors.Red);
+        fillBrush.Opacity = 0.5;
+        Pen borderPen = new Pen(new SolidColorBrush(Colors.Red) { Opacity = 0.8 }, 3);
 
-        drawingContext.DrawRectangle(penBrush, testPen, renderRect);
+        drawingContext.DrawRectangle(fillBrush, borderPen, renderRect);
     }
 }
