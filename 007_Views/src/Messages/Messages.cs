@@ -3,9 +3,9 @@ using MidaRo.Business.Data.LocalData;
 /// <summary>
 /// Asks the main window to show one of its sections or dialogs (MainWindow2.NavigateToSection).
 /// </summary>
-internal sealed class ManageVehiclesRequestMessage
+internal sealed class NavigationRequestMessage
 {
-    public ManageVehiclesRequestMessage(DialogService.WindowKind module)
+    public NavigationRequestMessage(DialogService.WindowKind module)
     {
         Module = module;
     }
@@ -60,7 +60,7 @@ internal sealed class CloseViewRequest
 }
 
 /// <summary>Closes the About window.</summary>
-internal sealed class CloseMessage2
+internal sealed class CloseAboutMessage
 {
 }
 
@@ -108,7 +108,7 @@ internal sealed class SaveLogMessage
         this.dataLog = dataLog;
     }
 
-    public DataLog abq()
+    public DataLog GetDataLog()
     {
         return dataLog;
     }
