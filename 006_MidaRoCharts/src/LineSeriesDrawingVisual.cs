@@ -102,9 +102,9 @@ namespace MidaRo.Charts
             pen.Freeze();
 
             // Non-solid brushes fall back to black as the base colour for the sample dots.
-            var fftColor = (_dataSource.LineColor is SolidColorBrush) ? (_dataSource.LineColor as SolidColorBrush).Color : Colors.Black;
+            var baseColor = (_dataSource.LineColor is SolidColorBrush) ? (_dataSource.LineColor as SolidColorBrush).Color : Colors.Black;
 
-            var pointBrush = new SolidColorBrush(Business.Visual.HSBColor.ShiftBrighness(fftColor, -70));
+            var pointBrush = new SolidColorBrush(Business.Visual.HSBColor.ShiftBrighness(baseColor, -70));
             pointBrush.Freeze();
 
             // Screen points are rebuilt only when size, time range or value scale changes, or when
@@ -192,8 +192,8 @@ namespace MidaRo.Charts
         private double DistToSegmentSquared(Point p, Point v, Point w)
         {
             // https://stackoverflow.com/a/1501725
-            var vectorV___W = w - v;
-            var t = ((p.X - v.X) * (vectorV___W.X) + (p.Y - v.Y) * (vectorV___W.Y)) / (vectorV___W.LengthSquared);
+            var segment = w - v;
+            var t = ((p.X - v.X) * (segment.X) + (p.Y - v.Y) * (segment.Y)) / (segment.LengthSquared);
 
             // Clamping t to 0..1 measures to the nearer end point when the projection falls
             // outside the segment.
@@ -206,7 +206,7 @@ namespace MidaRo.Charts
                 t = 1;
             }
 
-            var projection = v + t * (vectorV___W);
+            var projection = v + t * (segment);
 
             var distance = (p - projection).LengthSquared;
 

@@ -124,19 +124,19 @@ namespace MidaRo.Charts {
       // Each adorner starts hidden and is shown only while the mouse is over the plotter. If no
       // adorner layer is found, the adorner is never added.
       leftVerticalAxisAdorner = new VerticalAxisAdorner(leftVerticalAxisPanel) { Visibility = Visibility.Hidden };
-      var l = AdornerLayer.GetAdornerLayer(leftVerticalAxisPanel);
-      if (l != null)
-        l.Add(leftVerticalAxisAdorner);
+      var leftLayer = AdornerLayer.GetAdornerLayer(leftVerticalAxisPanel);
+      if (leftLayer != null)
+        leftLayer.Add(leftVerticalAxisAdorner);
 
       rightVerticalAxisAdorner = new VerticalAxisAdorner(rightVerticalAxisPanel) { Visibility = Visibility.Hidden };
-      var r = AdornerLayer.GetAdornerLayer(rightVerticalAxisPanel);
-      if (r != null)
-        r.Add(rightVerticalAxisAdorner);
+      var rightLayer = AdornerLayer.GetAdornerLayer(rightVerticalAxisPanel);
+      if (rightLayer != null)
+        rightLayer.Add(rightVerticalAxisAdorner);
 
       horizontalAxisAdorner = new HorizontalAxisAdorner(horizontalAxis) { Visibility = Visibility.Hidden };
-      var h = AdornerLayer.GetAdornerLayer(horizontalAxis);
-      if (h != null)
-        h.Add(horizontalAxisAdorner);
+      var horizontalLayer = AdornerLayer.GetAdornerLayer(horizontalAxis);
+      if (horizontalLayer != null)
+        horizontalLayer.Add(horizontalAxisAdorner);
 
       plotter.MouseEnter += OnMouseEnterPlotter;
       plotter.MouseLeave += OnMouseLeavePlotter;
@@ -189,7 +189,7 @@ namespace MidaRo.Charts {
     /// this chart or its data. Before the template is applied there is nothing to update yet, and
     /// null data only clears the chart.
     /// </summary>
-    private void OnDataChanged(IEnumerable<LogSeriesDataSource> e) {
+    private void OnDataChanged(IEnumerable<LogSeriesDataSource> data) {
       if (plotter == null)
         return;
 
@@ -202,16 +202,16 @@ namespace MidaRo.Charts {
       rightVerticalAxisPanel.Children.Clear();
 
       plotter.ClearSeries();
-      if (e == null)
+      if (data == null)
         return;
 
       var switcher = true;
       // Axes alternate sides. The first series goes on the left, the second on the right, the
       // third on the left, and so on.
-      foreach (var source in e) {
-        var a = new VerticalAxis(plotter.AddSeries(source), plotter);
-        a.FontSize = 11d;
-        (switcher ? leftVerticalAxisPanel : rightVerticalAxisPanel).Children.Add(a);
+      foreach (var source in data) {
+        var axis = new VerticalAxis(plotter.AddSeries(source), plotter);
+        axis.FontSize = 11d;
+        (switcher ? leftVerticalAxisPanel : rightVerticalAxisPanel).Children.Add(axis);
         switcher = !switcher;
       }
 
@@ -402,7 +402,7 @@ namespace MidaRo.Charts {
       }
 
       public static void DoSaveSnapshot(object e, ExecutedRoutedEventArgs x) {
-        var relativeTo = (LogChart)e;
+        var logChart = (LogChart)e;
         var dialog = new SaveFileDialog();
         
         dialog.Filter = "JPEG Files(*.JPG)|*.JPG|PNG Files(*.PNG)|*.PNG";
@@ -410,8 +410,8 @@ namespace MidaRo.Charts {
         if (dialog.ShowDialog() == true) {
           // The snapshot renders the whole control at 96 dpi, with its size truncated to whole
           // pixels.
-          var renderTarget = new RenderTargetBitmap((int)relativeTo.ActualWidth, (int)relativeTo.ActualHeight, 96d, 96d, PixelFormats.Default);
-          renderTarget.Render(relativeTo);
+          var renderTarget = new RenderTargetBitmap((int)logChart.ActualWidth, (int)logChart.ActualHeight, 96d, 96d, PixelFormats.Default);
+          renderTarget.Render(logChart);
 
           BitmapEncoder encoder;
           // FilterIndex starts at 1, and 1 is the JPEG entry in the filter. Any other choice saves

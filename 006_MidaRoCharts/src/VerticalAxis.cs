@@ -179,11 +179,11 @@ namespace MidaRo.Charts
                         // show next to a major tick that falls off-screen.
                         for (int i = 1; i < 10; i++)
                         {
-                            double x = lastY + ((y - lastY) * i / 10.0);
+                            double minorY = lastY + ((y - lastY) * i / 10.0);
                             double tickWidth = (i == 5) ? 7 : 4;
-                            if (x >= 0 && x <= this.RenderSize.Height)
+                            if (minorY >= 0 && minorY <= this.RenderSize.Height)
                             {
-                                drawingContext.DrawLine(pen, new Point(0, x), new Point(tickWidth, x));
+                                drawingContext.DrawLine(pen, new Point(0, minorY), new Point(tickWidth, minorY));
                             }
                         }
                     }
@@ -199,13 +199,13 @@ namespace MidaRo.Charts
 
     public class VerticalAxisAdorner : Adorner
     {
-        private Pen halfPen;
+        private Pen pen;
 
         public VerticalAxisAdorner(UIElement adornedElement)
           : base(adornedElement)
         {
-            halfPen = new Pen(Brushes.Red, 1);
-            halfPen.Freeze();
+            pen = new Pen(Brushes.Red, 1);
+            pen.Freeze();
             // The overlay is not hit-testable, so mouse input still reaches the axis beneath it.
             this.IsHitTestVisible = false;
         }
@@ -216,7 +216,7 @@ namespace MidaRo.Charts
         {
             // The line follows the pointer position only at the moment this is rendered.
             Point mousePosition = Mouse.GetPosition(this);
-            drawingContext.DrawLine(halfPen, new Point(0, mousePosition.Y), new Point(AdornedElement.RenderSize.Width, mousePosition.Y));
+            drawingContext.DrawLine(pen, new Point(0, mousePosition.Y), new Point(AdornedElement.RenderSize.Width, mousePosition.Y));
         }
     }
 
