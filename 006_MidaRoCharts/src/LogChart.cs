@@ -277,119 +277,119 @@ namespace MidaRo.Charts {
     }
 
     private static class CommandHandlers {
-      public static void CanDoStepBackwards(object e, CanExecuteRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void CanDoStepBackwards(object sender, CanExecuteRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         // Before the template is applied there is no plotter, so every navigation command stays
         // disabled.
         if (logChart.plotter != null)
-          x.CanExecute = logChart.plotter.CurrentPosition > logChart.plotter.LogTimeRange.Min;
+          e.CanExecute = logChart.plotter.CurrentPosition > logChart.plotter.LogTimeRange.Min;
         else
-          x.CanExecute = false;
+          e.CanExecute = false;
       }
 
-      public static void DoStepBackwards(object e, ExecutedRoutedEventArgs x) {
+      public static void DoStepBackwards(object sender, ExecutedRoutedEventArgs e) {
         // A command parameter overrides PositionStep. It is written with a decimal point, so it
         // is parsed with the invariant culture, and throws if it is not a number.
-        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString(), CultureInfo.InvariantCulture);
+        var step = e.Parameter == null ? ((LogChart)sender).PositionStep : Double.Parse(e.Parameter.ToString(), CultureInfo.InvariantCulture);
         
-        DoChangeCurrentPosition((LogChart)e, -s);
+        DoChangeCurrentPosition((LogChart)sender, -step);
       }
 
       /// <summary>
       /// When auto-scroll is on, the visible range is panned by the same amount as the cursor, so
       /// the cursor keeps its place on screen.
       /// </summary>
-      public static void DoChangeCurrentPosition(LogChart e, double x) { 
-        if (e.AutoScrollWhenStepping)
-          e.plotter.PanVisibleRange(x);
-        e.plotter.CurrentPosition += x;
+      public static void DoChangeCurrentPosition(LogChart logChart, double offset) { 
+        if (logChart.AutoScrollWhenStepping)
+          logChart.plotter.PanVisibleRange(offset);
+        logChart.plotter.CurrentPosition += offset;
       }
 
-      public static void DoJumpBackwards(object e, ExecutedRoutedEventArgs x) {
-        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString(), CultureInfo.InvariantCulture);
+      public static void DoJumpBackwards(object sender, ExecutedRoutedEventArgs e) {
+        var step = e.Parameter == null ? ((LogChart)sender).PositionStep : Double.Parse(e.Parameter.ToString(), CultureInfo.InvariantCulture);
         
         // A jump is ten steps, for example 1.0 with the default step of 0.1.
-        DoChangeCurrentPosition((LogChart)e, -s * 10);
+        DoChangeCurrentPosition((LogChart)sender, -step * 10);
       }
 
-      public static void CanDoStepForward(object e, CanExecuteRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void CanDoStepForward(object sender, CanExecuteRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         if (logChart.plotter != null)
-          x.CanExecute = logChart.plotter.CurrentPosition < logChart.plotter.LogTimeRange.Max;
+          e.CanExecute = logChart.plotter.CurrentPosition < logChart.plotter.LogTimeRange.Max;
         else
-          x.CanExecute = false;
+          e.CanExecute = false;
       }
 
-      public static void DoStepForward(object e, ExecutedRoutedEventArgs x) {
-        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString(), CultureInfo.InvariantCulture);
-        DoChangeCurrentPosition((LogChart)e, s);
+      public static void DoStepForward(object sender, ExecutedRoutedEventArgs e) {
+        var step = e.Parameter == null ? ((LogChart)sender).PositionStep : Double.Parse(e.Parameter.ToString(), CultureInfo.InvariantCulture);
+        DoChangeCurrentPosition((LogChart)sender, step);
       }
 
-      public static void DoJumpForward(object e, ExecutedRoutedEventArgs x) {
-        var s = x.Parameter == null ? ((LogChart)e).PositionStep : Double.Parse(x.Parameter.ToString(), CultureInfo.InvariantCulture);
+      public static void DoJumpForward(object sender, ExecutedRoutedEventArgs e) {
+        var step = e.Parameter == null ? ((LogChart)sender).PositionStep : Double.Parse(e.Parameter.ToString(), CultureInfo.InvariantCulture);
         
-        DoChangeCurrentPosition((LogChart)e, s * 10);
+        DoChangeCurrentPosition((LogChart)sender, step * 10);
       }
 
-      public static void CanDoGoToBeginning(object e, CanExecuteRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void CanDoGoToBeginning(object sender, CanExecuteRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         if (logChart.plotter != null)
-          x.CanExecute = logChart.plotter.CurrentPosition > logChart.plotter.LogTimeRange.Min;
+          e.CanExecute = logChart.plotter.CurrentPosition > logChart.plotter.LogTimeRange.Min;
         else
-          x.CanExecute = false;
+          e.CanExecute = false;
       }
 
-      public static void DoGoToBeginning(object e, ExecutedRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void DoGoToBeginning(object sender, ExecutedRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         // Going to the beginning or the end moves only the cursor and does not pan the view.
         logChart.plotter.CurrentPosition = logChart.plotter.LogTimeRange.Min;
       }
 
-      public static void CanDoGoToEnd(object e, CanExecuteRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void CanDoGoToEnd(object sender, CanExecuteRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         if (logChart.plotter != null)
-          x.CanExecute = logChart.plotter.CurrentPosition < logChart.plotter.LogTimeRange.Max;
+          e.CanExecute = logChart.plotter.CurrentPosition < logChart.plotter.LogTimeRange.Max;
         else
-          x.CanExecute = false;
+          e.CanExecute = false;
       }
 
-      public static void DoGoToEnd(object e, ExecutedRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void DoGoToEnd(object sender, ExecutedRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         logChart.plotter.CurrentPosition = logChart.plotter.LogTimeRange.Max;
       }
 
-      public static void DoZoomIn(object e, ExecutedRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void DoZoomIn(object sender, ExecutedRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         // Zooming scales the visible range about the current position by 1.2. Zoom out uses 1/1.2,
         // so zooming in and then out returns to the same width.
         logChart.plotter.ScaleVisibleRange(logChart.plotter.CurrentPosition, 1.2);
       }
 
-      public static void CanDoZoomOut(object e, CanExecuteRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void CanDoZoomOut(object sender, CanExecuteRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         if (logChart.plotter != null)
-          x.CanExecute = logChart.plotter.LogTimeRange.Length > logChart.plotter.VisibleRange.Length;
+          e.CanExecute = logChart.plotter.LogTimeRange.Length > logChart.plotter.VisibleRange.Length;
         else
-          x.CanExecute = false;
+          e.CanExecute = false;
       }
 
-      public static void DoZoomOut(object e, ExecutedRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void DoZoomOut(object sender, ExecutedRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         logChart.plotter.ScaleVisibleRange(logChart.plotter.CurrentPosition, 1d / 1.2);
       }
 
-      public static void CanDoZoomAll(object e, CanExecuteRoutedEventArgs x) {
-        var logChart = (LogChart)e;        
+      public static void CanDoZoomAll(object sender, CanExecuteRoutedEventArgs e) {
+        var logChart = (LogChart)sender;        
         if (logChart.plotter != null)
-          x.CanExecute = logChart.plotter.LogTimeRange.Length > logChart.plotter.VisibleRange.Length;
+          e.CanExecute = logChart.plotter.LogTimeRange.Length > logChart.plotter.VisibleRange.Length;
         else
-          x.CanExecute = false;
+          e.CanExecute = false;
       }
 
-      public static void DoZoomAll(object e, ExecutedRoutedEventArgs x) => ((LogChart)e).plotter.FitToSeries();
+      public static void DoZoomAll(object sender, ExecutedRoutedEventArgs e) => ((LogChart)sender).plotter.FitToSeries();
 
-      public static void DoToggleVerticalAxisVisibility(object e, ExecutedRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void DoToggleVerticalAxisVisibility(object sender, ExecutedRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         // The toggle reads the left panel only and sets both panels to match it. SetCurrentValue
         // keeps their binding to ShowVerticalAxes, which still shows or hides them afterwards.
         if (logChart.leftVerticalAxisPanel.Visibility == Visibility.Visible) {
@@ -401,8 +401,8 @@ namespace MidaRo.Charts {
         }
       }
 
-      public static void DoSaveSnapshot(object e, ExecutedRoutedEventArgs x) {
-        var logChart = (LogChart)e;
+      public static void DoSaveSnapshot(object sender, ExecutedRoutedEventArgs e) {
+        var logChart = (LogChart)sender;
         var dialog = new SaveFileDialog();
         
         dialog.Filter = "JPEG Files(*.JPG)|*.JPG|PNG Files(*.PNG)|*.PNG";
