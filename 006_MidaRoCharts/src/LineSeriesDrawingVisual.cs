@@ -208,9 +208,7 @@ namespace MidaRo.Charts
 
             var projection = v + t * (segment);
 
-            var distance = (p - projection).LengthSquared;
-
-            return distance;
+            return (p - projection).LengthSquared;
         }
     }
 }

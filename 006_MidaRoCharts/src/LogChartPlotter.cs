@@ -153,9 +153,8 @@ namespace MidaRo.Charts
             // A ratio above 1 shrinks the range, which zooms in; 1.2 keeps 1/1.2 of the span
             // around tickCenter.
             var scaledRange = rangeVisible.Scale(tickCenter, 1 / ratio);
-            var coerced = scaledRange.Coerce(LogTimeRange);
 
-            VisibleRange = coerced;
+            VisibleRange = scaledRange.Coerce(LogTimeRange);
             this.InvalidateVisual();
         }
 
@@ -193,8 +192,7 @@ namespace MidaRo.Charts
             if (!isDragging)
             {
                 var mouse = e.GetPosition(this);
-                double tick = TransformExtensions.ControlToData(mouse.X, RenderSize.Width, rangeVisible);
-                CurrentPosition = tick;
+                CurrentPosition = TransformExtensions.ControlToData(mouse.X, RenderSize.Width, rangeVisible);
             }
             else
             {
@@ -227,9 +225,8 @@ namespace MidaRo.Charts
                 var delta = (mousedownPoint - mouse).X;
                 double translate = delta / this.ActualWidth * rangeVisible.Length;
                 var shifted = referenceRangeVisible.Shift(translate);
-                var coerced = shifted.KeepWithinRange(rangeTotal);
 
-                VisibleRange = coerced;
+                VisibleRange = shifted.KeepWithinRange(rangeTotal);
 
                 // The already drawn content is translated for quick feedback instead of being
                 // redrawn on every move.
@@ -316,9 +313,8 @@ namespace MidaRo.Charts
         internal void PanVisibleRange(double xDelta)
         {
             var range = VisibleRange.Shift(xDelta);
-            var coerced = range.KeepWithinRange(LogTimeRange);
 
-            VisibleRange = coerced;
+            VisibleRange = range.KeepWithinRange(LogTimeRange);
             InvalidateVisual();
         }
         #endregion

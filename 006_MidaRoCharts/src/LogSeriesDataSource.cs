@@ -298,8 +298,7 @@ namespace MidaRo.Charts
 			/// </summary>
 			public int Compare(PIDDataRecord first, PIDDataRecord second)
 			{
-				PIDDataRecord result = second;
-				return first.Time.CompareTo(result.Time);
+				return first.Time.CompareTo(second.Time);
 			}
 		}
 		
