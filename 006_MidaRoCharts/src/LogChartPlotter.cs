@@ -282,7 +282,7 @@ namespace MidaRo.Charts
 
             // Delta / 120 is integer division: one notch gives 1.2 and two notches give 2.4. A
             // delta below one notch counts as one, so it never gives 0.
-            double ratio = Math.Max(1, Math.Abs(e.Delta / 120)) * 1.2;
+            double ratio = Math.Max(1, Math.Abs(e.Delta / Mouse.MouseWheelDeltaForOneLine)) * 1.2;
 
             // Scrolling the wheel down inverts the ratio, so the view zooms out.
             if (e.Delta < 0) ratio = 1 / ratio;

@@ -117,7 +117,7 @@ namespace MidaRo.Charts
             // divides the value range scale by this factor, and scrolling down multiplies it, so
             // one notch down undoes one notch up. A delta below one notch counts as one, so the
             // scale is never 0.
-            double scale = Math.Max(1, Math.Abs(e.Delta / 120)) * 1.2;
+            double scale = Math.Max(1, Math.Abs(e.Delta / Mouse.MouseWheelDeltaForOneLine)) * 1.2;
             if (e.Delta < 0)
             {
                 scale = 1 / scale;
