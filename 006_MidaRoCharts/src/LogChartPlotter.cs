@@ -62,19 +62,19 @@ namespace MidaRo.Charts
             typeof(LogChartPlotter),
             new UIPropertyMetadata(
                 0.0,
-                (e, x) =>
+                (d, args) =>
                 {
-                    ((LogChartPlotter)e).OnCurrentPositionChanged(new RoutedPropertyChangedEventArgs<double>((double)x.OldValue, (double)x.NewValue, CurrentPositionChangedEvent));
+                    ((LogChartPlotter)d).OnCurrentPositionChanged(new RoutedPropertyChangedEventArgs<double>((double)args.OldValue, (double)args.NewValue, CurrentPositionChangedEvent));
                     // Command CanExecute states depend on the position, so WPF is asked to requery
                     // them after every change.
                     CommandManager.InvalidateRequerySuggested();
                 },
-                (e, x) =>
+                (d, baseValue) =>
                 {
                     // Coerce clamps the position into the log time range, so a click or key past
                     // either end lands on that end.
-                    double current = (double)x;
-                    var plotter = (LogChartPlotter)e;
+                    double current = (double)baseValue;
+                    var plotter = (LogChartPlotter)d;
                     double clampedCurrent = current;
                     if (current < plotter.LogTimeRange.Min) clampedCurrent = plotter.LogTimeRange.Min;
                     else if (current > plotter.LogTimeRange.Max) clampedCurrent = plotter.LogTimeRange.Max;
