@@ -169,7 +169,7 @@ namespace Views
 
                 ContentFrame.Navigate(new Uri(
 
-                    ((MessageStep)step).anw(), UriKind.RelativeOrAbsolute), step);
+                    ((MessageStep)step).GetPageUri(), UriKind.RelativeOrAbsolute), step);
 
 
 
@@ -218,11 +218,11 @@ namespace Views
 
                       progressContext.TitleText = ((ActionStep)step).Name;
 
-                      var operationResult = ((ActionStep)step).c4v(progressContext);
+                      var operationResult = ((ActionStep)step).Run(progressContext);
 
                       // A failed action reports its error as a callback's does (so a bricked ECU
                       // leads to the retry), and the progress window closes as canceled.
-                      if (operationResult == oc.Failed)
+                      if (operationResult == ActionStepResult.Failed)
                       {
                           var error = ((ActionStep)step).Error;
                           if (!HandleException(error))
@@ -232,7 +232,7 @@ namespace Views
 
                       progressContext.SetFinalMessage(
 
-                          operationResult == oc.Completed
+                          operationResult == ActionStepResult.Completed
 
                             ? StringTable.ale(-1919761701)
 
@@ -314,13 +314,13 @@ namespace Views
                         // A category is completed once it has steps but none from the current
                         // index on. Example: categories 0,0,1 at index 2 give 0 completed and 1
                         // active.
-                        CategoryCollection[i].IsActive = step.bbn() == i;
+                        CategoryCollection[i].IsActive = step.GetCategory() == i;
 
-                        if (GetSteps().Any(s => s.bbn() == i) &&
+                        if (GetSteps().Any(s => s.GetCategory() == i) &&
 
                             !GetSteps().Skip(CurrentStepIndex)
 
-                                .Any(s => s.bbn() == i))
+                                .Any(s => s.GetCategory() == i))
 
                             CategoryCollection[i].IsCompleted = true;
 
@@ -343,13 +343,13 @@ namespace Views
 
                     {
 
-                        // Next stays enabled only while a step from the current one on has bbn()
+                        // Next stays enabled only while a step from the current one on has GetCategory()
                         // other than ButtonAction.None.
                         NextButton.IsEnabled =
 
                             GetSteps().Skip(CurrentStepIndex)
 
-                                .Any(s => s.bbn() != (int)ButtonAction.None);
+                                .Any(s => s.GetCategory() != (int)ButtonAction.None);
 
                         CancelButton.IsEnabled = step.CanCancel;
 

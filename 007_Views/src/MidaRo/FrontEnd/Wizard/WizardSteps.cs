@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 namespace MidaRo.Business.Common
 {
     /// <summary>
-    /// One step of the wizard (WizardWindow): bbn() is the category it belongs to (the index of the
+    /// One step of the wizard (WizardWindow): GetCategory() is the category it belongs to (the index of the
     /// category the wizard marks active while the step runs); CanCancel says whether the wizard's
     /// Cancel button is enabled on it.
     /// </summary>
@@ -19,7 +19,7 @@ namespace MidaRo.Business.Common
 
         public bool CanCancel { get; set; }
 
-        public int bbn()
+        public int GetCategory()
         {
             return this.category;
         }
@@ -31,7 +31,7 @@ namespace MidaRo.Business.Common
     }
 
     /// <summary>
-    /// A page the wizard shows, waiting for Next: the message page (anw() gives its URI) with the
+    /// A page the wizard shows, waiting for Next: the message page (GetPageUri() gives its URI) with the
     /// step's title.
     /// </summary>
     public sealed class MessageStep : ActionHolderBase
@@ -48,7 +48,7 @@ namespace MidaRo.Business.Common
             this.Title = title;
         }
 
-        public string anw()
+        public string GetPageUri()
         {
             return PageUri;
         }
@@ -83,22 +83,22 @@ namespace MidaRo.Business.Common
         /// Runs the action; an exception is kept in Error rather than thrown, since the worker it runs
         /// on has nobody to catch it.
         /// </summary>
-        public oc c4v(IProgressContext progressContext)
+        public ActionStepResult Run(IProgressContext progressContext)
         {
             this.Error = null;
             try
             {
                 this.action(progressContext);
-                return progressContext.Canceled ? oc.Canceled : oc.Completed;
+                return progressContext.Canceled ? ActionStepResult.Canceled : ActionStepResult.Completed;
             }
             catch (OperationCanceledException)
             {
-                return oc.Canceled;
+                return ActionStepResult.Canceled;
             }
             catch (Exception e)
             {
                 this.Error = e;
-                return oc.Failed;
+                return ActionStepResult.Failed;
             }
         }
     }
@@ -114,7 +114,7 @@ namespace MidaRo.Business.Common
     /// <summary>
     /// How an ActionStep's run ended.
     /// </summary>
-    public enum oc
+    public enum ActionStepResult
     {
         Completed,
         Failed,
