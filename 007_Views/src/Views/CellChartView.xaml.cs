@@ -10,11 +10,11 @@ namespace Views
 		public CellChartView()
 		{
 			InitializeComponent();
-			// Category labels are the cell's value formatted with bpj, and heights are the
+			// Category labels are the cell's value formatted with CellChartLabelFormat, and heights are the
 			// value. Items must be CellDataViewModel.
 			ChartSeries.CategoryBinding = new GenericDataPointBinding<CellDataViewModel, string>
 			{
-				ValueSelector = ((CellDataViewModel cell) => cell.ConvertedValue.ToString(TuneEditorViewModel.bpj))
+				ValueSelector = ((CellDataViewModel cell) => cell.ConvertedValue.ToString(TuneEditorViewModel.CellChartLabelFormat))
 			};
 			ChartSeries.ValueBinding = new GenericDataPointBinding<CellDataViewModel, float>
 			{

@@ -697,7 +697,7 @@ namespace MidaRo.FrontEnd.TuneEditor
 		/// <summary>
 		/// The number format of the cell chart's labels.
 		/// </summary>
-		internal static string bpj = "0.##";
+		internal static string CellChartLabelFormat = "0.##";
 
 		private TableDataViewModel ToTableDataViewModel(TableData tableData)
 		{
