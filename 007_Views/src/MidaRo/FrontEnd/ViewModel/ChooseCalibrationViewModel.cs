@@ -27,7 +27,7 @@ namespace MidaRo.FrontEnd.ViewModel
             PlatformWithCalibrationsViewModel selectedPlatform = null;
             if (!string.IsNullOrEmpty(UserSettings.Current.LastPlatformCode))
             {
-                var lastUsedPlatform = AvailablePlatforms.SingleOrDefault(x => x.BlockCodeHash == UserSettings.Current.LastPlatformCode);
+                var lastUsedPlatform = AvailablePlatforms.SingleOrDefault(x => x.PlatformCode == UserSettings.Current.LastPlatformCode);
                 if (lastUsedPlatform != null)
                 {
                     selectedPlatform = lastUsedPlatform;

@@ -25,7 +25,7 @@ namespace MidaRo.FrontEnd.ViewModel
         /// The key the last used platform is stored under: UserSettings.LastPlatformCode holds the
         /// platform code of the chosen calibration.
         /// </summary>
-        public string BlockCodeHash
+        public string PlatformCode
         {
             get { return this.Code; }
         }
