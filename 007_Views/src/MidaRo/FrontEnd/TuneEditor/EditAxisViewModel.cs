@@ -71,10 +71,10 @@ namespace MidaRo.FrontEnd.TuneEditor
             this.AxisXLabel = tableData.Table.AxisXLabel;
             // The unit is appended only when its localized text is non-empty. For example, label
             // "Engine speed" with unit "rpm" becomes "Engine speed [rpm]".
-            var zAxisUnit = tableData.Table.AxisXUnits.LocalizedUnit.ToString();
-            if (!string.IsNullOrEmpty(zAxisUnit))
+            var xAxisUnit = tableData.Table.AxisXUnits.LocalizedUnit.ToString();
+            if (!string.IsNullOrEmpty(xAxisUnit))
             {
-                this.AxisXLabel += " [" + zAxisUnit + "]";
+                this.AxisXLabel += " [" + xAxisUnit + "]";
             }
 
             MeasurementUnit yAxisUnits = tableData.Table.AxisYUnits;

@@ -558,10 +558,10 @@ namespace MidaRo.FrontEnd.TuneEditor
 
 		private void LoadFromROM()
 		{
-			var ofd = uiContext.AskToOpenFile("ECU read (*.bin)|*.bin|All files (*.*)|*.*");
+			var fileName = uiContext.AskToOpenFile("ECU read (*.bin)|*.bin|All files (*.*)|*.*");
 			// An empty path means no file was chosen, so nothing is loaded.
-			if (!string.IsNullOrEmpty(ofd))
-				tuneData.LoadFromROMFile(ofd);
+			if (!string.IsNullOrEmpty(fileName))
+				tuneData.LoadFromROMFile(fileName);
 		}
 
 		private ICommand clearSearchCommand;

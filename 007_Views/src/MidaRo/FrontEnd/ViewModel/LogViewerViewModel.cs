@@ -430,11 +430,11 @@ namespace MidaRo.FrontEnd.ViewModel
 
         private void SelectAll()
         {
-            var disabledCount = this.LineGraphs.Count(lgvm => lgvm.ShowGraph);
-            var enabledCount = this.LineGraphs.Count(lgvm => !lgvm.ShowGraph);
+            var shownCount = this.LineGraphs.Count(lgvm => lgvm.ShowGraph);
+            var hiddenCount = this.LineGraphs.Count(lgvm => !lgvm.ShowGraph);
             // When every graph is shown, or every graph is hidden, each one is flipped. A mixed
             // set is unified instead.
-            if (disabledCount == 0 || enabledCount == 0)
+            if (shownCount == 0 || hiddenCount == 0)
             {
                 foreach (LineGraphViewModel lgvm in this.LineGraphs)
                 {
@@ -445,7 +445,7 @@ namespace MidaRo.FrontEnd.ViewModel
             {
                 // All graphs are shown when at least half are shown. For example, 3 shown and 2
                 // hidden gives all shown, while 1 shown and 4 hidden gives all hidden.
-                bool newValue = disabledCount >= enabledCount;
+                bool newValue = shownCount >= hiddenCount;
                 foreach (LineGraphViewModel lgvm in this.LineGraphs)
                 {
                     lgvm.ShowGraph = newValue;

@@ -89,16 +89,16 @@ namespace MidaRo.FrontEnd.ViewModel
             this.Vehicle.Name = this.Name;
             this.Vehicle.Notes = this.Notes;
 
-            VehicleManager vm = VehicleManager.Instance;
+            VehicleManager vehicleManager = VehicleManager.Instance;
 
-            vm.UpdateVehicle(this.Vehicle);
+            vehicleManager.UpdateVehicle(this.Vehicle);
 
             // IDs are compared, so a different instance with the same ID still counts as current.
             // Reassigning it and sending the message makes listeners pick up the new name and
             // notes.
-            if(this.Vehicle.ID == vm.CurrentVehicle.ID)
+            if(this.Vehicle.ID == vehicleManager.CurrentVehicle.ID)
             {
-                vm.CurrentVehicle = this.Vehicle;
+                vehicleManager.CurrentVehicle = this.Vehicle;
                 this.MessengerInstance.Send(new VehicleChangedMessage());
             }
         }
