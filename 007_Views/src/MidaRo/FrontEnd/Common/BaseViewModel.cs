@@ -83,9 +83,7 @@ namespace MidaRo.FrontEnd.Common
             // A name that is not a public property leaves this null, and the next line then
             // throws.
             var property = this.GetType().GetProperty(columnName);
-            var tmpValue = property.GetValue(this, null);
-
-            value = tmpValue;
+            value = property.GetValue(this, null);
             // Strings must be non-empty, though whitespace passes. Other types fail only on null,
             // so a value of 0 is accepted.
             if (property.PropertyType == typeof(string))

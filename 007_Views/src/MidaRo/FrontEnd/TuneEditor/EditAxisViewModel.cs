@@ -54,7 +54,6 @@ namespace MidaRo.FrontEnd.TuneEditor
             this.Is3D = true;
             this.TableName = tableData.Table.Name;
 
-            MeasurementUnit zAxisUnits = tableData.Table.AxisXUnits;
             this.AxisX = new EditAxisRowViewModel[]
             {
                 new EditAxisRowViewModel(tableData.AxisX.Select(ad => ad.ScaledValue).ToArray(), tableData.AxisX.Select(ad => ad.Value).ToArray())
@@ -77,7 +76,6 @@ namespace MidaRo.FrontEnd.TuneEditor
                 this.AxisXLabel += " [" + xAxisUnit + "]";
             }
 
-            MeasurementUnit yAxisUnits = tableData.Table.AxisYUnits;
             this.AxisY = new EditAxisRowViewModel[]
             {
                 new EditAxisRowViewModel(tableData.AxisY.Select(ad => ad.ScaledValue).ToArray(), tableData.AxisY.Select(ad => ad.Value).ToArray())
@@ -108,7 +106,6 @@ namespace MidaRo.FrontEnd.TuneEditor
             this.Is3D = false;
             this.TableName = tableData.Table.Name;
 
-            MeasurementUnit zAxisUnits = tableData.Table.AxisUnits;
             this.AxisX = new EditAxisRowViewModel[]
             {
                 new EditAxisRowViewModel(tableData.Axis.Select(ad => ad.ScaledValue).ToArray(), tableData.Axis.Select(ad => ad.Value).ToArray())

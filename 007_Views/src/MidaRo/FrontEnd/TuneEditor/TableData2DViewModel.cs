@@ -92,7 +92,7 @@ namespace MidaRo.FrontEnd.TuneEditor
             // in place, so the row sees them.
             for (int i = 0; i < this.TableData.Size; i++)
             {
-                this.HeaderValues[i].OriginalValue = (double)((NumericCellData)this.TableData.Axis[i]).ScaledValue;
+                this.HeaderValues[i].OriginalValue = ((NumericCellData)this.TableData.Axis[i]).ScaledValue;
             }
 
             this.AxisXDifferentFromReference = this.TableData.Axis.Any(item => ((NumericCellData)item).IsDifferentFromReference);

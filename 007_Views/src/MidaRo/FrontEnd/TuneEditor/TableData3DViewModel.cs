@@ -122,12 +122,12 @@ namespace MidaRo.FrontEnd.TuneEditor
             // constructor; a larger size throws IndexOutOfRangeException.
             for (int i = 0; i < this.TableData.SizeX; i++)
             {
-                this.HeaderValues[i].OriginalValue = (double)((NumericCellData)this.TableData.AxisX[i]).ScaledValue;
+                this.HeaderValues[i].OriginalValue = ((NumericCellData)this.TableData.AxisX[i]).ScaledValue;
             }
 
             for (int i = 0; i < this.TableData.SizeY; i++)
             {
-                this.Rows[i].HeaderValue.OriginalValue = (double)((NumericCellData)this.TableData.AxisY[i]).ScaledValue;
+                this.Rows[i].HeaderValue.OriginalValue = ((NumericCellData)this.TableData.AxisY[i]).ScaledValue;
             }
 
             // Set raises PropertyChanged only when a flag actually flips.

@@ -155,8 +155,7 @@ namespace MidaRo.FrontEnd.ViewModel
                 // Duplicate parameter names are collapsed and sorted, so "RPM", "Boost", "RPM"
                 // gives "Boost, RPM". This is rebuilt from the grid on every read.
                 string[] parameterNames = parameters.Select(parameter => Business.Data.Logging.LoggingManager.GetPIDByID((int)parameter.Element("pid"))?.Name).Distinct().OrderBy(x => x).ToArray();
-                string names = string.Join(", ", parameterNames);
-                return names;
+                return string.Join(", ", parameterNames);
             }
         }
 

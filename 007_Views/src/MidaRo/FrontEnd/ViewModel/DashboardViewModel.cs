@@ -168,8 +168,7 @@ namespace MidaRo.FrontEnd.ViewModel
 
             // A fresh grid replaces the old one. The value sets of the old gauges were already
             // dropped by ClearPIDValueSets above.
-            var mainGrid = new PIDGaugeGridViewModel(2, 8);
-            PIDGauges = mainGrid;
+            PIDGauges = new PIDGaugeGridViewModel(2, 8);
 
             // Load the passive gauge grid layout
             var dashboardXml = VehicleManager.Instance.CurrentVehicle.GetDashboardLayout();
