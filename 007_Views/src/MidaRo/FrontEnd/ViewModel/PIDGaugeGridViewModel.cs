@@ -17,7 +17,7 @@ namespace MidaRo.FrontEnd.ViewModel
         #region Fields
 
         private bool ignoreChanges;
-        string lastPresetName = "Data log";
+        string lastPresetName = CustomString;
         private PIDGaugeViewModel[,] gaugeArray;
 
         #endregion
