@@ -54,7 +54,6 @@ namespace MidaRo.FrontEnd.TuneEditor
             this.Is3D = true;
             this.TableName = tableData.Table.Name;
 
-            MeasurementUnit zAxisUnits = tableData.Table.AxisXUnits;
             this.AxisX = new EditAxisRowViewModel[]
             {
                 new EditAxisRowViewModel(tableData.AxisX.Select(ad => ad.ScaledValue).ToArray(), tableData.AxisX.Select(ad => ad.Value).ToArray())
@@ -71,13 +70,12 @@ namespace MidaRo.FrontEnd.TuneEditor
             this.AxisXLabel = tableData.Table.AxisXLabel;
             // The unit is appended only when its localized text is non-empty. For example, label
             // "Engine speed" with unit "rpm" becomes "Engine speed [rpm]".
-            var zAxisUnit = tableData.Table.AxisXUnits.LocalizedUnit.ToString();
-            if (!string.IsNullOrEmpty(zAxisUnit))
+            var xAxisUnit = tableData.Table.AxisXUnits.LocalizedUnit.ToString();
+            if (!string.IsNullOrEmpty(xAxisUnit))
             {
-                this.AxisXLabel += " [" + zAxisUnit + "]";
+                this.AxisXLabel += " [" + xAxisUnit + "]";
             }
 
-            MeasurementUnit yAxisUnits = tableData.Table.AxisYUnits;
             this.AxisY = new EditAxisRowViewModel[]
             {
                 new EditAxisRowViewModel(tableData.AxisY.Select(ad => ad.ScaledValue).ToArray(), tableData.AxisY.Select(ad => ad.Value).ToArray())
@@ -108,7 +106,6 @@ namespace MidaRo.FrontEnd.TuneEditor
             this.Is3D = false;
             this.TableName = tableData.Table.Name;
 
-            MeasurementUnit zAxisUnits = tableData.Table.AxisUnits;
             this.AxisX = new EditAxisRowViewModel[]
             {
                 new EditAxisRowViewModel(tableData.Axis.Select(ad => ad.ScaledValue).ToArray(), tableData.Axis.Select(ad => ad.Value).ToArray())
