@@ -12,7 +12,7 @@ using MidaRo.VehicleInterfaceWrappers.ELM327;
 /// <summary>
 /// Holds the adapter stream and builds every setup command once, each bound to that same stream.
 /// </summary>
-internal abstract class ConnectionBase : IVehicleInterface2
+internal abstract class ConnectionBase : IElmConnection
 {
 	#region Fields
 

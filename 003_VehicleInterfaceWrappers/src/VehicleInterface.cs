@@ -6,7 +6,7 @@ using MidaRo.VehicleInterfaceWrappers;
 
 internal sealed class VehicleInterface : IDisposable, IVehicleInterface
 {
-    private IVehicleInterface2 m_connection;
+    private IElmConnection m_connection;
     private Transport m_transport;
     private IVehicleInterfaceDescription m_description;
     private Queue<VehicleResponse> m_responseQueue = new Queue<VehicleResponse>();

@@ -49,7 +49,7 @@ internal sealed class ElmInterfaceDetector
     /// still runs. ELM327InterfaceVersionException derives directly from Exception, so a too-old
     /// firmware escapes this method instead of falling through to AT@1.
     /// </summary>
-    public static IVehicleInterface2 DetectInterface(Stream stream)
+    public static IElmConnection DetectInterface(Stream stream)
     {
         // 1. Try to execute "STI" command (CYREZA Device Identify command)
         try

@@ -4,7 +4,7 @@ using MidaRo.VehicleInterfaceWrappers;
 /// <summary>
 /// The command set of a detected ELM327-family adapter, as VehicleInterface drives it.
 /// </summary>
-internal interface IVehicleInterface2
+internal interface IElmConnection
 {
     void Reset();
 
