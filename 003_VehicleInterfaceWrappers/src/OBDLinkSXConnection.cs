@@ -177,7 +177,7 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 	private void SendProbeCommand()
 	{
 		RetryPolicy policy = new RetryPolicy();
-		policy.AddTransientFilter(new ElmTransientFilter2());
+		policy.AddTransientFilter(new ElmUnknownCommandFilter());
 		// Only failures accepted by the transient filter are retried, up to 2 more times with no
 		// delay.
 		policy.SetRetryCount(2);

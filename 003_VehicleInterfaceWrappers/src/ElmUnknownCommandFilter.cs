@@ -2,7 +2,7 @@ using System;
 using MidaRo.Infrastructure.Patterns;
 using MidaRo.VehicleInterfaceWrappers.ELM327;
 
-internal sealed class ElmTransientFilter2 : ITransientExceptionFilter
+internal sealed class ElmUnknownCommandFilter : ITransientExceptionFilter
 {
     public bool IsTransient(Exception exception)
     {
