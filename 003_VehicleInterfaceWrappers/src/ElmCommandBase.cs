@@ -208,10 +208,10 @@ internal abstract partial class ElmCommandBase
             return;
         }
 
-        KeepAliveSource keepAliveSource = stream as KeepAliveSource;
-        if (keepAliveSource != null)
+        FtdiSerialStream serialStream = stream as FtdiSerialStream;
+        if (serialStream != null)
         {
-            keepAliveSource.Purge();
+            serialStream.Purge();
         }
     }
 }

@@ -18,7 +18,7 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 	private readonly Int32[]                       baudRates;
 	private readonly OBDLinkSXInterfaceDescription interfaceDescription;
 	private readonly LoggingConfiguration          loggingConfiguration;
-	private          KeepAliveSource               serialStream;
+	private          FtdiSerialStream              serialStream;
 
 	#endregion
 
@@ -51,7 +51,7 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 	/// </summary>
 	public Stream GetStream()
 	{
-		this.serialStream = new KeepAliveSource();
+		this.serialStream = new FtdiSerialStream();
 
 		try
 		{
@@ -98,7 +98,7 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 		foreach (var baudRate in baudRates)
 		{
 			this.serialStream.SetBaudRate(baudRate);
-			this.serialStream.SetDescription(interfaceDescription.SerialNumber);
+			this.serialStream.Open(interfaceDescription.SerialNumber);
 
 			try
 			{

@@ -3,12 +3,12 @@ using System.IO;
 using System.IO.Ports;
 
 /// <summary>
-/// The serial line of an FTDI-based adapter, as a Stream. SetDescription opens the device with the
+/// The serial line of an FTDI-based adapter, as a Stream. Open opens the device with the
 /// given serial number through the COM port its FTDI driver assigns (FtdiDeviceLocator, which
 /// throws FTDIException with the driver status); Reset closes it. A read that times out returns 0
 /// bytes, the end of a reply.
 /// </summary>
-internal sealed class KeepAliveSource : Stream
+internal sealed class FtdiSerialStream : Stream
 {
     private SerialPort port;
     private int baudRate = 115200;
@@ -27,7 +27,7 @@ internal sealed class KeepAliveSource : Stream
         return baudRate;
     }
 
-    public void SetDescription(string serialNumber)
+    public void Open(string serialNumber)
     {
         if (port != null)
             return;
