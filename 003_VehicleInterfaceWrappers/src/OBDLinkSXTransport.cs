@@ -11,7 +11,7 @@ using MidaRo.VehicleInterfaceWrappers.ELM327;
 
 #pragma warning restore 1591
 
-internal sealed class OBDLinkSXConnection : IDisposable, Transport
+internal sealed class OBDLinkSXTransport : IDisposable, Transport
 {
 	#region Fields
 
@@ -28,12 +28,12 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 	/// Probes the given baud rates (the description's last working one first) and then switches
 	/// the adapter to 500000. A null loggingConfiguration logs nothing.
 	/// </summary>
-	public OBDLinkSXConnection(OBDLinkSXInterfaceDescription interfaceDescription, Int32[] baudRates, LoggingConfiguration loggingConfiguration = null)
+	public OBDLinkSXTransport(OBDLinkSXInterfaceDescription interfaceDescription, Int32[] baudRates, LoggingConfiguration loggingConfiguration = null)
 	{
 		this.interfaceDescription = interfaceDescription;
 		this.baudRates            = baudRates;
 		this.loggingConfiguration = loggingConfiguration;
-	}//OBDLinkSXConnection
+	}//OBDLinkSXTransport
 
 	#endregion
 
