@@ -16,11 +16,11 @@ internal sealed class FtdiDeviceLocator
         FTDI tempFT245 = new FTDI();
         uint nodeNum = 0;
         // The count is read first to size the array that GetDeviceList fills.
-        ThrowExceptionIfFirstTryHandleIsEmpty(tempFT245.GetNumberOfDevices(ref nodeNum), "Could not get the number of devices.");
+        ThrowIfFailed(tempFT245.GetNumberOfDevices(ref nodeNum), "Could not get the number of devices.");
         if (nodeNum > 0)
         {
             FTDI.FT_DEVICE_INFO_NODE[] nodes = new FTDI.FT_DEVICE_INFO_NODE[nodeNum];
-            ThrowExceptionIfFirstTryHandleIsEmpty(tempFT245.GetDeviceList(nodes), "Could not get the list of devices.");
+            ThrowIfFailed(tempFT245.GetDeviceList(nodes), "Could not get the list of devices.");
             return nodes;
         }
         else
@@ -37,29 +37,29 @@ internal sealed class FtdiDeviceLocator
     public static string GetComPortName(string serialNumber)
     {
         FTDI device = new FTDI();
-        ThrowExceptionIfFirstTryHandleIsEmpty(device.OpenBySerialNumber(serialNumber), "Could not open the device with serial number " + serialNumber);
+        ThrowIfFailed(device.OpenBySerialNumber(serialNumber), "Could not open the device with serial number " + serialNumber);
         try
         {
             string comPort;
-            ThrowExceptionIfFirstTryHandleIsEmpty(device.GetCOMPort(out comPort), "Could not get the COM port.");
+            ThrowIfFailed(device.GetCOMPort(out comPort), "Could not get the COM port.");
             if (string.IsNullOrEmpty(comPort))
             {
                 throw new FTDIException("No COM port is assigned to the device with serial number " + serialNumber);
             }
             // The latency is set only after a COM port is found, so a device with no port is never
             // changed.
-            ThrowExceptionIfFirstTryHandleIsEmpty(device.SetLatency(1), "Could not set the latency timer.");
+            ThrowIfFailed(device.SetLatency(1), "Could not set the latency timer.");
             return comPort;
         }
         finally
         {
             // The device is closed even when an earlier step throws. A failed close throws here as
             // well and replaces any exception already in flight.
-            ThrowExceptionIfFirstTryHandleIsEmpty(device.Close(), "Could not close the device.");
+            ThrowIfFailed(device.Close(), "Could not close the device.");
         }
     }
 
-    private static void ThrowExceptionIfFirstTryHandleIsEmpty(FTDI.FT_STATUS status, string message)
+    private static void ThrowIfFailed(FTDI.FT_STATUS status, string message)
     {
         if (status != FTDI.FT_STATUS.FT_OK)
         {
