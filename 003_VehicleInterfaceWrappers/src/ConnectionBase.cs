@@ -18,9 +18,9 @@ internal abstract class ConnectionBase : IElmConnection
 
 	private Stream           communicationStream;
 	private UInt32           address;
-	private AtCommandBase    initialCommand;
-	private ElmSettings      optionSetting;
-	private ElmSettings      adaptiveTimingSetting;
+	private AtCommandBase    resetCommand;
+	private ElmSettings      echoSetting;
+	private ElmSettings      lineFeedsSetting;
 	private ProtocolCommand  headerCommand;
 	private ProtocolCommand  addressCommand;
 	private ElmCommand       closeCommand;
@@ -89,9 +89,9 @@ internal abstract class ConnectionBase : IElmConnection
 
 	private void InitializeCommands()
 	{
-		this.initialCommand        = new AtCommandBase(this.GetStream(), StringTable.GetString(1270959306), StringTable.GetString(1270959296), StringTable.GetString(1270959287), true);
-		this.optionSetting         = new ElmSettings(this.GetStream(), StringTable.GetString(1270959481), false);
-		this.adaptiveTimingSetting = new ElmSettings(this.GetStream(), StringTable.GetString(1270959471), false);
+		this.resetCommand          = new AtCommandBase(this.GetStream(), StringTable.GetString(1270959306), StringTable.GetString(1270959296), StringTable.GetString(1270959287), true);
+		this.echoSetting           = new ElmSettings(this.GetStream(), StringTable.GetString(1270959481), false);
+		this.lineFeedsSetting      = new ElmSettings(this.GetStream(), StringTable.GetString(1270959471), false);
 		this.headerCommand         = new ProtocolCommand(this.GetStream(), StringTable.GetString(1270959461), false);
 		this.addressCommand        = new ProtocolCommand(this.GetStream(), StringTable.GetString(1270959450), false);
 		this.closeCommand          = new ElmCommand(this.GetStream(), StringTable.GetString(1270959438), false, null);
@@ -99,20 +99,20 @@ internal abstract class ConnectionBase : IElmConnection
 
 	public virtual void Reset()
 	{
-		this.initialCommand.Execute();
+		this.resetCommand.Execute();
 	}//Reset
 
 	public virtual void SetEchoEnabled(Boolean enabled)
 	{
 		// The new state is set before Execute so that the command sends it.
-		this.optionSetting.SetEnabled(enabled);
-		this.optionSetting.Execute();
+		this.echoSetting.SetEnabled(enabled);
+		this.echoSetting.Execute();
 	}//SetEchoEnabled
 
 	public virtual void SetLineFeedsEnabled(Boolean enabled)
 	{
-		this.adaptiveTimingSetting.SetEnabled(enabled);
-		this.adaptiveTimingSetting.Execute();
+		this.lineFeedsSetting.SetEnabled(enabled);
+		this.lineFeedsSetting.Execute();
 	}//SetLineFeedsEnabled
 
 	protected void SetRequestId(UInt32 value)
