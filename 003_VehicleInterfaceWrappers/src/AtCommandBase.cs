@@ -24,16 +24,16 @@ internal class AtCommandBase : ElmCommandBase
 
 	#region Constructors
 
-	public AtCommandBase(Stream stream, String label, Regex expectedPattern, String errorMessage, Boolean flag = false)
-		: base(stream, flag, null)
+	public AtCommandBase(Stream stream, String label, Regex expectedPattern, String errorMessage, Boolean useRetries = false)
+		: base(stream, useRetries, null)
 	{
 		this.label           = label;
 		this.expectedPattern = expectedPattern;
 		this.errorMessage    = errorMessage;
 	}//AtCommandBase
 
-	public AtCommandBase(Stream stream, String label, String expectedText, String errorMessage, Boolean flag = false)
-		: base(stream, flag, null)
+	public AtCommandBase(Stream stream, String label, String expectedText, String errorMessage, Boolean useRetries = false)
+		: base(stream, useRetries, null)
 	{
 		this.label        = label;
 		this.expectedText = expectedText;
@@ -43,8 +43,8 @@ internal class AtCommandBase : ElmCommandBase
 	/// <summary>
 	/// A setting command: any single reply line that is not an error line is accepted.
 	/// </summary>
-	public AtCommandBase(Stream stream, String label, Boolean flag)
-		: this(stream, label, new Regex(".*"), null, flag)
+	public AtCommandBase(Stream stream, String label, Boolean useRetries)
+		: this(stream, label, new Regex(".*"), null, useRetries)
 	{
 	}//AtCommandBase
 
