@@ -89,7 +89,7 @@ internal sealed class ElmConnection : ConnectionBase
             throw new VehicleInterfaceException(VehicleInterfaceExceptionType.BusyResponsesNotSupported);
         }
 
-        m_responseReader.SetRequest(requestBytes);
+        m_responseReader.SetPayload(requestBytes);
         m_responseReader.SetExpectedBytes(expectedBytes);
         m_responseReader.Execute();
         // The Select is lazy, so each response gets its timestamp when the caller enumerates it,

@@ -13,9 +13,9 @@ internal sealed class ResponseReader : ElmCommandBase
 {
 	#region Fields
 
-	private byte[]                     id    = null;
-	private System.Collections.Generic.IEnumerable<byte[]> data  = null;
-	private System.Int32?              index = null;
+	private byte[]                     payload       = null;
+	private System.Collections.Generic.IEnumerable<byte[]> responses     = null;
+	private System.Int32?              expectedBytes = null;
 
 	private String                request = null;
 
@@ -34,32 +34,32 @@ internal sealed class ResponseReader : ElmCommandBase
 
 	public byte[] GetPayload()
 	{
-		return this.id;
+		return this.payload;
 	}
 
-	public void SetRequest(byte[] value)
+	public void SetPayload(byte[] value)
 	{
-		this.id = value;
+		this.payload = value;
 	}
 
 	public System.Collections.Generic.IEnumerable<byte[]> GetResponses()
 	{
-		return this.data;
+		return this.responses;
 	}
 
-	private void SetEntries(System.Collections.Generic.IEnumerable<byte[]> value)
+	private void SetResponses(System.Collections.Generic.IEnumerable<byte[]> value)
 	{
-		this.data = value;
+		this.responses = value;
 	}
 
-	public System.Int32? GetSuffix()
+	public System.Int32? GetExpectedBytes()
 	{
-		return this.index;
+		return this.expectedBytes;
 	}
 
 	public void SetExpectedBytes(System.Int32? value)
 	{
-		this.index = value;
+		this.expectedBytes = value;
 	}
 
 	protected override System.String GetCommand()
@@ -71,8 +71,8 @@ internal sealed class ResponseReader : ElmCommandBase
 		// Kept in a field so HandleResponse can add the sent request to its error message.
 		this.request = this.GetPayload().ToHexString(false);
 
-		if (this.GetSuffix().HasValue)
-			this.request += this.GetSuffix().Value.ToString();
+		if (this.GetExpectedBytes().HasValue)
+			this.request += this.GetExpectedBytes().Value.ToString();
 
 		return this.request;
 	}
@@ -124,12 +124,12 @@ internal sealed class ResponseReader : ElmCommandBase
 			this.ValidateResponse(bytesLeft == 0 && fragments.Count == 0,
 				String.Format(StringTable.GetString(1270957526), byteCount, fullResponseData.Count));
 
-			this.SetEntries(new Byte[][] { fullResponseData.ToArray() }.ToArray());
+			this.SetResponses(new Byte[][] { fullResponseData.ToArray() }.ToArray());
 		}
 		else
 		{
 			// A single-frame reply gives one byte array per line.
-			this.SetEntries(rawResponse.Select(row => row.ToByteArrayHex()).ToArray());
+			this.SetResponses(rawResponse.Select(row => row.ToByteArrayHex()).ToArray());
 		}
 	}
 	#endregion
