@@ -20,9 +20,9 @@ internal sealed class ElmInterfaceDetector
     /// Minimum firmware per CYREZA chip. A chip that is not listed makes SupportsVersion return false,
     /// so detection falls through to the AT@1 probe.
     /// </summary>
-    private static readonly Dictionary<string, Version> SupportedVersion;
-    private static readonly Regex RegVer;
-    private static readonly Regex RegExVer;
+    private static readonly Dictionary<string, Version> MinimumVersions;
+    private static readonly Regex ChipVersionRegex;
+    private static readonly Regex VersionRegex;
 
     static ElmInterfaceDetector()
     {
@@ -30,7 +30,7 @@ internal sealed class ElmInterfaceDetector
         // ELM Electronics ELM327 AT Commands reference
         // http://elmelectronics.com/DSheets/ELM327DS.pdf
         //
-        SupportedVersion = new Dictionary<string, Version>
+        MinimumVersions = new Dictionary<string, Version>
         {
             {"CYREZA1110", new Version(4, 5, 0)},
             {"CYREZA1120", new Version(5, 1, 1)},
@@ -38,8 +38,8 @@ internal sealed class ElmInterfaceDetector
             {"CYREZA2120", new Version(4, 5, 15)},
             {"CYREZA1150", new Version(4, 3, 0)},
         };
-        RegVer = new Regex(@"(?<Chip>(CYREZA[\d]\d)[0]),\s(?<Current>[\d]\.[\d].[\d])", RegexOptions.Compiled);
-        RegExVer = new Regex(@"(?<Current>[\d]\.[\d].[\d])", RegexOptions.Compiled);
+        ChipVersionRegex = new Regex(@"(?<Chip>(CYREZA[\d]\d)[0]),\s(?<Current>[\d]\.[\d].[\d])", RegexOptions.Compiled);
+        VersionRegex = new Regex(@"(?<Current>[\d]\.[\d].[\d])", RegexOptions.Compiled);
     }
 
     #region Public Static Interface
@@ -77,11 +77,11 @@ internal sealed class ElmInterfaceDetector
             commandAT1.Execute();
 
             // Get device string
-            Match result1 = RegExVer.Match(commandAT1.GetResponse());
+            Match match = VersionRegex.Match(commandAT1.GetResponse());
             // A response containing "1.4.3" parses to Version(1, 4, 3). A response without a match
             // falls through to the final throw.
-            if (result1.Success)
-                return new ElmConnection(stream, Version.Parse(result1.Groups["Current"].Value));
+            if (match.Success)
+                return new ElmConnection(stream, Version.Parse(match.Groups["Current"].Value));
         }
         catch (ELM327Exception)
         {
@@ -96,7 +96,7 @@ internal sealed class ElmInterfaceDetector
     #region Private Static API
 
     /// <summary>
-    /// Both outputs stay null when the response is "NoChip" or does not match RegVer.
+    /// Both outputs stay null when the response is "NoChip" or does not match ChipVersionRegex.
     /// </summary>
     private static void ParseVersion(string ver, out string chip, out Version version)
     {
@@ -106,7 +106,7 @@ internal sealed class ElmInterfaceDetector
         if (ver == "NoChip")
             return;
 
-        Match result = RegVer.Match(ver);
+        Match result = ChipVersionRegex.Match(ver);
 
         if (result.Success)
         {
@@ -125,7 +125,7 @@ internal sealed class ElmInterfaceDetector
         if (chip is null || version is null)
             return false;
 
-        if (SupportedVersion.TryGetValue(chip, out Version minVersion))
+        if (MinimumVersions.TryGetValue(chip, out Version minVersion))
         {
             if (version >= minVersion)
             {
