@@ -28,8 +28,8 @@ internal sealed class VehicleInterface : IDisposable, IVehicleInterface
         {
             throw new VehicleInterfaceException(VehicleInterfaceExceptionType.InterfaceNotConnected, exception);
         }
-        // The stream must come from an open transport, so OpenTransport has to run first; Op keeps
-        // that order.
+        // The stream must come from an open transport, so OpenTransport has to run first;
+        // OpenAndConnect keeps that order.
         m_connection = ElmInterfaceDetector.DetectInterface(stream);
     }
 
@@ -47,7 +47,7 @@ internal sealed class VehicleInterface : IDisposable, IVehicleInterface
     {
         // Opening and detecting are retried as one unit, so a failed detection also reopens the
         // transport.
-        Retry.Do(Op, new ElmTransientFilter(), 2, 0);
+        Retry.Do(OpenAndConnect, new ElmTransientFilter(), 2, 0);
         m_connection.Reset();
         m_connection.SetEchoEnabled(false);
         m_connection.SetLineFeedsEnabled(false);
@@ -57,7 +57,7 @@ internal sealed class VehicleInterface : IDisposable, IVehicleInterface
         m_responseQueue.Clear();
     }
 
-    private void Op()
+    private void OpenAndConnect()
     {
         OpenTransport();
         Connect();
