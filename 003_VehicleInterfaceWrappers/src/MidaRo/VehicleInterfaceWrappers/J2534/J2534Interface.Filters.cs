@@ -9,13 +9,13 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// are received, flow control goes out on requestCANID) and puts requestCANID in front of
         /// every message sent, as the API wants the 4-byte CAN id at the start of the data.
         /// </summary>
-        private void InitializeDescription(uint requestCANID, uint responseCANID)
+        private void InitializeCANIDs(uint requestCANID, uint responseCANID)
         {
             var mask = new J2534PassThruMsg(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, J2534TxFlags.ISO15765_FRAME_PAD, J2534ProtocolID.ISO15765);
             var pattern = new J2534PassThruMsg(responseCANID.ToByteArray(), J2534TxFlags.ISO15765_FRAME_PAD, J2534ProtocolID.ISO15765);
             var flowControl = new J2534PassThruMsg(requestCANID.ToByteArray(), J2534TxFlags.ISO15765_FRAME_PAD, J2534ProtocolID.ISO15765);
             this.api.StartMessageFilter(this.logicalChannelID, J2534FilterType.FLOW_CONTROL_FILTER, mask, pattern, flowControl);
-            this.tupDataForBroadcast = requestCANID.ToByteArray();
+            this.requestIdPrefix = requestCANID.ToByteArray();
         }
     }
 }

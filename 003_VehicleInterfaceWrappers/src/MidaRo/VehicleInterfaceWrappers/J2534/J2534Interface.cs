@@ -31,7 +31,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// <summary>
         /// Empty by default, so the message sent is exactly the caller's data.
         /// </summary>
-        private byte[] tupDataForBroadcast = new byte[0];
+        private byte[] requestIdPrefix = new byte[0];
         public J2534Interface(J2534InterfaceDescription interfaceDescription)        
         {
             if (interfaceDescription == null)            
@@ -69,7 +69,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
             string str2;
             this.api.ReadVersion(this.deviceID, out text, out str, out str2);
             this.logicalChannelID = this.api.Connect(this.deviceID, J2534ProtocolID.ISO15765, J2534PassThruConnectFlags.None, 500000u);
-            this.InitializeDescription(requestCANID, responseCANID);
+            this.InitializeCANIDs(requestCANID, responseCANID);
             this.api.ClearReceiveBuffer(this.logicalChannelID);
         }
         /// <summary>
@@ -230,11 +230,11 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
                 }
             }
         }
-        private J2534PassThruMsg ConvertIntoTupMessage(byte[] data)        
+        private J2534PassThruMsg ConvertIntoRequestMessage(byte[] data)        
         {
-            byte[] array = new byte[this.tupDataForBroadcast.Length + data.Length];
-            this.tupDataForBroadcast.CopyTo(array, 0);
-            data.CopyTo(array, this.tupDataForBroadcast.Length);
+            byte[] array = new byte[this.requestIdPrefix.Length + data.Length];
+            this.requestIdPrefix.CopyTo(array, 0);
+            data.CopyTo(array, this.requestIdPrefix.Length);
             return new J2534PassThruMsg(array, J2534TxFlags.ISO15765_FRAME_PAD, J2534ProtocolID.ISO15765);
         }
         /// <summary>
@@ -249,10 +249,10 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         }
         public void SendData(byte[] data, int writeTimeout)        
         {
-            J2534PassThruMsg tupMsg = this.ConvertIntoTupMessage(data);
+            J2534PassThruMsg requestMessage = this.ConvertIntoRequestMessage(data);
             this.api.WriteMessages(this.logicalChannelID, new J2534PassThruMsg[]
             {
-                tupMsg
+                requestMessage
             }, (uint)writeTimeout);
         }
         public VehicleResponse ReadData(int readTimeout)        
