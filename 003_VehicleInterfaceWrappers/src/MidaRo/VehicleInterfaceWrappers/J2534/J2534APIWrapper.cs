@@ -81,8 +81,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
             if (this.library == null)            
             {
                 try                {
-                    UnmanagedLibrary unmanagedLibrary = new UnmanagedLibrary(this.InterfaceDescription.DLLPath);
-                    this.library = unmanagedLibrary; }
+                    this.library = new UnmanagedLibrary(this.InterfaceDescription.DLLPath); }
                 catch (Exception innerException)                
                 {
                     // The load failure is wrapped, and no entry point is bound afterwards, so the
@@ -318,7 +317,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
                 }
             }
             J2534PassThruMsg[] array2 = new J2534PassThruMsg[(int)desiredMessageCount];
-            Array.Copy(array, array2, (long)desiredMessageCount);
+            Array.Copy(array, array2, desiredMessageCount);
             return array2;
         }
         public J2534PassThruMsg ReadSingleMessage(uint channelID, uint timeout)        

@@ -27,8 +27,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
                     RegistryKey subKey = registryKey.OpenSubKey(name);
                     try                
                     {
-                        J2534InterfaceDescription item = new J2534InterfaceDescription(subKey);
-                        list.Add(item);
+                        list.Add(new J2534InterfaceDescription(subKey));
                     }
                     finally                
                     {

@@ -43,7 +43,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         public void Dispose()        
         {
             this.StopMonitoring();
-            if (this.deviceID != 4294967295u)            
+            if (this.deviceID != uint.MaxValue)            
             {
                 this.api.Close(this.deviceID);
                 this.deviceID = uint.MaxValue;
@@ -57,7 +57,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// </summary>
         public void Initialize(uint requestCANID, uint responseCANID)        
         {
-            if (this.deviceID != 4294967295u)            
+            if (this.deviceID != uint.MaxValue)            
             {
                 this.api.Close(this.deviceID);
                 this.deviceID = uint.MaxValue;
@@ -80,8 +80,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         {
             this.api.ClearReceiveBuffer(this.logicalChannelID);
             this.SendData(data, writeTimeout);
-            VehicleResponse result = this.ReadData(readTimeout);
-            return result;
+            return this.ReadData(readTimeout);
         }
         public bool IsMonitoring
         {
@@ -194,24 +193,22 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
                 }
                 if (array.Length != 0)                
                 {
-                    J2534PassThruMsg[] array2 = array;
-                    for (int i = 0; i < array2.Length; i++)                    
+                    for (int i = 0; i < array.Length; i++)                    
                     {
-                        VehicleResponse resp = this.ConvertReceivedMessage(array2[i]).ToGenericResponse();
+                        VehicleResponse resp = this.ConvertReceivedMessage(array[i]).ToGenericResponse();
                         if (this.monitoringHandler != null)                        
                         {
                             // The handler is raised on the monitoring thread, not on the caller's
                             // thread.
                             EventHandler<MonitoringEventArgs> eventHandler = this.monitoringHandler;
-                            object sender = this;
                             MonitoringEventArgs monitoringEventArgs = new MonitoringEventArgs();
                             monitoringEventArgs.SetResponse(resp);
-                            eventHandler(sender, monitoringEventArgs);
+                            eventHandler(this, monitoringEventArgs);
                         }
                     }
                 }
             }
-            if (this.deviceChannelID != 4294967295u)            
+            if (this.deviceChannelID != uint.MaxValue)            
             {
                 this.api.Disconnect(this.deviceChannelID);
             }
@@ -270,7 +267,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         public float GetBatteryVoltage()        
         {
             // The driver reports millivolts, so 12600 becomes 12.6 volts.
-            return (float)this.api.ReadBatteryVoltage(this.deviceID) / 1000f;
+            return this.api.ReadBatteryVoltage(this.deviceID) / 1000f;
         }
         public void ClearBuffer()        
         {
