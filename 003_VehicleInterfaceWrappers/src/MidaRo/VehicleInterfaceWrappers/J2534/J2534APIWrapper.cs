@@ -238,10 +238,10 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         {
             this.ProxyDLL();
             ConfigParamList config = default(ConfigParamList);
-            int num = parametersToQuery.Count;
-            config.NumOfParams = (uint)num;
-            config.ConfigPtr = new ConfigParamEntry[num];
-            for (int i = 0; i < num; i++)            
+            int count = parametersToQuery.Count;
+            config.NumOfParams = (uint)count;
+            config.ConfigPtr = new ConfigParamEntry[count];
+            for (int i = 0; i < count; i++)            
             {
                 config.ConfigPtr[i] = default(ConfigParamEntry);
                 config.ConfigPtr[i].Config = (uint)parametersToQuery[i];
@@ -249,9 +249,9 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
             }
             // GET_CONFIG fills the Value of each entry in place through the ref list.
             this.CheckError(this.ptIoctlConfig(channelID, IoctlId.GET_CONFIG, ref config, IntPtr.Zero));
-            Dictionary<J2534ConfigurationParameter, uint> dictionary = new Dictionary<J2534ConfigurationParameter, uint>(num);
+            Dictionary<J2534ConfigurationParameter, uint> dictionary = new Dictionary<J2534ConfigurationParameter, uint>(count);
             int j = 0;
-            while (j < num)            
+            while (j < count)            
             {
                 J2534ConfigurationParameter key = (J2534ConfigurationParameter)config.ConfigPtr[j].Config;
                 dictionary[key] = config.ConfigPtr[j].Value;
@@ -266,13 +266,13 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
             int count = parameterValues.Count;
             config.NumOfParams = (uint)count;
             config.ConfigPtr = new ConfigParamEntry[count];
-            int num = 0;
+            int index = 0;
             foreach (KeyValuePair<J2534ConfigurationParameter, uint> current in parameterValues)            
             {
-                config.ConfigPtr[num] = default(ConfigParamEntry);
-                config.ConfigPtr[num].Config = (uint)current.Key;
-                config.ConfigPtr[num].Value = current.Value;
-                num++;
+                config.ConfigPtr[index] = default(ConfigParamEntry);
+                config.ConfigPtr[index].Config = (uint)current.Key;
+                config.ConfigPtr[index].Value = current.Value;
+                index++;
             }
             this.CheckError(this.ptIoctlConfig(channelID, IoctlId.SET_CONFIG, ref config, IntPtr.Zero));
         }
@@ -301,33 +301,33 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         public J2534PassThruMsg[] ReadMessages(uint channelID, uint desiredMessageCount, uint timeout)        
         {
             this.ProxyDLL();
-            J2534PassThruMsg[] array = new J2534PassThruMsg[(int)desiredMessageCount];
-            int result = this.ptReadMsgs(channelID, array, ref desiredMessageCount, timeout);
+            J2534PassThruMsg[] messages = new J2534PassThruMsg[(int)desiredMessageCount];
+            int result = this.ptReadMsgs(channelID, messages, ref desiredMessageCount, timeout);
             try
             {
                 CheckError(result);
             }
-            catch (VehicleInterfaceException VehicleInterfaceEx)
+            catch (VehicleInterfaceException exception)
             {
                 // A timeout or empty buffer is swallowed only if some messages still arrived. With
                 // no messages, the ReadTimeout is thrown again.
-                if (VehicleInterfaceEx.ExceptionType != VehicleInterfaceExceptionType.ReadTimeout || desiredMessageCount <= 0u)
+                if (exception.ExceptionType != VehicleInterfaceExceptionType.ReadTimeout || desiredMessageCount <= 0u)
                 {
                     throw;
                 }
             }
-            J2534PassThruMsg[] array2 = new J2534PassThruMsg[(int)desiredMessageCount];
-            Array.Copy(array, array2, desiredMessageCount);
-            return array2;
+            J2534PassThruMsg[] received = new J2534PassThruMsg[(int)desiredMessageCount];
+            Array.Copy(messages, received, desiredMessageCount);
+            return received;
         }
         public J2534PassThruMsg ReadSingleMessage(uint channelID, uint timeout)        
         {
             // When no message arrives, ReadMessages throws, so the length check here only guards
             // against the driver reporting a count other than one.
-            J2534PassThruMsg[] array = this.ReadMessages(channelID, 1u, timeout);
-            if (array.Length == 1)            
+            J2534PassThruMsg[] messages = this.ReadMessages(channelID, 1u, timeout);
+            if (messages.Length == 1)            
             {
-                return array[0]; }
+                return messages[0]; }
             throw new J2534Exception("API returned an unexpected number of messages.", J2534Error.ERR_FAILED);
         }
         public uint StartMessageFilter(uint channelID, J2534FilterType filterType, J2534PassThruMsg maskMessage, J2534PassThruMsg patternMessage, J2534PassThruMsg flowControlMessage)        
@@ -370,9 +370,9 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         public uint WriteMessages(uint channelID, J2534PassThruMsg[] messages, uint timeout)        
         {
             this.ProxyDLL();
-            uint num = (uint)messages.Length;
-            this.CheckError(this.ptWriteMsgs(channelID, messages, ref num, timeout));
-            return num;
+            uint count = (uint)messages.Length;
+            this.CheckError(this.ptWriteMsgs(channelID, messages, ref count, timeout));
+            return count;
         }
         public uint StartPeriodicMessage(uint channelID, J2534PassThruMsg message, uint timeInterval)        
         {

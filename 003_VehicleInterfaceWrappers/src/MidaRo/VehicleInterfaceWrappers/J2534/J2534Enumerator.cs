@@ -21,9 +21,9 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
             try            
             {
                 string[] subKeyNames = registryKey.GetSubKeyNames();
-                for (int num = 0; num < subKeyNames.Length; num++)                
+                for (int i = 0; i < subKeyNames.Length; i++)                
                 {
-                    string name = subKeyNames[num];
+                    string name = subKeyNames[i];
                     RegistryKey subKey = registryKey.OpenSubKey(name);
                     try                
                     {

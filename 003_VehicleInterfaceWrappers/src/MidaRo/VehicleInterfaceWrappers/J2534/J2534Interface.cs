@@ -64,10 +64,10 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
             }
             // null asks the driver for its default device.
             this.deviceID = this.api.Open(null);
-            string text;
-            string str;
-            string str2;
-            this.api.ReadVersion(this.deviceID, out text, out str, out str2);
+            string firmwareVersion;
+            string dllVersion;
+            string apiVersion;
+            this.api.ReadVersion(this.deviceID, out firmwareVersion, out dllVersion, out apiVersion);
             this.logicalChannelID = this.api.Connect(this.deviceID, J2534ProtocolID.ISO15765, J2534PassThruConnectFlags.None, 500000u);
             this.InitializeCANIDs(requestCANID, responseCANID);
             this.api.ClearReceiveBuffer(this.logicalChannelID);
@@ -161,10 +161,10 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
                            0
                     }, J2534TxFlags.NONE, J2534ProtocolID.CAN);
                     byte[] bytes = current.ToByteArray();
-                    byte[] array = Enumerable.Repeat<byte>(0, 12).ToArray<byte>();
+                    byte[] pattern = Enumerable.Repeat<byte>(0, 12).ToArray<byte>();
                     // The id's 4 bytes fill the id field the mask covers.
-                    bytes.CopyTo(array, 0);
-                    J2534PassThruMsg patternMessage = new J2534PassThruMsg(array, J2534TxFlags.NONE, J2534ProtocolID.CAN);
+                    bytes.CopyTo(pattern, 0);
+                    J2534PassThruMsg patternMessage = new J2534PassThruMsg(pattern, J2534TxFlags.NONE, J2534ProtocolID.CAN);
                     this.api.StartMessageFilter(this.deviceChannelID, J2534FilterType.PASS_FILTER, maskMessage, patternMessage);
                 }
             }
@@ -181,21 +181,21 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         {
             while (this.monitoring)            
             {
-                J2534PassThruMsg[] array;
+                J2534PassThruMsg[] messages;
                 try
                 {
-                    array = this.api.ReadMessages(this.deviceChannelID, 10u, 0u);
+                    messages = this.api.ReadMessages(this.deviceChannelID, 10u, 0u);
                 }
                 catch (VehicleInterfaceException ex) when (ex.ExceptionType == VehicleInterfaceExceptionType.ReadTimeout)
                 {
                     // A poll of an empty buffer is reported as ReadTimeout: no frame yet.
                     continue;
                 }
-                if (array.Length != 0)                
+                if (messages.Length != 0)                
                 {
-                    for (int i = 0; i < array.Length; i++)                    
+                    for (int i = 0; i < messages.Length; i++)                    
                     {
-                        VehicleResponse resp = this.ConvertReceivedMessage(array[i]).ToGenericResponse();
+                        VehicleResponse resp = this.ConvertReceivedMessage(messages[i]).ToGenericResponse();
                         if (this.monitoringHandler != null)                        
                         {
                             // The handler is raised on the monitoring thread, not on the caller's
