@@ -80,9 +80,7 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
                 throw new ArgumentNullException("'interfaceDescription' argument shall not be null");
             }
             this._lastBaudRate = interfaceDescription.LastBaudRate;
-            // Despite the field name, this stores the COM port name found through FTDI, not the
-            // adapter's serial number; the port name is what device discovery needs.
-            this._serialNumber = this.GetSerialPortName(interfaceDescription.SerialNumber);
+            this._serialPortName = this.GetSerialPortName(interfaceDescription.SerialNumber);
             this._fileName = this.GetCyrezaFirmware();
             this._logger = logger;
         }
@@ -191,12 +189,12 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
         /// Tries each device ID the firmware supports in turn and returns the first device that
         /// answers, together with the discoverer's port and stream. Throws if no ID matches.
         /// </summary>
-        private ValueTuple<Device, SerialPort, VariableSpeedStream> FindDevice(string serialNumber, int baudRate, FirmwareFile firmwareFile)
+        private ValueTuple<Device, SerialPort, VariableSpeedStream> FindDevice(string serialPortName, int baudRate, FirmwareFile firmwareFile)
         {
             DeviceDiscoverer deviceDiscoverer = new DeviceDiscoverer();
             foreach (ushort deviceId in firmwareFile.DeviceIDs)
             {
-                Device device = deviceDiscoverer.GetDevice(serialNumber, baudRate, deviceId);
+                Device device = deviceDiscoverer.GetDevice(serialPortName, baudRate, deviceId);
                 if (device != null)
                 {
                     return new ValueTuple<Device, SerialPort, VariableSpeedStream>(device, deviceDiscoverer.SerialPort, deviceDiscoverer.VariableStream);
@@ -259,9 +257,9 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
         {
             using (FirmwareFile firmwareFile = this.OpenFirmwareFile(this._fileName))
             {
-                this._logger?.Log(string.Format("Opened port '{0}' at '{1}' Baud", this._serialNumber, this._lastBaudRate));
-                ValueTuple<Device, SerialPort, VariableSpeedStream> valueTuple = this.FindDevice(this._serialNumber, this._lastBaudRate, firmwareFile);
-                Device item = valueTuple.Item1;
+                this._logger?.Log(string.Format("Opened port '{0}' at '{1}' Baud", this._serialPortName, this._lastBaudRate));
+                ValueTuple<Device, SerialPort, VariableSpeedStream> valueTuple = this.FindDevice(this._serialPortName, this._lastBaudRate, firmwareFile);
+                Device device = valueTuple.Item1;
                 SerialPort serialPort = valueTuple.Item2;
                 VariableSpeedStream variableStream = valueTuple.Item3;
                 this._logger?.Log("Found Device");
@@ -270,7 +268,7 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
                     global::ZenraTo.ZenraTo zenraTo = new global::ZenraTo.ZenraTo();
                     zenraTo.ProgressUpdate += new EventHandler<OperationProgressUpdateEventArgs>(this.OnDeviceProgressUpdate);
                     this._logger?.Log("Connected to ZenraTo");
-                    zenraTo.Connect(item.Stream, item.Resetter);
+                    zenraTo.Connect(device.Stream, device.Resetter);
                     this._logger?.Log("Increasing baud rate...");
                     // Both the port and the wrapping stream must see the new rate. The stream is
                     // rebound to the port's base stream after the change, and its baud rate is copied
@@ -290,11 +288,11 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
                 {
                     // A failed connect, check or upload releases the port, so a later attempt can
                     // open it.
-                    item.Stream.Close();
+                    device.Stream.Close();
                     throw;
                 }
                 this._logger?.Log("Done");
-                item.Stream.Close();
+                device.Stream.Close();
             }
         }
 
@@ -317,7 +315,7 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
 
         private EventHandler<OBDLinkSXFirmwareUpdateManager.ProgressEventArgs> _progressUpdate;
 
-        private readonly string _serialNumber;
+        private readonly string _serialPortName;
 
         private readonly int _lastBaudRate;
 
