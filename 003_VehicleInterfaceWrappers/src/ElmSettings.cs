@@ -30,7 +30,7 @@ internal sealed class ElmSettings
         string baseName = base.GetCommand();
         int enabled = Convert.ToInt32(this.GetEnabled());
         string displayName = baseName + enabled.ToString();
-        this.CommandText = "" + displayName + "";
+        this.CommandText = displayName;
         return displayName;
     }
 }

@@ -68,19 +68,17 @@ internal sealed class LoggingStream : Stream
     private void LogBytes(byte[] buffer, int offset, int readOrWritten)
     {
         string data = Encoding.ASCII.GetString(buffer, offset, readOrWritten);
-        DateTime now = DateTime.Now;
 
-        string dataToLog = data;
         if (configuration.LogEncryptor != null)
         {
             // With an encryptor, each carriage-return-separated piece is encrypted and written on
             // its own line. A trailing carriage return is removed first, so it does not produce an
             // empty last line.
-            string[] lines = dataToLog.TrimEnd('\r').Split(new[] { "\r" }, StringSplitOptions.None);
+            string[] lines = data.TrimEnd('\r').Split(new[] { "\r" }, StringSplitOptions.None);
 
             foreach (string input in lines) writer.WriteLine(configuration.LogEncryptor.EncryptText(input));
         }
-        else { writer.Write(dataToLog); }
+        else { writer.Write(data); }
 
         // Flushes after every chunk so the log is complete even if the process ends suddenly.
         writer.Flush();

@@ -124,7 +124,7 @@ internal sealed class ResponseReader : ElmCommandBase
 			this.ValidateResponse(bytesLeft == 0 && fragments.Count == 0,
 				String.Format(StringTable.GetString(1270957526), byteCount, fullResponseData.Count));
 
-			this.SetResponses(new Byte[][] { fullResponseData.ToArray() }.ToArray());
+			this.SetResponses(new Byte[][] { fullResponseData.ToArray() });
 		}
 		else
 		{

@@ -154,7 +154,6 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
                 firmwareFile.Dispose();
                 throw;
             }
-            FirmwareFile result;
             if (!firmwareFile.IsValid)
             {
                 // Checks run from most specific to least: not a firmware set, too new, too old,
@@ -181,8 +180,7 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
                     firmwareFile.Dispose();
                 }
             }
-            result = firmwareFile;
-            return result;
+            return firmwareFile;
         }
 
         /// <summary>
