@@ -76,7 +76,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// Binds the library lazily, so every public method calls this first. Once the library is
         /// set, later calls do nothing until Detach clears it.
         /// </summary>
-        private void ProxyDLL()        
+        private void EnsureLibraryLoaded()        
         {
             if (this.library == null)            
             {
@@ -114,7 +114,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
             }
         }
         /// <summary>
-        /// After this, the next public call loads the library again through ProxyDLL.
+        /// After this, the next public call loads the library again through EnsureLibraryLoaded.
         /// </summary>
         private void Detach()        
         {
@@ -207,26 +207,26 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         }
         public uint Open(string deviceName)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint deviceID;
             this.CheckError(this.ptOpen(deviceName, out deviceID));
             return deviceID;
         }
         public void Close(uint deviceID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptClose(deviceID));
         }
         public uint Connect(uint deviceID, J2534ProtocolID protocolID, J2534PassThruConnectFlags flags, uint baudRate)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint channelID;
             this.CheckError(this.ptConnect(deviceID, protocolID, flags, baudRate, out channelID));
             return channelID;
         }
         public void Disconnect(uint channelID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptDisconnect(channelID));
         }
         /// <summary>
@@ -236,7 +236,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// </summary>
         public Dictionary<J2534ConfigurationParameter, uint> GetConfigurationParameterValues(uint channelID, List<J2534ConfigurationParameter> parametersToQuery)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             ConfigParamList config = default(ConfigParamList);
             int count = parametersToQuery.Count;
             config.NumOfParams = (uint)count;
@@ -261,7 +261,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         }
         public void SetConfigurationParameterValues(uint channelID, Dictionary<J2534ConfigurationParameter, uint> parameterValues)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             ConfigParamList config = default(ConfigParamList);
             int count = parameterValues.Count;
             config.NumOfParams = (uint)count;
@@ -278,7 +278,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         }
         public void ReadVersion(uint deviceID, out string firmwareVersion, out string dllVersion, out string apiVersion)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             StringBuilder ptFirmwareVersion = new StringBuilder(80);
             StringBuilder ptDllVersion = new StringBuilder(80);
             StringBuilder ptApiVersion = new StringBuilder(80);
@@ -289,7 +289,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         }
         public uint ReadBatteryVoltage(uint deviceID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint value;
             this.CheckError(this.ptIoctlVoltage(deviceID, IoctlId.READ_VBATT, IntPtr.Zero, out value));
             return value;
@@ -300,7 +300,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// </summary>
         public J2534PassThruMsg[] ReadMessages(uint channelID, uint desiredMessageCount, uint timeout)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             J2534PassThruMsg[] messages = new J2534PassThruMsg[(int)desiredMessageCount];
             int result = this.ptReadMsgs(channelID, messages, ref desiredMessageCount, timeout);
             try
@@ -332,7 +332,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         }
         public uint StartMessageFilter(uint channelID, J2534FilterType filterType, J2534PassThruMsg maskMessage, J2534PassThruMsg patternMessage, J2534PassThruMsg flowControlMessage)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint filterID;
             this.CheckError(this.ptStartMessageFilter(channelID, filterType, ref maskMessage, ref patternMessage, ref flowControlMessage, out filterID));
             return filterID;
@@ -343,24 +343,24 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// </summary>
         public uint StartMessageFilter(uint channelID, J2534FilterType filterType, J2534PassThruMsg maskMessage, J2534PassThruMsg patternMessage)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint filterID;
             this.CheckError(this.ptStartPassFilter(channelID, filterType, ref maskMessage, ref patternMessage, IntPtr.Zero, out filterID));
             return filterID;
         }
         public void StopMessageFilter(uint channelID, uint filterID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptStopMessageFilter(channelID, filterID));
         }
         public void ClearMessageFilters(uint channelID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptIoctl(channelID, IoctlId.CLEAR_MSG_FILTERS, IntPtr.Zero, IntPtr.Zero));
         }
         public void ClearReceiveBuffer(uint channelID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptIoctl(channelID, IoctlId.CLEAR_RX_BUFFER, IntPtr.Zero, IntPtr.Zero));
         }
         /// <summary>
@@ -369,41 +369,41 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// </summary>
         public uint WriteMessages(uint channelID, J2534PassThruMsg[] messages, uint timeout)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint count = (uint)messages.Length;
             this.CheckError(this.ptWriteMsgs(channelID, messages, ref count, timeout));
             return count;
         }
         public uint StartPeriodicMessage(uint channelID, J2534PassThruMsg message, uint timeInterval)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint periodicMessageID;
             this.CheckError(this.ptStartPeriodicMessage(channelID, ref message, out periodicMessageID, timeInterval));
             return periodicMessageID;
         }
         public void StopPeriodicMessage(uint channelID, uint periodicMessageID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptStopPeriodicMessage(channelID, periodicMessageID));
         }
         public void ClearPeriodicMessages(uint channelID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptIoctl(channelID, IoctlId.CLEAR_PERIODIC_MSGS, IntPtr.Zero, IntPtr.Zero));
         }
         public void ClearTransmitBuffer(uint channelID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptIoctl(channelID, IoctlId.CLEAR_TX_BUFFER, IntPtr.Zero, IntPtr.Zero));
         }
         public void SetProgrammingVoltage(uint deviceID, uint pinNumber, uint voltage)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptSetProgrammingVoltage(deviceID, pinNumber, voltage));
         }
         public uint ReadProgrammingVoltage(uint deviceID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint value;
             this.CheckError(this.ptIoctlVoltage(deviceID, IoctlId.READ_PROG_VOLTAGE, IntPtr.Zero, out value));
             return value;
