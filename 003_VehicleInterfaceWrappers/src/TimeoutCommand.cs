@@ -1,10 +1,10 @@
 using System.IO;
 
-internal sealed class AtCommand : AtCommandBase
+internal sealed class TimeoutCommand : AtCommandBase
 {
     private int m_timeout;
 
-    public AtCommand(Stream stream, string command, bool useRetries)
+    public TimeoutCommand(Stream stream, string command, bool useRetries)
         : base(stream, command, useRetries)
     {
     }
