@@ -123,35 +123,35 @@ internal abstract partial class ElmCommandBase
     {
         int start = 0;
         int lengthRead;
-        int endPrompt = -1;
-        int startPrompt = -1;
-        string str = null;
+        int previousPromptIndex = -1;
+        int promptIndex = -1;
+        string reply = null;
         while ((lengthRead = GetStream().Read(buffer, start, buffer.Length - start)) > 0)
         {
             // Searches only the bytes from the latest read for the last prompt sign.
-            startPrompt = Array.LastIndexOf(buffer, (byte)'>', start + lengthRead - 1, lengthRead);
-            if (startPrompt >= 0)
+            promptIndex = Array.LastIndexOf(buffer, (byte)'>', start + lengthRead - 1, lengthRead);
+            if (promptIndex >= 0)
             {
                 // The reply starts after any earlier prompt in the buffer. Example: with "AB>CD>",
                 // only "CD" is taken.
-                endPrompt = startPrompt > 0 ? Array.LastIndexOf(buffer, (byte)'>', startPrompt - 1) : -1;
-                str = Encoding.ASCII.GetString(buffer, endPrompt + 1, startPrompt - endPrompt - 1);
+                previousPromptIndex = promptIndex > 0 ? Array.LastIndexOf(buffer, (byte)'>', promptIndex - 1) : -1;
+                reply = Encoding.ASCII.GetString(buffer, previousPromptIndex + 1, promptIndex - previousPromptIndex - 1);
                 break;
             }
             start += lengthRead;
         }
-        if (str == null)
+        if (reply == null)
         {
             throw new VehicleInterfaceException(VehicleInterfaceExceptionType.ReadTimeout);
         }
         // Removes the echoed command when echo is still on, for example before
         // SetEchoEnabled(false) takes effect.
-        if (m_command != null && str.StartsWith(m_command))
+        if (m_command != null && reply.StartsWith(m_command))
         {
-            str = str.Remove(0, m_command.Length);
-            str = str.TrimStart('\r', '\n');
+            reply = reply.Remove(0, m_command.Length);
+            reply = reply.TrimStart('\r', '\n');
         }
-        var responseLines = str.Split(new string[] { "\r" }, StringSplitOptions.RemoveEmptyEntries);
+        var responseLines = reply.Split(new string[] { "\r" }, StringSplitOptions.RemoveEmptyEntries);
         for (int i = 0; i < responseLines.Length; i++)
         {
             responseLines[i] = responseLines[i].Trim();
