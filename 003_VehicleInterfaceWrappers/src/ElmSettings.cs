@@ -29,8 +29,8 @@ internal sealed class ElmSettings
     {
         string baseName = base.GetCommand();
         int enabled = Convert.ToInt32(this.GetEnabled());
-        string displayName = baseName + enabled.ToString();
-        this.CommandText = displayName;
-        return displayName;
+        string command = baseName + enabled.ToString();
+        this.CommandText = command;
+        return command;
     }
 }
