@@ -76,13 +76,12 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// Binds the library lazily, so every public method calls this first. Once the library is
         /// set, later calls do nothing until Detach clears it.
         /// </summary>
-        private void ProxyDLL()        
+        private void EnsureLibraryLoaded()        
         {
             if (this.library == null)            
             {
                 try                {
-                    UnmanagedLibrary unmanagedLibrary = new UnmanagedLibrary(this.InterfaceDescription.DLLPath);
-                    this.library = unmanagedLibrary; }
+                    this.library = new UnmanagedLibrary(this.InterfaceDescription.DLLPath); }
                 catch (Exception innerException)                
                 {
                     // The load failure is wrapped, and no entry point is bound afterwards, so the
@@ -115,7 +114,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
             }
         }
         /// <summary>
-        /// After this, the next public call loads the library again through ProxyDLL.
+        /// After this, the next public call loads the library again through EnsureLibraryLoaded.
         /// </summary>
         private void Detach()        
         {
@@ -208,26 +207,26 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         }
         public uint Open(string deviceName)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint deviceID;
             this.CheckError(this.ptOpen(deviceName, out deviceID));
             return deviceID;
         }
         public void Close(uint deviceID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptClose(deviceID));
         }
         public uint Connect(uint deviceID, J2534ProtocolID protocolID, J2534PassThruConnectFlags flags, uint baudRate)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint channelID;
             this.CheckError(this.ptConnect(deviceID, protocolID, flags, baudRate, out channelID));
             return channelID;
         }
         public void Disconnect(uint channelID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptDisconnect(channelID));
         }
         /// <summary>
@@ -237,12 +236,12 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// </summary>
         public Dictionary<J2534ConfigurationParameter, uint> GetConfigurationParameterValues(uint channelID, List<J2534ConfigurationParameter> parametersToQuery)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             ConfigParamList config = default(ConfigParamList);
-            int num = parametersToQuery.Count;
-            config.NumOfParams = (uint)num;
-            config.ConfigPtr = new ConfigParamEntry[num];
-            for (int i = 0; i < num; i++)            
+            int count = parametersToQuery.Count;
+            config.NumOfParams = (uint)count;
+            config.ConfigPtr = new ConfigParamEntry[count];
+            for (int i = 0; i < count; i++)            
             {
                 config.ConfigPtr[i] = default(ConfigParamEntry);
                 config.ConfigPtr[i].Config = (uint)parametersToQuery[i];
@@ -250,9 +249,9 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
             }
             // GET_CONFIG fills the Value of each entry in place through the ref list.
             this.CheckError(this.ptIoctlConfig(channelID, IoctlId.GET_CONFIG, ref config, IntPtr.Zero));
-            Dictionary<J2534ConfigurationParameter, uint> dictionary = new Dictionary<J2534ConfigurationParameter, uint>(num);
+            Dictionary<J2534ConfigurationParameter, uint> dictionary = new Dictionary<J2534ConfigurationParameter, uint>(count);
             int j = 0;
-            while (j < num)            
+            while (j < count)            
             {
                 J2534ConfigurationParameter key = (J2534ConfigurationParameter)config.ConfigPtr[j].Config;
                 dictionary[key] = config.ConfigPtr[j].Value;
@@ -262,24 +261,24 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         }
         public void SetConfigurationParameterValues(uint channelID, Dictionary<J2534ConfigurationParameter, uint> parameterValues)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             ConfigParamList config = default(ConfigParamList);
             int count = parameterValues.Count;
             config.NumOfParams = (uint)count;
             config.ConfigPtr = new ConfigParamEntry[count];
-            int num = 0;
+            int index = 0;
             foreach (KeyValuePair<J2534ConfigurationParameter, uint> current in parameterValues)            
             {
-                config.ConfigPtr[num] = default(ConfigParamEntry);
-                config.ConfigPtr[num].Config = (uint)current.Key;
-                config.ConfigPtr[num].Value = current.Value;
-                num++;
+                config.ConfigPtr[index] = default(ConfigParamEntry);
+                config.ConfigPtr[index].Config = (uint)current.Key;
+                config.ConfigPtr[index].Value = current.Value;
+                index++;
             }
             this.CheckError(this.ptIoctlConfig(channelID, IoctlId.SET_CONFIG, ref config, IntPtr.Zero));
         }
         public void ReadVersion(uint deviceID, out string firmwareVersion, out string dllVersion, out string apiVersion)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             StringBuilder ptFirmwareVersion = new StringBuilder(80);
             StringBuilder ptDllVersion = new StringBuilder(80);
             StringBuilder ptApiVersion = new StringBuilder(80);
@@ -290,7 +289,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         }
         public uint ReadBatteryVoltage(uint deviceID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint value;
             this.CheckError(this.ptIoctlVoltage(deviceID, IoctlId.READ_VBATT, IntPtr.Zero, out value));
             return value;
@@ -301,39 +300,39 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// </summary>
         public J2534PassThruMsg[] ReadMessages(uint channelID, uint desiredMessageCount, uint timeout)        
         {
-            this.ProxyDLL();
-            J2534PassThruMsg[] array = new J2534PassThruMsg[(int)desiredMessageCount];
-            int result = this.ptReadMsgs(channelID, array, ref desiredMessageCount, timeout);
+            this.EnsureLibraryLoaded();
+            J2534PassThruMsg[] messages = new J2534PassThruMsg[(int)desiredMessageCount];
+            int result = this.ptReadMsgs(channelID, messages, ref desiredMessageCount, timeout);
             try
             {
                 CheckError(result);
             }
-            catch (VehicleInterfaceException VehicleInterfaceEx)
+            catch (VehicleInterfaceException exception)
             {
                 // A timeout or empty buffer is swallowed only if some messages still arrived. With
                 // no messages, the ReadTimeout is thrown again.
-                if (VehicleInterfaceEx.ExceptionType != VehicleInterfaceExceptionType.ReadTimeout || desiredMessageCount <= 0u)
+                if (exception.ExceptionType != VehicleInterfaceExceptionType.ReadTimeout || desiredMessageCount <= 0u)
                 {
                     throw;
                 }
             }
-            J2534PassThruMsg[] array2 = new J2534PassThruMsg[(int)desiredMessageCount];
-            Array.Copy(array, array2, (long)desiredMessageCount);
-            return array2;
+            J2534PassThruMsg[] received = new J2534PassThruMsg[(int)desiredMessageCount];
+            Array.Copy(messages, received, desiredMessageCount);
+            return received;
         }
         public J2534PassThruMsg ReadSingleMessage(uint channelID, uint timeout)        
         {
             // When no message arrives, ReadMessages throws, so the length check here only guards
             // against the driver reporting a count other than one.
-            J2534PassThruMsg[] array = this.ReadMessages(channelID, 1u, timeout);
-            if (array.Length == 1)            
+            J2534PassThruMsg[] messages = this.ReadMessages(channelID, 1u, timeout);
+            if (messages.Length == 1)            
             {
-                return array[0]; }
+                return messages[0]; }
             throw new J2534Exception("API returned an unexpected number of messages.", J2534Error.ERR_FAILED);
         }
         public uint StartMessageFilter(uint channelID, J2534FilterType filterType, J2534PassThruMsg maskMessage, J2534PassThruMsg patternMessage, J2534PassThruMsg flowControlMessage)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint filterID;
             this.CheckError(this.ptStartMessageFilter(channelID, filterType, ref maskMessage, ref patternMessage, ref flowControlMessage, out filterID));
             return filterID;
@@ -344,24 +343,24 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// </summary>
         public uint StartMessageFilter(uint channelID, J2534FilterType filterType, J2534PassThruMsg maskMessage, J2534PassThruMsg patternMessage)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint filterID;
             this.CheckError(this.ptStartPassFilter(channelID, filterType, ref maskMessage, ref patternMessage, IntPtr.Zero, out filterID));
             return filterID;
         }
         public void StopMessageFilter(uint channelID, uint filterID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptStopMessageFilter(channelID, filterID));
         }
         public void ClearMessageFilters(uint channelID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptIoctl(channelID, IoctlId.CLEAR_MSG_FILTERS, IntPtr.Zero, IntPtr.Zero));
         }
         public void ClearReceiveBuffer(uint channelID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptIoctl(channelID, IoctlId.CLEAR_RX_BUFFER, IntPtr.Zero, IntPtr.Zero));
         }
         /// <summary>
@@ -370,41 +369,41 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// </summary>
         public uint WriteMessages(uint channelID, J2534PassThruMsg[] messages, uint timeout)        
         {
-            this.ProxyDLL();
-            uint num = (uint)messages.Length;
-            this.CheckError(this.ptWriteMsgs(channelID, messages, ref num, timeout));
-            return num;
+            this.EnsureLibraryLoaded();
+            uint count = (uint)messages.Length;
+            this.CheckError(this.ptWriteMsgs(channelID, messages, ref count, timeout));
+            return count;
         }
         public uint StartPeriodicMessage(uint channelID, J2534PassThruMsg message, uint timeInterval)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint periodicMessageID;
             this.CheckError(this.ptStartPeriodicMessage(channelID, ref message, out periodicMessageID, timeInterval));
             return periodicMessageID;
         }
         public void StopPeriodicMessage(uint channelID, uint periodicMessageID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptStopPeriodicMessage(channelID, periodicMessageID));
         }
         public void ClearPeriodicMessages(uint channelID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptIoctl(channelID, IoctlId.CLEAR_PERIODIC_MSGS, IntPtr.Zero, IntPtr.Zero));
         }
         public void ClearTransmitBuffer(uint channelID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptIoctl(channelID, IoctlId.CLEAR_TX_BUFFER, IntPtr.Zero, IntPtr.Zero));
         }
         public void SetProgrammingVoltage(uint deviceID, uint pinNumber, uint voltage)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             this.CheckError(this.ptSetProgrammingVoltage(deviceID, pinNumber, voltage));
         }
         public uint ReadProgrammingVoltage(uint deviceID)        
         {
-            this.ProxyDLL();
+            this.EnsureLibraryLoaded();
             uint value;
             this.CheckError(this.ptIoctlVoltage(deviceID, IoctlId.READ_PROG_VOLTAGE, IntPtr.Zero, out value));
             return value;

@@ -31,7 +31,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// <summary>
         /// Empty by default, so the message sent is exactly the caller's data.
         /// </summary>
-        private byte[] tupDataForBroadcast = new byte[0];
+        private byte[] requestIdPrefix = new byte[0];
         public J2534Interface(J2534InterfaceDescription interfaceDescription)        
         {
             if (interfaceDescription == null)            
@@ -43,7 +43,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         public void Dispose()        
         {
             this.StopMonitoring();
-            if (this.deviceID != 4294967295u)            
+            if (this.deviceID != uint.MaxValue)            
             {
                 this.api.Close(this.deviceID);
                 this.deviceID = uint.MaxValue;
@@ -57,19 +57,19 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         /// </summary>
         public void Initialize(uint requestCANID, uint responseCANID)        
         {
-            if (this.deviceID != 4294967295u)            
+            if (this.deviceID != uint.MaxValue)            
             {
                 this.api.Close(this.deviceID);
                 this.deviceID = uint.MaxValue;
             }
             // null asks the driver for its default device.
             this.deviceID = this.api.Open(null);
-            string text;
-            string str;
-            string str2;
-            this.api.ReadVersion(this.deviceID, out text, out str, out str2);
+            string firmwareVersion;
+            string dllVersion;
+            string apiVersion;
+            this.api.ReadVersion(this.deviceID, out firmwareVersion, out dllVersion, out apiVersion);
             this.logicalChannelID = this.api.Connect(this.deviceID, J2534ProtocolID.ISO15765, J2534PassThruConnectFlags.None, 500000u);
-            this.InitializeDescription(requestCANID, responseCANID);
+            this.InitializeCANIDs(requestCANID, responseCANID);
             this.api.ClearReceiveBuffer(this.logicalChannelID);
         }
         /// <summary>
@@ -80,8 +80,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         {
             this.api.ClearReceiveBuffer(this.logicalChannelID);
             this.SendData(data, writeTimeout);
-            VehicleResponse result = this.ReadData(readTimeout);
-            return result;
+            return this.ReadData(readTimeout);
         }
         public bool IsMonitoring
         {
@@ -162,10 +161,10 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
                            0
                     }, J2534TxFlags.NONE, J2534ProtocolID.CAN);
                     byte[] bytes = current.ToByteArray();
-                    byte[] array = Enumerable.Repeat<byte>(0, 12).ToArray<byte>();
+                    byte[] pattern = Enumerable.Repeat<byte>(0, 12).ToArray<byte>();
                     // The id's 4 bytes fill the id field the mask covers.
-                    bytes.CopyTo(array, 0);
-                    J2534PassThruMsg patternMessage = new J2534PassThruMsg(array, J2534TxFlags.NONE, J2534ProtocolID.CAN);
+                    bytes.CopyTo(pattern, 0);
+                    J2534PassThruMsg patternMessage = new J2534PassThruMsg(pattern, J2534TxFlags.NONE, J2534ProtocolID.CAN);
                     this.api.StartMessageFilter(this.deviceChannelID, J2534FilterType.PASS_FILTER, maskMessage, patternMessage);
                 }
             }
@@ -182,36 +181,34 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         {
             while (this.monitoring)            
             {
-                J2534PassThruMsg[] array;
+                J2534PassThruMsg[] messages;
                 try
                 {
-                    array = this.api.ReadMessages(this.deviceChannelID, 10u, 0u);
+                    messages = this.api.ReadMessages(this.deviceChannelID, 10u, 0u);
                 }
                 catch (VehicleInterfaceException ex) when (ex.ExceptionType == VehicleInterfaceExceptionType.ReadTimeout)
                 {
                     // A poll of an empty buffer is reported as ReadTimeout: no frame yet.
                     continue;
                 }
-                if (array.Length != 0)                
+                if (messages.Length != 0)                
                 {
-                    J2534PassThruMsg[] array2 = array;
-                    for (int i = 0; i < array2.Length; i++)                    
+                    for (int i = 0; i < messages.Length; i++)                    
                     {
-                        VehicleResponse resp = this.ConvertReceivedMessage(array2[i]).ToGenericResponse();
+                        VehicleResponse resp = this.ConvertReceivedMessage(messages[i]).ToGenericResponse();
                         if (this.monitoringHandler != null)                        
                         {
                             // The handler is raised on the monitoring thread, not on the caller's
                             // thread.
                             EventHandler<MonitoringEventArgs> eventHandler = this.monitoringHandler;
-                            object sender = this;
                             MonitoringEventArgs monitoringEventArgs = new MonitoringEventArgs();
                             monitoringEventArgs.SetResponse(resp);
-                            eventHandler(sender, monitoringEventArgs);
+                            eventHandler(this, monitoringEventArgs);
                         }
                     }
                 }
             }
-            if (this.deviceChannelID != 4294967295u)            
+            if (this.deviceChannelID != uint.MaxValue)            
             {
                 this.api.Disconnect(this.deviceChannelID);
             }
@@ -230,11 +227,11 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
                 }
             }
         }
-        private J2534PassThruMsg ConvertIntoTupMessage(byte[] data)        
+        private J2534PassThruMsg ConvertIntoRequestMessage(byte[] data)        
         {
-            byte[] array = new byte[this.tupDataForBroadcast.Length + data.Length];
-            this.tupDataForBroadcast.CopyTo(array, 0);
-            data.CopyTo(array, this.tupDataForBroadcast.Length);
+            byte[] array = new byte[this.requestIdPrefix.Length + data.Length];
+            this.requestIdPrefix.CopyTo(array, 0);
+            data.CopyTo(array, this.requestIdPrefix.Length);
             return new J2534PassThruMsg(array, J2534TxFlags.ISO15765_FRAME_PAD, J2534ProtocolID.ISO15765);
         }
         /// <summary>
@@ -249,10 +246,10 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         }
         public void SendData(byte[] data, int writeTimeout)        
         {
-            J2534PassThruMsg tupMsg = this.ConvertIntoTupMessage(data);
+            J2534PassThruMsg requestMessage = this.ConvertIntoRequestMessage(data);
             this.api.WriteMessages(this.logicalChannelID, new J2534PassThruMsg[]
             {
-                tupMsg
+                requestMessage
             }, (uint)writeTimeout);
         }
         public VehicleResponse ReadData(int readTimeout)        
@@ -270,7 +267,7 @@ namespace MidaRo.VehicleInterfaceWrappers.J2534
         public float GetBatteryVoltage()        
         {
             // The driver reports millivolts, so 12600 becomes 12.6 volts.
-            return (float)this.api.ReadBatteryVoltage(this.deviceID) / 1000f;
+            return this.api.ReadBatteryVoltage(this.deviceID) / 1000f;
         }
         public void ClearBuffer()        
         {

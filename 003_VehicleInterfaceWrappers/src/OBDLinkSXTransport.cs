@@ -11,14 +11,14 @@ using MidaRo.VehicleInterfaceWrappers.ELM327;
 
 #pragma warning restore 1591
 
-internal sealed class OBDLinkSXConnection : IDisposable, Transport
+internal sealed class OBDLinkSXTransport : IDisposable, Transport
 {
 	#region Fields
 
 	private readonly Int32[]                       baudRates;
 	private readonly OBDLinkSXInterfaceDescription interfaceDescription;
 	private readonly LoggingConfiguration          loggingConfiguration;
-	private          KeepAliveSource               serialStream;
+	private          FtdiSerialStream              serialStream;
 
 	#endregion
 
@@ -28,12 +28,12 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 	/// Probes the given baud rates (the description's last working one first) and then switches
 	/// the adapter to 500000. A null loggingConfiguration logs nothing.
 	/// </summary>
-	public OBDLinkSXConnection(OBDLinkSXInterfaceDescription interfaceDescription, Int32[] baudRates, LoggingConfiguration loggingConfiguration = null)
+	public OBDLinkSXTransport(OBDLinkSXInterfaceDescription interfaceDescription, Int32[] baudRates, LoggingConfiguration loggingConfiguration = null)
 	{
 		this.interfaceDescription = interfaceDescription;
 		this.baudRates            = baudRates;
 		this.loggingConfiguration = loggingConfiguration;
-	}//OBDLinkSXConnection
+	}//OBDLinkSXTransport
 
 	#endregion
 
@@ -51,7 +51,7 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 	/// </summary>
 	public Stream GetStream()
 	{
-		this.serialStream = new KeepAliveSource();
+		this.serialStream = new FtdiSerialStream();
 
 		try
 		{
@@ -98,7 +98,7 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 		foreach (var baudRate in baudRates)
 		{
 			this.serialStream.SetBaudRate(baudRate);
-			this.serialStream.SetDescription(interfaceDescription.SerialNumber);
+			this.serialStream.Open(interfaceDescription.SerialNumber);
 
 			try
 			{
@@ -177,7 +177,7 @@ internal sealed class OBDLinkSXConnection : IDisposable, Transport
 	private void SendProbeCommand()
 	{
 		RetryPolicy policy = new RetryPolicy();
-		policy.AddTransientFilter(new ElmTransientFilter2());
+		policy.AddTransientFilter(new ElmUnknownCommandFilter());
 		// Only failures accepted by the transient filter are retried, up to 2 more times with no
 		// delay.
 		policy.SetRetryCount(2);
