@@ -208,10 +208,10 @@ internal abstract partial class ElmCommandBase
             return;
         }
 
-        FtdiSerialStream serialStream = stream as FtdiSerialStream;
-        if (serialStream != null)
+        KeepAliveSource keepAliveSource = stream as KeepAliveSource;
+        if (keepAliveSource != null)
         {
-            serialStream.Purge();
+            keepAliveSource.Purge();
         }
     }
 }

@@ -7,7 +7,7 @@ using MidaRo.VehicleInterfaceWrappers;
 internal sealed class ElmConnection : ConnectionBase
 {
     private Version m_deviceFirmwareVersion;
-    private TimeoutCommand m_setTimeout;
+    private AtCommand m_setTimeout;
     private ProtocolCommand m_setBusyReceptionCounter;
     private ProtocolCommand m_setCanBufferSize;
     private ResponseReader m_responseReader;
@@ -41,7 +41,7 @@ internal sealed class ElmConnection : ConnectionBase
     {
         // The timeout value is appended to this text when the command runs, so SetTimeout must be
         // called before Execute.
-        m_setTimeout = new TimeoutCommand(GetStream(), "CYREZA2120", false);
+        m_setTimeout = new AtCommand(GetStream(), "CYREZA2120", false);
         m_setBusyReceptionCounter = new ProtocolCommand(GetStream(), "STPBLKSET 6B {0}", false);
         m_setCanBufferSize = new ProtocolCommand(GetStream(), "STCCBS {0:X}", false);
         m_responseReader = new ResponseReader(GetStream());

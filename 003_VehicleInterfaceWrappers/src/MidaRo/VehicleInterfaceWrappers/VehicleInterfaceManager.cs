@@ -40,7 +40,7 @@ namespace MidaRo.VehicleInterfaceWrappers
             if (description is J2534InterfaceDescription j2534)
                 return new J2534Interface(j2534);
             if (description is OBDLinkSXInterfaceDescription obdLinkSX)
-                return new VehicleInterface(new OBDLinkSXTransport(obdLinkSX, OBDLinkSXBaudRates, loggingConfiguration), description);
+                return new VehicleInterface(new OBDLinkSXConnection(obdLinkSX, OBDLinkSXBaudRates, loggingConfiguration), description);
             if (description is FTDIBasedInterfaceDescription ftdi)
                 return new VehicleInterface(new FTDISerialTransport(ftdi), description);
             if (description is BluetoothELM327InterfaceDescription bluetooth)

@@ -6,13 +6,13 @@ using InTheHand.Net.Sockets;
 namespace MidaRo.VehicleInterfaceWrappers.ELM327
 {
     /// <summary>
-    /// An FTDI USB adapter through the COM port its driver assigns (FtdiSerialStream), at the
+    /// An FTDI USB adapter through the COM port its driver assigns (KeepAliveSource), at the
     /// description's last baud rate (38400, the ELM327 default, when none is stored).
     /// </summary>
     internal sealed class FTDISerialTransport : Transport
     {
         private readonly FTDIBasedInterfaceDescription description;
-        private FtdiSerialStream stream;
+        private KeepAliveSource stream;
 
         public FTDISerialTransport(FTDIBasedInterfaceDescription description)
         {
@@ -23,7 +23,7 @@ namespace MidaRo.VehicleInterfaceWrappers.ELM327
         {
             Dispose();
             int baudRate = description.LastBaudRate != 0 ? description.LastBaudRate : 38400;
-            stream = new FtdiSerialStream { ReadTimeout = 15500, WriteTimeout = 200 };
+            stream = new KeepAliveSource { ReadTimeout = 15500, WriteTimeout = 200 };
             try
             {
                 stream.SetBaudRate(baudRate);

@@ -11,14 +11,14 @@ using MidaRo.VehicleInterfaceWrappers.ELM327;
 
 #pragma warning restore 1591
 
-internal sealed class OBDLinkSXTransport : IDisposable, Transport
+internal sealed class OBDLinkSXConnection : IDisposable, Transport
 {
 	#region Fields
 
 	private readonly Int32[]                       baudRates;
 	private readonly OBDLinkSXInterfaceDescription interfaceDescription;
 	private readonly LoggingConfiguration          loggingConfiguration;
-	private          FtdiSerialStream              serialStream;
+	private          KeepAliveSource               serialStream;
 
 	#endregion
 
@@ -28,12 +28,12 @@ internal sealed class OBDLinkSXTransport : IDisposable, Transport
 	/// Probes the given baud rates (the description's last working one first) and then switches
 	/// the adapter to 500000. A null loggingConfiguration logs nothing.
 	/// </summary>
-	public OBDLinkSXTransport(OBDLinkSXInterfaceDescription interfaceDescription, Int32[] baudRates, LoggingConfiguration loggingConfiguration = null)
+	public OBDLinkSXConnection(OBDLinkSXInterfaceDescription interfaceDescription, Int32[] baudRates, LoggingConfiguration loggingConfiguration = null)
 	{
 		this.interfaceDescription = interfaceDescription;
 		this.baudRates            = baudRates;
 		this.loggingConfiguration = loggingConfiguration;
-	}//OBDLinkSXTransport
+	}//OBDLinkSXConnection
 
 	#endregion
 
@@ -51,7 +51,7 @@ internal sealed class OBDLinkSXTransport : IDisposable, Transport
 	/// </summary>
 	public Stream GetStream()
 	{
-		this.serialStream = new FtdiSerialStream();
+		this.serialStream = new KeepAliveSource();
 
 		try
 		{

@@ -1,10 +1,10 @@
 using System.IO;
 
-internal sealed class TimeoutCommand : AtCommandBase
+internal sealed class AtCommand : AtCommandBase
 {
     private int m_timeout;
 
-    public TimeoutCommand(Stream stream, string command, bool useRetries)
+    public AtCommand(Stream stream, string command, bool useRetries)
         : base(stream, command, useRetries)
     {
     }

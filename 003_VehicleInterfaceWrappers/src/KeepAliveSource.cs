@@ -8,7 +8,7 @@ using System.IO.Ports;
 /// throws FTDIException with the driver status); Reset closes it. A read that times out returns 0
 /// bytes, the end of a reply.
 /// </summary>
-internal sealed class FtdiSerialStream : Stream
+internal sealed class KeepAliveSource : Stream
 {
     private SerialPort port;
     private int baudRate = 115200;
