@@ -12,7 +12,7 @@ using System.Threading;
 namespace Views
 {
     /// <summary>
-    /// Interaction logic for ProgressModalDialog.xaml
+    /// Interaction logic for ProgressWindow.xaml
     /// </summary>
     public sealed partial class ProgressWindow : Window, IProgressContext
     {

@@ -4,7 +4,7 @@ using MidaRo.FrontEnd.ViewModel;
 namespace Views
 {
     /// <summary>
-    /// Interaction logic for NewDashboardPreset.xaml
+    /// Interaction logic for NewPresetWindow.xaml
     /// </summary>
     public sealed partial class NewPresetWindow : Window
     {

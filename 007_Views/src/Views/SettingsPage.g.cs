@@ -2,7 +2,7 @@ using System.Linq;
 
 namespace Views {
     /// <summary>
-    /// SettingsWindow
+    /// SettingsPage
     /// </summary>
     public sealed class SettingsPage : System.Windows.Controls.Page, System.Windows.Markup.IComponentConnector, ISubscribable {
         private System.EventHandler<ActionEventArgs> actionRequested;

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace Views
 {
     /// <summary>
-    /// Interaction logic for LoginWindow.xaml
+    /// Interaction logic for TextEntryWindow.xaml
     /// </summary>
     public sealed partial class TextEntryWindow : Window
     {

@@ -9,7 +9,7 @@ using MidaRo.FrontEnd.Settings;
 namespace Views
 {
     /// <summary>
-    /// Interaction logic for InterfaceInfoDialog.xaml
+    /// Interaction logic for AutoRefreshWindow.xaml
     /// </summary>
     public sealed partial class AutoRefreshWindow : Window, System.Windows.Forms.IWin32Window {
         private CancellationTokenSource cancellationSource = new CancellationTokenSource();

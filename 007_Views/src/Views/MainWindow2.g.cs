@@ -2,7 +2,7 @@ using System.Linq;
 
 namespace Views {
     /// <summary>
-    /// MainWindow
+    /// MainWindow2
     /// </summary>
     public sealed partial class MainWindow2 : System.Windows.Window, System.Windows.Markup.IComponentConnector {
         private System.Nullable<bool> isAllowedCache;

@@ -6,7 +6,7 @@ using MidaRo.Business;
 namespace Views
 {
     /// <summary>
-    /// Interaction logic for FlashConfigWindow.xaml
+    /// Interaction logic for TuneCustomizerDialog.xaml
     /// </summary>
     public sealed partial class TuneCustomizerDialog
     {
