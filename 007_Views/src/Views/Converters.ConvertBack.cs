@@ -25,7 +25,7 @@ namespace Views
         }
     }
 
-    public sealed partial class VisibilityConverter2
+    public sealed partial class NullToVisibilityConverter
     {
         /// <summary>A visibility cannot give the object back.</summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

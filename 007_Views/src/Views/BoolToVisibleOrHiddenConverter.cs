@@ -17,7 +17,7 @@ namespace Views
 
     /// </summary>
 
-    sealed class BoolToVisibilityConverter2 : IValueConverter
+    sealed class BoolToVisibleOrHiddenConverter : IValueConverter
 
     {
 

@@ -9,7 +9,7 @@ namespace Views
 	/// Inverted mapping: false gives Visible, true gives Collapsed. Null, non-bool values and
 	/// non-Visibility targets throw. One-way only.
 	/// </summary>
-	public sealed class BoolToVisibilityConverter3 : IValueConverter
+	public sealed class InverseBoolToVisibilityConverter : IValueConverter
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{

@@ -7,7 +7,7 @@ using System.Windows.Data;
 namespace Views
 {
     [ValueConversion(typeof(object), typeof(Visibility))]
-    public sealed partial class VisibilityConverter2 : IValueConverter
+    public sealed partial class NullToVisibilityConverter : IValueConverter
     {
         /// <summary>
         /// Non-null gives Visible. "INVERTED" flips this, and "NOTHIDDEN" hides with Hidden instead
