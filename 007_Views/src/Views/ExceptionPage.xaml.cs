@@ -7,9 +7,9 @@ namespace Views
     /// <summary>
     /// Interaction logic for ExceptionPage.xaml
     /// </summary>
-    public sealed partial class ActionPage2 : Page, ISubscribable
+    public sealed partial class ExceptionPage : Page, ISubscribable
     {
-        public ActionPage2()
+        public ExceptionPage()
         {
             this.InitializeComponent();
         }

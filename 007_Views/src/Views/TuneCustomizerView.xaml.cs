@@ -7,9 +7,9 @@ namespace Views
     /// <summary>
     /// Interaction logic for TuneCustomizerView.xaml
     /// </summary>
-    public sealed partial class LoadableView : UserControl
+    public sealed partial class TuneCustomizerView : UserControl
     {
-        public LoadableView()
+        public TuneCustomizerView()
         {
             // Loads the XAML markup; named elements stay null until this runs.
             InitializeComponent();

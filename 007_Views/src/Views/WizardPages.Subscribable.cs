@@ -9,7 +9,7 @@ namespace Views
         bool ISubscribable.HasHandlers() => CanSubscribe();
     }
 
-    public sealed partial class ActionPage2
+    public sealed partial class ExceptionPage
     {
         void ISubscribable.AddHandler(EventHandler<ActionEventArgs> handler) => ActionSelected += handler;
 

@@ -3,9 +3,9 @@ using System.Windows.Controls;
 
 namespace Views
 {
-    public sealed partial class XamlUserControl : UserControl
+    public sealed partial class Table3DEditorView : UserControl
     {
-        public XamlUserControl()
+        public Table3DEditorView()
 
         {
 
