@@ -41,7 +41,7 @@ namespace Views
             while (Interlocked.CompareExchange(ref notifyNavigate, (EventHandler<ActionEventArgs>)Delegate.Remove(snapshot, handler), snapshot) != snapshot);
         }
 
-        public bool CanSubscribe()
+        public bool CanLeave()
         {
             return true;
         }

@@ -25,29 +25,29 @@ namespace Views
 
 
 
-        event EventHandler<ActionEventArgs> CanNavigateForwardChanged;
+        event EventHandler<ActionEventArgs> ActionSelected;
 
 
 
         /// <summary>
         /// The wizard subscribes here so the page buttons can report a ButtonAction.
         /// </summary>
-        public void __nbdd6bbffab9f7a953355dcb8(EventHandler<ActionEventArgs> value) =>
+        public void AddHandler(EventHandler<ActionEventArgs> value) =>
 
-            CanNavigateForwardChanged += value;
+            ActionSelected += value;
 
 
 
         public void RemoveHandler(EventHandler<ActionEventArgs> value) =>
 
-            CanNavigateForwardChanged -= value;
+            ActionSelected -= value;
 
 
 
         /// <summary>
         /// Always allows leaving this page, so the wizard never blocks on it.
         /// </summary>
-        public bool __nbdd6bbffab9f7a953355dcb8() => true;
+        public bool CanLeave() => true;
 
 
 
@@ -55,14 +55,14 @@ namespace Views
         {
 
             // With no subscriber a button click is ignored.
-            if (CanNavigateForwardChanged != null)
+            if (ActionSelected != null)
             {
 
                 var args = new ActionEventArgs();
 
                 args.asj(step);
 
-                CanNavigateForwardChanged(
+                ActionSelected(
 
                     this,
 

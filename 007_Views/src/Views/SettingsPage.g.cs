@@ -16,13 +16,13 @@ namespace Views {
             }
         }
         
-        private void bhb(object c, System.Windows.RoutedEventArgs e) {
+        private void OnTuneCustomizerClick(object c, System.Windows.RoutedEventArgs e) {
             DialogService.GetInstance().ShowTuneCustomizer(null);
             MidaRo.Business.Common.UserSettings.Current.OnPropertyChanged(string.Empty);
             MidaRo.Business.Common.UserSettings.Current.SaveSettings(false);
         }
         
-        public void __nbdd6bbffab9f7a953355dcb8(System.EventHandler<ActionEventArgs> c) {
+        public void AddHandler(System.EventHandler<ActionEventArgs> c) {
             System.EventHandler<ActionEventArgs> eventHandler;
             eventHandler = this.actionRequested;
             System.EventHandler<ActionEventArgs> eventHandler2;
@@ -49,14 +49,14 @@ namespace Views {
         }
         
         void ISubscribable.AddHandler(System.EventHandler<ActionEventArgs> c) {
-            this.__nbdd6bbffab9f7a953355dcb8(c);
+            this.AddHandler(c);
         }
         
         bool ISubscribable.HasHandlers() {
-            return this.__nbdd6bbffab9f7a953355dcb8();
+            return this.CanLeave();
         }
         
-        public bool __nbdd6bbffab9f7a953355dcb8() {
+        public bool CanLeave() {
             return ((MidaRo.Business.Vehicles.VehicleManager.Instance.CurrentVehicle.GetTuneCustomizerProfile().GetAllDisabledDTCs().Any() == false) 
                         || DialogService.GetInstance().AskForConfirmation(ResourceStrings.ale(-1919772416)));
         }

@@ -6,7 +6,7 @@ namespace Views
     // "the page lets the wizard go on"); each page's own form of these members stands behind it.
     public sealed partial class ActionPage
     {
-        bool ISubscribable.HasHandlers() => CanSubscribe();
+        bool ISubscribable.HasHandlers() => CanLeave();
     }
 
     public sealed partial class ExceptionPage
@@ -20,8 +20,8 @@ namespace Views
 
     public sealed partial class NavigationPage
     {
-        void ISubscribable.AddHandler(EventHandler<ActionEventArgs> handler) => __nbdd6bbffab9f7a953355dcb8(handler);
+        void ISubscribable.AddHandler(EventHandler<ActionEventArgs> handler) => AddHandler(handler);
 
-        bool ISubscribable.HasHandlers() => __nbdd6bbffab9f7a953355dcb8();
+        bool ISubscribable.HasHandlers() => CanLeave();
     }
 }
