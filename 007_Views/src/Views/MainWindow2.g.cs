@@ -63,7 +63,7 @@ namespace Views {
             }
             System.Action action = MainWindow2.ActionCache.pendingAction;
             if ((action == null)) {
-                action = new System.Action(MainWindow2.ActionCache.Instance.bgy);
+                action = new System.Action(MainWindow2.ActionCache.Instance.TouchLocator);
                 MainWindow2.ActionCache.pendingAction = action;
             }
             this.Dispatcher.BeginInvoke(action, System.Windows.Threading.DispatcherPriority.ContextIdle);

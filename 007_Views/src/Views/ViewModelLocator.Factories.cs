@@ -6,7 +6,7 @@ namespace Views
         // licence, the user settings and the UI context are the program's single instances.
         private sealed partial class DelegateCache
         {
-            internal CommonServiceLocator.IServiceLocator bgi()
+            internal CommonServiceLocator.IServiceLocator GetServiceLocator()
             {
                 return GalaSoft.MvvmLight.Ioc.SimpleIoc.Default;
             }
@@ -16,12 +16,12 @@ namespace Views
                 return MidaRo.Business.Licensing.License.Current;
             }
 
-            internal MidaRo.Business.Common.UserSettings cpd()
+            internal MidaRo.Business.Common.UserSettings GetUserSettings()
             {
                 return MidaRo.Business.Common.UserSettings.Current;
             }
 
-            internal MidaRo.Business.Common.IUIContext cpe()
+            internal MidaRo.Business.Common.IUIContext GetUIContext()
             {
                 return DialogService.GetInstance();
             }
@@ -36,7 +36,7 @@ namespace Views
             /// Runs once the loaded main window is idle: the view model locator is touched, so its
             /// registrations stand before the first view asks for a view model.
             /// </summary>
-            internal void bgy()
+            internal void TouchLocator()
             {
                 ViewModelLocator.Touch();
             }

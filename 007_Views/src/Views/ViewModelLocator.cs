@@ -9,7 +9,7 @@ namespace Views {
         public ViewModelLocator() {
             CommonServiceLocator.ServiceLocatorProvider locatorProvider = ViewModelLocator.DelegateCache.LocatorProvider;
             if ((locatorProvider == null)) {
-                locatorProvider = new CommonServiceLocator.ServiceLocatorProvider(ViewModelLocator.DelegateCache.Instance.bgi);
+                locatorProvider = new CommonServiceLocator.ServiceLocatorProvider(ViewModelLocator.DelegateCache.Instance.GetServiceLocator);
                 ViewModelLocator.DelegateCache.LocatorProvider = locatorProvider;
             }
             CommonServiceLocator.ServiceLocator.SetLocatorProvider(locatorProvider);
@@ -20,8 +20,8 @@ namespace Views {
                 ViewModelLocator.DelegateCache.LicenseFactory = p;
             }
             g.Register<MidaRo.Business.Licensing.License>(p);
-            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<MidaRo.Business.Common.UserSettings>((ViewModelLocator.DelegateCache.UserSettingsFactory ?? (ViewModelLocator.DelegateCache.UserSettingsFactory = new System.Func<MidaRo.Business.Common.UserSettings>(ViewModelLocator.DelegateCache.Instance.cpd))));
-            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<MidaRo.Business.Common.IUIContext>((ViewModelLocator.DelegateCache.UiContextFactory ?? (ViewModelLocator.DelegateCache.UiContextFactory = new System.Func<MidaRo.Business.Common.IUIContext>(ViewModelLocator.DelegateCache.Instance.cpe))));
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<MidaRo.Business.Common.UserSettings>((ViewModelLocator.DelegateCache.UserSettingsFactory ?? (ViewModelLocator.DelegateCache.UserSettingsFactory = new System.Func<MidaRo.Business.Common.UserSettings>(ViewModelLocator.DelegateCache.Instance.GetUserSettings))));
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<MidaRo.Business.Common.IUIContext>((ViewModelLocator.DelegateCache.UiContextFactory ?? (ViewModelLocator.DelegateCache.UiContextFactory = new System.Func<MidaRo.Business.Common.IUIContext>(ViewModelLocator.DelegateCache.Instance.GetUIContext))));
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<MidaRo.FrontEnd.ViewModel.MainViewModel>();
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<MidaRo.FrontEnd.ViewModel.StartViewModel>();
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<MidaRo.FrontEnd.ViewModel.SettingsViewModel>();
