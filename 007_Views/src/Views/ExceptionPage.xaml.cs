@@ -20,12 +20,12 @@ namespace Views
         /// Does nothing when no handler is attached. Each button sends one ButtonAction: the first
         /// sends Yes, the second No and the third Abort.
         /// </summary>
-        private void RaiseActionSelected(ButtonAction c)
+        private void RaiseActionSelected(ButtonAction action)
         {
             if (this.ActionSelected != null)
             {
                 var args = new ActionEventArgs();
-                args.asj(c);
+                args.asj(action);
                 this.ActionSelected(this, args);
             }
         }

@@ -51,7 +51,7 @@ namespace Views {
             return true;
         }
         
-        private void OnLoaded(object c, System.Windows.RoutedEventArgs e) {
+        private void OnLoaded(object sender, System.Windows.RoutedEventArgs e) {
             if ((this.IsAllowed() == false)) {
                 this.TuneTab.Visibility = System.Windows.Visibility.Collapsed;
                 this.LogTab.Visibility = System.Windows.Visibility.Collapsed;
@@ -69,7 +69,7 @@ namespace Views {
             this.Dispatcher.BeginInvoke(action, System.Windows.Threading.DispatcherPriority.ContextIdle);
         }
         
-        private void OnTabSelectionChanged(object c, System.Windows.Controls.SelectionChangedEventArgs e) {
+        private void OnTabSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             if (e.AddedItems.Contains(this.TuneTab)) {
                 if ((this.TuneTab.Content == null)) {
                     this.TuneTab.Content = new TuneListControl();
@@ -106,8 +106,8 @@ namespace Views {
             }
         }
         
-        internal void NavigateToSection(DialogService.WindowKind c) {
-            switch (c) {
+        internal void NavigateToSection(DialogService.WindowKind kind) {
+            switch (kind) {
                 case DialogService.WindowKind.Dashboard:
                 case DialogService.WindowKind.Home:
                 case DialogService.WindowKind.Restore:
@@ -159,87 +159,87 @@ namespace Views {
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int c, object e) {
-            switch (c) {
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
+            switch (connectionId) {
                 case 1:
-                    ((MainWindow2)(e)).Loaded += new System.Windows.RoutedEventHandler(this.OnLoaded);
+                    ((MainWindow2)(target)).Loaded += new System.Windows.RoutedEventHandler(this.OnLoaded);
                     return;
                 case 2:
-                    this.MainTabControl = ((Telerik.Windows.Controls.RadTabControl)(e));
+                    this.MainTabControl = ((Telerik.Windows.Controls.RadTabControl)(target));
                     this.MainTabControl.SelectionChanged += new Telerik.Windows.Controls.RadSelectionChangedEventHandler(this.OnTabSelectionChanged);
                     return;
                 case 3:
-                    this.MoreButton = ((Telerik.Windows.Controls.RadDropDownButton)(e));
+                    this.MoreButton = ((Telerik.Windows.Controls.RadDropDownButton)(target));
                     return;
                 case 4:
-                    this.HomeTab = ((Telerik.Windows.Controls.RadTabItem)(e));
+                    this.HomeTab = ((Telerik.Windows.Controls.RadTabItem)(target));
                     return;
                 case 5:
-                    this.ContentFrame = ((System.Windows.Controls.Frame)(e));
+                    this.ContentFrame = ((System.Windows.Controls.Frame)(target));
                     return;
                 case 6:
-                    this.TuneTab = ((Telerik.Windows.Controls.RadTabItem)(e));
+                    this.TuneTab = ((Telerik.Windows.Controls.RadTabItem)(target));
                     return;
                 case 7:
-                    this.DiagnosticsTab = ((Telerik.Windows.Controls.RadTabItem)(e));
+                    this.DiagnosticsTab = ((Telerik.Windows.Controls.RadTabItem)(target));
                     return;
                 case 8:
-                    this.SupportTab = ((Telerik.Windows.Controls.RadTabItem)(e));
+                    this.SupportTab = ((Telerik.Windows.Controls.RadTabItem)(target));
                     return;
                 case 9:
-                    this.LogTab = ((Telerik.Windows.Controls.RadTabItem)(e));
+                    this.LogTab = ((Telerik.Windows.Controls.RadTabItem)(target));
                     return;
                 case 10:
-                    this.LogFrame = ((System.Windows.Controls.Frame)(e));
+                    this.LogFrame = ((System.Windows.Controls.Frame)(target));
                     return;
             }
             this.contentLoaded = true;
         }
         
-        private void OnManageVehiclesRequest(ManageVehiclesRequestMessage c) {
-            this.NavigateToSection(c.Module);
+        private void OnManageVehiclesRequest(ManageVehiclesRequestMessage message) {
+            this.NavigateToSection(message.Module);
         }
         
-        private void OnCloseDropDown(CloseDropDownMessage c) {
+        private void OnCloseDropDown(CloseDropDownMessage message) {
             this.MoreButton.IsOpen = false;
         }
         
-        private void OnEditVehicleDetails(EditVehicleDetailsMessage c) {
+        private void OnEditVehicleDetails(EditVehicleDetailsMessage message) {
             TextEntryWindow wnd = new TextEntryWindow();
             wnd.Owner = this;
             System.Nullable<bool> ls = wnd.ShowDialog();
         }
         
-        private void OnEmailVehicleDetails(EmailVehicleDetailsMessage c) {
+        private void OnEmailVehicleDetails(EmailVehicleDetailsMessage message) {
             SingleTextWindow wnd = new SingleTextWindow();
             wnd.Owner = this;
             System.Nullable<bool> ls = wnd.ShowDialog();
         }
         
-        private void OnChangeVehicleRequest(ChangeVehicleRequestMessage c) {
+        private void OnChangeVehicleRequest(ChangeVehicleRequestMessage message) {
             ComponentHost wnd = new ComponentHost();
             wnd.Owner = this;
             System.Nullable<bool> ls = wnd.ShowDialog();
         }
         
-        private void OnSaveLog(SaveLogMessage c) {
-            SaveLogDialog frm = new SaveLogDialog(new MidaRo.FrontEnd.ViewModel.SaveLogViewModel(c.abq()));
+        private void OnSaveLog(SaveLogMessage message) {
+            SaveLogDialog frm = new SaveLogDialog(new MidaRo.FrontEnd.ViewModel.SaveLogViewModel(message.abq()));
             frm.Owner = this;
             System.Nullable<bool> ls = frm.ShowDialog();
         }
         
-        private void OnNewPreset(NewPresetMessage c) {
-            NewPresetWindow frm = new NewPresetWindow(new MidaRo.FrontEnd.ViewModel.NewDashboardPresetViewModel(c.yw()));
+        private void OnNewPreset(NewPresetMessage message) {
+            NewPresetWindow frm = new NewPresetWindow(new MidaRo.FrontEnd.ViewModel.NewDashboardPresetViewModel(message.yw()));
             frm.Owner = this;
             System.Nullable<bool> ls = frm.ShowDialog();
         }
         
-        private void OnRestart(RestartMessage c) {
+        private void OnRestart(RestartMessage message) {
             this.Close();
             System.Diagnostics.Process.Start(System.Windows.Application.ResourceAssembly.Location);
         }
         
-        private void OnExit(ExitMessage c) {
+        private void OnExit(ExitMessage message) {
             this.Close();
         }
         

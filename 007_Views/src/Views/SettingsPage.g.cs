@@ -16,40 +16,40 @@ namespace Views {
             }
         }
         
-        private void OnTuneCustomizerClick(object c, System.Windows.RoutedEventArgs e) {
+        private void OnTuneCustomizerClick(object sender, System.Windows.RoutedEventArgs e) {
             DialogService.GetInstance().ShowTuneCustomizer(null);
             MidaRo.Business.Common.UserSettings.Current.OnPropertyChanged(string.Empty);
             MidaRo.Business.Common.UserSettings.Current.SaveSettings(false);
         }
         
-        public void AddHandler(System.EventHandler<ActionEventArgs> c) {
+        public void AddHandler(System.EventHandler<ActionEventArgs> handler) {
             System.EventHandler<ActionEventArgs> eventHandler;
             eventHandler = this.actionRequested;
             System.EventHandler<ActionEventArgs> eventHandler2;
             do {
                 eventHandler2 = eventHandler;
                 System.EventHandler<ActionEventArgs> eventHandler3;
-                eventHandler3 = ((System.EventHandler<ActionEventArgs>)(System.Delegate.Combine(eventHandler2, c)));
+                eventHandler3 = ((System.EventHandler<ActionEventArgs>)(System.Delegate.Combine(eventHandler2, handler)));
                 eventHandler = System.Threading.Interlocked.CompareExchange(ref this.actionRequested, eventHandler3, eventHandler2);
             }
             while ((eventHandler != eventHandler2));
         }
         
-        public void RemoveHandler(System.EventHandler<ActionEventArgs> c) {
+        public void RemoveHandler(System.EventHandler<ActionEventArgs> handler) {
             System.EventHandler<ActionEventArgs> eventHandler;
             eventHandler = this.actionRequested;
             System.EventHandler<ActionEventArgs> eventHandler2;
             do {
                 eventHandler2 = eventHandler;
                 System.EventHandler<ActionEventArgs> eventHandler3;
-                eventHandler3 = ((System.EventHandler<ActionEventArgs>)(System.Delegate.Remove(eventHandler2, c)));
+                eventHandler3 = ((System.EventHandler<ActionEventArgs>)(System.Delegate.Remove(eventHandler2, handler)));
                 eventHandler = System.Threading.Interlocked.CompareExchange(ref this.actionRequested, eventHandler3, eventHandler2);
             }
             while ((eventHandler != eventHandler2));
         }
         
-        void ISubscribable.AddHandler(System.EventHandler<ActionEventArgs> c) {
-            this.AddHandler(c);
+        void ISubscribable.AddHandler(System.EventHandler<ActionEventArgs> handler) {
+            this.AddHandler(handler);
         }
         
         bool ISubscribable.HasHandlers() {
@@ -74,14 +74,14 @@ namespace Views {
         
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate CreateHandler(System.Type c, string e) {
-            return System.Delegate.CreateDelegate(c, this, e);
+        internal System.Delegate CreateHandler(System.Type delegateType, string handler) {
+            return System.Delegate.CreateDelegate(delegateType, this, handler);
         }
         
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int c, object e) {
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
             this.contentLoaded = true;
         }
     }
