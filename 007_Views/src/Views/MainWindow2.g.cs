@@ -207,31 +207,31 @@ namespace Views {
         private void OnEditVehicleDetails(EditVehicleDetailsMessage message) {
             TextEntryWindow wnd = new TextEntryWindow();
             wnd.Owner = this;
-            System.Nullable<bool> ls = wnd.ShowDialog();
+            wnd.ShowDialog();
         }
         
         private void OnEmailVehicleDetails(EmailVehicleDetailsMessage message) {
             SingleTextWindow wnd = new SingleTextWindow();
             wnd.Owner = this;
-            System.Nullable<bool> ls = wnd.ShowDialog();
+            wnd.ShowDialog();
         }
         
         private void OnChangeVehicleRequest(ChangeVehicleRequestMessage message) {
             ComponentHost wnd = new ComponentHost();
             wnd.Owner = this;
-            System.Nullable<bool> ls = wnd.ShowDialog();
+            wnd.ShowDialog();
         }
         
         private void OnSaveLog(SaveLogMessage message) {
             SaveLogDialog frm = new SaveLogDialog(new MidaRo.FrontEnd.ViewModel.SaveLogViewModel(message.abq()));
             frm.Owner = this;
-            System.Nullable<bool> ls = frm.ShowDialog();
+            frm.ShowDialog();
         }
         
         private void OnNewPreset(NewPresetMessage message) {
             NewPresetWindow frm = new NewPresetWindow(new MidaRo.FrontEnd.ViewModel.NewDashboardPresetViewModel(message.yw()));
             frm.Owner = this;
-            System.Nullable<bool> ls = frm.ShowDialog();
+            frm.ShowDialog();
         }
         
         private void OnRestart(RestartMessage message) {

@@ -25,7 +25,7 @@ namespace Views
             // Owner keeps the list window above this dialog; ShowDialog blocks until the list
             // window closes.
             i.Owner = this;
-            bool? b = i.ShowDialog();
+            i.ShowDialog();
         }
 
         private void OnOkClick(object sender, RoutedEventArgs e)

@@ -270,9 +270,8 @@ namespace Views
 
 		private void OnEditAxisRequested(EditAxis2DMessage message)
 		{
-			EditAxis2DMessage editAxisRequestMessage = message;
 			// Modal: this blocks until the axis editor closes.
-			new EditAxisWindow(new EditAxisViewModel(editAxisRequestMessage.TableData, ServiceLocator.Current.GetInstance<IUIContext>()))
+			new EditAxisWindow(new EditAxisViewModel(message.TableData, ServiceLocator.Current.GetInstance<IUIContext>()))
 			{
 				Owner = this
 			}.ShowDialog();
@@ -280,8 +279,7 @@ namespace Views
 
 		private void OnEditAxisNotification(EditAxes3DMessage message)
 		{
-			EditAxes3DMessage editAxisNotificationMessage = message;
-			new EditAxisWindow(new EditAxisViewModel(editAxisNotificationMessage.TableData, ServiceLocator.Current.GetInstance<IUIContext>()))
+			new EditAxisWindow(new EditAxisViewModel(message.TableData, ServiceLocator.Current.GetInstance<IUIContext>()))
 			{
 				Owner = this
 			}.ShowDialog();

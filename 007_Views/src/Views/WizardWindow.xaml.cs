@@ -210,7 +210,7 @@ namespace Views
 
                 // The action runs off the UI thread while ShowDialog below keeps the dialog
                 // responsive; the worker ends only once closing is allowed.
-                var worker = Task.Run((Action)(() =>
+                Task.Run(() =>
 
                   {
 
@@ -242,7 +242,7 @@ namespace Views
 
                       progressContext.WaitForCloseAllowed();
 
-                  }));
+                  });
 
                 progressDialog.ShowDialog();
 
