@@ -116,8 +116,8 @@ internal sealed partial class DialogService : IUIContext
     public void ShowNewTuneEditor(string normalMap, string aggressiveMap)
     {
         var wnd = ApplicationHost.ServiceProvider.GetRequiredService<TuneEditorWindow>();
-        wnd.NormalMap = normalMap;
-        wnd.AggressiveMap = aggressiveMap;
+        wnd.PlatformCode = normalMap;
+        wnd.ModelCode = aggressiveMap;
         wnd.Owner = System.Windows.Application.Current.MainWindow;
         wnd.AutoMode = false;
         wnd.Title = "Custom Tune Editor";

@@ -68,7 +68,7 @@ namespace Views
             this.VoltageText.Text = batteryVoltage.ToString("0.0") + " V";
         }
 
-        private void IsDefiniteProgress(object state, bool value)
+        private void SetDefiniteProgress(object state, bool value)
         {
             this.ApplyDefiniteProgress(value);
         }

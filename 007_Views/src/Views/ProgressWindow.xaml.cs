@@ -156,7 +156,7 @@ namespace Views
         {
             this.Dispatcher.BeginInvoke(
                 DispatcherPriority.Normal,
-                new SendOrPostCallback(x => this.IsDefiniteProgress(x, value)),
+                new SendOrPostCallback(x => this.SetDefiniteProgress(x, value)),
                 null);
         }
 

@@ -18,10 +18,10 @@ namespace Views
         public LocalTune SelectedTune { get; set; }
 
         /// <summary>The platform code of a new tune.</summary>
-        public string NormalMap { get; set; }
+        public string PlatformCode { get; set; }
 
         /// <summary>The model code of a new tune.</summary>
-        public string AggressiveMap { get; set; }
+        public string ModelCode { get; set; }
 
         public bool AutoMode { get; set; }
 
@@ -33,7 +33,7 @@ namespace Views
             if (SelectedTune != null)
                 Initialize(new TuneEditorViewModel(SelectedTune, DialogService.GetInstance()));
             else
-                Initialize(new TuneEditorViewModel(NormalMap, AggressiveMap, DialogService.GetInstance()));
+                Initialize(new TuneEditorViewModel(PlatformCode, ModelCode, DialogService.GetInstance()));
         }
     }
 }

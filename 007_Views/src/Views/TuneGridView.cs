@@ -168,19 +168,19 @@ namespace Views
 				}
 			}
 			// Deferred through the dispatcher so it runs after the grid has finished handling the
-			// move. Despite its name, the method adds every visible value cell to the selection.
+			// move. It adds every visible value cell to the selection.
 			base.Dispatcher.BeginInvoke((Action)delegate
 			{
-				RemoveCurrentCellFromSelection();
+				SelectAllValueCells();
 			}, Array.Empty<object>());
 		}
 
 		private void ApplicationCommandsSelectAll(object sender, ExecutedRoutedEventArgs e)
 		{
-			RemoveCurrentCellFromSelection();
+			SelectAllValueCells();
 		}
 
-		private void RemoveCurrentCellFromSelection()
+		private void SelectAllValueCells()
 		{
 			int j;
 			foreach (object item in base.Items)
@@ -259,7 +259,7 @@ namespace Views
 			// its whole column.
 			if (cell.Column.DisplayIndex == 0)
 			{
-				RemoveCurrentCellFromSelection();
+				SelectAllValueCells();
 				return;
 			}
 			foreach (object item in base.Items)

@@ -25,7 +25,7 @@ namespace Views
             InitializeComponent();
             // Also saves on dispatcher shutdown, because Unloaded is not raised when the
             // application exits.
-            Dispatcher.ShutdownStarted += LocalTunes_Unloaded;
+            Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
         }
 
         /// <summary>
@@ -62,13 +62,13 @@ namespace Views
             }
         }
 
-        private void LocalTunes_Unloaded(object sender, EventArgs e)
+        private void Dispatcher_ShutdownStarted(object sender, EventArgs e)
         {
             if (this.loadedGrid != null)
                 SaveLocalGridview(this.loadedGrid);
         }
 
-        private void Unloaded(object sender, RoutedEventArgs e)
+        private void Grid_Unloaded(object sender, RoutedEventArgs e)
         {
             SaveLocalGridview((RadGridView)sender);
         }
