@@ -10,7 +10,7 @@ namespace Views
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			if (parameter is string with_params_enum_as_text)
+			if (parameter is string memberName)
 			{
 				// Returns true when the bound value equals the enum member named by the parameter.
 				// A value undefined in its enum, or a non-string parameter, yields UnsetValue.
@@ -18,21 +18,21 @@ namespace Views
 				{
 					return DependencyProperty.UnsetValue;
 				}
-				return Enum.Parse(value.GetType(), with_params_enum_as_text).Equals(value);
+				return Enum.Parse(value.GetType(), memberName).Equals(value);
 			}
 			return DependencyProperty.UnsetValue;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			if (parameter is string with_params_enum_as_text)
+			if (parameter is string memberName)
 			{
 				// Only a checked button writes its member back; an unchecked one leaves the source.
 				if (!(value is bool isChecked) || !isChecked)
 				{
 					return Binding.DoNothing;
 				}
-				return Enum.Parse(targetType, with_params_enum_as_text);
+				return Enum.Parse(targetType, memberName);
 			}
 			return DependencyProperty.UnsetValue;
 		}

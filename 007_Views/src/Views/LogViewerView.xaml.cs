@@ -25,10 +25,10 @@ namespace Views
 		{
 			// Adds the drag distance to the rendered height, e.g. 200 + (-50) = 150; results of
 			// zero or less are ignored so the grid never collapses.
-			double num = LogGrid.ActualHeight + e.VerticalChange;
-			if (num > 0.0)
+			double height = LogGrid.ActualHeight + e.VerticalChange;
+			if (height > 0.0)
 			{
-				LogGrid.Height = num;
+				LogGrid.Height = height;
 			}
 		}
 

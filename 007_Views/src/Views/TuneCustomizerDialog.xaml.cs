@@ -21,11 +21,11 @@ namespace Views
         }
         private void EditButton_Click(object sender, RoutedEventArgs e)
         {
-            DtcListView i = new DtcListView(GetViewModel().DTCList);
+            DtcListView dtcListView = new DtcListView(GetViewModel().DTCList);
             // Owner keeps the list window above this dialog; ShowDialog blocks until the list
             // window closes.
-            i.Owner = this;
-            i.ShowDialog();
+            dtcListView.Owner = this;
+            dtcListView.ShowDialog();
         }
 
         private void OnOkClick(object sender, RoutedEventArgs e)

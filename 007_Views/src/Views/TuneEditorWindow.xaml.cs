@@ -70,12 +70,12 @@ namespace Views
 			};
 			// A saved layout is applied only if its pane tags match this window's panes. Any parse
 			// or load failure is swallowed, and the XAML default layout stays.
-			string text = UserSettings.Current.TuneEditorLayout;
-			if (!string.IsNullOrWhiteSpace(text))
+			string savedLayout = UserSettings.Current.TuneEditorLayout;
+			if (!string.IsNullOrWhiteSpace(savedLayout))
 			{
 				try
 				{
-					using (MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(text)))
+					using (MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(savedLayout)))
 					{
 						XDocument layout = XDocument.Load(memoryStream);
 						if (this.IsLayoutCompatible(layout))
@@ -140,35 +140,35 @@ namespace Views
 			}
 			if (GetViewModel().SelectedTable != null)
 			{
-				FrameworkElement frameworkElement = this.GetMainView(GetViewModel().SelectedTable);
-				FrameworkElement frameworkElement2 = this.GetVisibleMainView();
+				FrameworkElement mainView = this.GetMainView(GetViewModel().SelectedTable);
+				FrameworkElement visibleMainView = this.GetVisibleMainView();
 				// Visibility changes only when the view type changes. DataContext is set every
 				// time so the same view can show a newly selected table.
-				if (frameworkElement != frameworkElement2)
+				if (mainView != visibleMainView)
 				{
-					if (frameworkElement2 != null)
+					if (visibleMainView != null)
 					{
-						frameworkElement2.Visibility = Visibility.Collapsed;
+						visibleMainView.Visibility = Visibility.Collapsed;
 					}
-					frameworkElement.Visibility = Visibility.Visible;
+					mainView.Visibility = Visibility.Visible;
 				}
-				frameworkElement.DataContext = GetViewModel().SelectedTable;
-				FrameworkElement frameworkElement3 = this.GetSideView(GetViewModel().SelectedTable);
-				FrameworkElement frameworkElement4 = this.GetVisibleSideView();
-				if (frameworkElement3 != frameworkElement4)
+				mainView.DataContext = GetViewModel().SelectedTable;
+				FrameworkElement sideView = this.GetSideView(GetViewModel().SelectedTable);
+				FrameworkElement visibleSideView = this.GetVisibleSideView();
+				if (sideView != visibleSideView)
 				{
-					if (frameworkElement4 != null)
+					if (visibleSideView != null)
 					{
-						frameworkElement4.Visibility = Visibility.Collapsed;
+						visibleSideView.Visibility = Visibility.Collapsed;
 					}
-					if (frameworkElement3 != null)
+					if (sideView != null)
 					{
-						frameworkElement3.Visibility = Visibility.Visible;
+						sideView.Visibility = Visibility.Visible;
 					}
 				}
-				if (frameworkElement3 != null)
+				if (sideView != null)
 				{
-					frameworkElement3.DataContext = GetViewModel().SelectedTable;
+					sideView.DataContext = GetViewModel().SelectedTable;
 				}
 				SelectedTableHost.DataContext = GetViewModel().SelectedTable;
 				return;

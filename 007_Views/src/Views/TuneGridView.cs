@@ -310,21 +310,21 @@ namespace Views
 					// Column k shows Values[k - 1], because column 0 is the label column. The
 					// value commands rely on the same offset through DisplayIndex - 1. This only
 					// holds while DisplayIndex matches the column's position.
-					Binding b = new Binding($"Values[{k - 1}].ConvertedValue");
+					Binding valueBinding = new Binding($"Values[{k - 1}].ConvertedValue");
 					// An exception thrown while writing an edited string back to the row shows as
 					// a validation error on the cell.
-					b.ValidatesOnExceptions = true;
-					column.DataMemberBinding = b;
-					Style value = new Style(typeof(GridViewCell), valueCellStyle);
+					valueBinding.ValidatesOnExceptions = true;
+					column.DataMemberBinding = valueBinding;
+					Style cellStyle = new Style(typeof(GridViewCell), valueCellStyle);
 					Binding fontweightBind = new Binding($"Values[{k - 1}].IsDifferentFromReference");
 					fontweightBind.Converter = deltaToFontWeightConverter;
-					value.Setters.Add(new Setter(Control.FontWeightProperty, fontweightBind));
+					cellStyle.Setters.Add(new Setter(Control.FontWeightProperty, fontweightBind));
 					Binding tooltipBind = new Binding($"Values[{k - 1}].ToolTipText");
-					value.Setters.Add(new Setter(FrameworkElement.ToolTipProperty, tooltipBind));
-					value.Setters.Add(new Setter(FrameworkElement.ContextMenuProperty, tooltipBinding));
+					cellStyle.Setters.Add(new Setter(FrameworkElement.ToolTipProperty, tooltipBind));
+					cellStyle.Setters.Add(new Setter(FrameworkElement.ContextMenuProperty, tooltipBinding));
 					Binding colorBind = new Binding($"Values[{k - 1}].HeatMapColor");
-					value.Setters.Add(new Setter(Control.BackgroundProperty, colorBind));
-					column.CellStyle = value;
+					cellStyle.Setters.Add(new Setter(Control.BackgroundProperty, colorBind));
+					column.CellStyle = cellStyle;
 					base.Columns.Add(column);
 				}
 			}
@@ -332,15 +332,15 @@ namespace Views
 			IValueConverter valueAxisLabelStyleConverter = (IValueConverter)TryFindResource("ValueAxisLabelStyleConverter");
 			for (int i = 1; i < headerColumnCount; i++)
 			{
-				GridViewDataColumn column2 = (GridViewDataColumn)base.Columns[i];
+				GridViewDataColumn column = (GridViewDataColumn)base.Columns[i];
 				// Source is the table and not the row, so each header follows the table's own
 				// header values.
 				Binding headerBinding = new Binding($"HeaderValues[{i - 1}]")
 				{
 					Source = table
 				};
-				BindingOperations.SetBinding(column2, Telerik.Windows.Controls.GridViewColumn.HeaderProperty, headerBinding);
-				column2.DataFormatString = table.Table.ValueStringFormat;
+				BindingOperations.SetBinding(column, Telerik.Windows.Controls.GridViewColumn.HeaderProperty, headerBinding);
+				column.DataFormatString = table.Table.ValueStringFormat;
 				Style style = new Style(typeof(GridViewHeaderCell), axisLabelStyle);
 				// The axis headers are in italics while the axis differs from the reference.
 				Binding valueInHeaderBinding = new Binding(nameof(ITableEditSurface.AxisXDifferentFromReference))
@@ -349,7 +349,7 @@ namespace Views
 					Converter = valueAxisLabelStyleConverter
 				};
 				style.Setters.Add(new Setter(Control.FontStyleProperty, valueInHeaderBinding));
-				column2.HeaderCellStyle = style;
+				column.HeaderCellStyle = style;
 			}
 			if (base.ColumnGroups.Count > 0)
 			{
@@ -623,9 +623,9 @@ namespace Views
 				yIndex = Array.IndexOf(TableData.Rows, row);
 				vertMin = Math.Min(vertMin, yIndex);
 				vertMax = Math.Max(vertMax, yIndex);
-				int index2 = cell.Column.DisplayIndex - 1;
-				horzMin = Math.Min(horzMin, index2);
-				horzMax = Math.Max(horzMax, index2);
+				int xIndex = cell.Column.DisplayIndex - 1;
+				horzMin = Math.Min(horzMin, xIndex);
+				horzMax = Math.Max(horzMax, xIndex);
 			}
 		}
 	}
