@@ -37,7 +37,7 @@ internal sealed partial class DialogService
     /// </summary>
     public void ShowFlashWindow(XmlTune selectedTune)
     {
-        // Set by the StepChanged handler and read only after ShowDialog returns.
+        // Set by the StepFailed handler and read only after ShowDialog returns.
         bool bricked = false;
 
         var window = new WizardWindow(new[]
@@ -69,7 +69,7 @@ internal sealed partial class DialogService
             };
 
             window.SetSteps(installActions);
-            window.AddStepChanged((s, e) =>
+            window.AddStepFailed((s, e) =>
             {
                 // Only a BrickedECUException marks the step as bricked and leads to the retry
                 // question. Other errors leave the flag false.
@@ -85,7 +85,7 @@ internal sealed partial class DialogService
         // If the unit was bricked and the user says Yes, a reflash of the backup starts. If the
         // user says No, or nothing was bricked, the wizard's final step decides where to navigate.
         if (bricked && AskForConfirmation("Once the failure condition resolved do you want to retry flashing?")) ShowFlashAndClearWindow(System.Windows.Application.Current.MainWindow);
-        else ShowProgressWindow(window.GetCurrentStep());
+        else ShowProgressWindow(window.GetChosenAction());
     }
 
     /// <summary>
@@ -123,7 +123,7 @@ internal sealed partial class DialogService
             };
 
             window.SetSteps(installActions);
-            window.AddStepChanged((s, e) =>
+            window.AddStepFailed((s, e) =>
             {
                 if (e.GetError() is BrickedECUException)
                 {
@@ -135,7 +135,7 @@ internal sealed partial class DialogService
         }
 
         if (bricked && AskForConfirmation("Once the failure condition resolved do you want to retry flashing?")) ShowFlashAndClearWindow(owner);
-        else ShowProgressWindow(window.GetCurrentStep());
+        else ShowProgressWindow(window.GetChosenAction());
     }
 
     /// <summary>
@@ -171,7 +171,7 @@ internal sealed partial class DialogService
             };
 
             window.SetSteps(installActions);
-            window.AddStepChanged((s, e) =>
+            window.AddStepFailed((s, e) =>
             {
                 if (e.GetError() is BrickedECUException)
                 {
@@ -183,11 +183,11 @@ internal sealed partial class DialogService
         }
 
         if (bricked && AskForConfirmation("Once the failure condition resolved do you want to retry flashing?")) ShowFlashAndClearWindow(owner);
-        else ShowProgressWindow(window.GetCurrentStep());
+        else ShowProgressWindow(window.GetChosenAction());
     }
 
     /// <summary>
-    /// This is the retry target. It has no StepChanged handler, so it never offers another retry
+    /// This is the retry target. It has no StepFailed handler, so it never offers another retry
     /// and always ends by navigating on the wizard's final step.
     /// </summary>
     public void ShowFlashAndClearWindow(Window owner)
@@ -219,7 +219,7 @@ internal sealed partial class DialogService
             window.ShowDialog();
         }
 
-        ShowProgressWindow(window.GetCurrentStep());
+        ShowProgressWindow(window.GetChosenAction());
     }
 
     /// <summary>

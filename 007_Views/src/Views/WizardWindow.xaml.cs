@@ -53,15 +53,15 @@ namespace Views
 
 
 
-        ButtonAction currentStep;
+        ButtonAction chosenAction;
 
 
 
-        public ButtonAction GetCurrentStep() => currentStep;
+        public ButtonAction GetChosenAction() => chosenAction;
 
 
 
-        void SetCurrentStep(ButtonAction value) => currentStep = value;
+        void SetChosenAction(ButtonAction value) => chosenAction = value;
 
 
 
@@ -72,15 +72,15 @@ namespace Views
 
 
 
-        public void AddStepChanged(EventHandler<FlashEventArgs> value) =>
+        public void AddStepFailed(EventHandler<FlashEventArgs> value) =>
 
-            ProgressChanged += value;
+            StepFailed += value;
 
-        public void RemoveStepChanged(EventHandler<FlashEventArgs> value) =>
+        public void RemoveStepFailed(EventHandler<FlashEventArgs> value) =>
 
-            ProgressChanged -= value;
+            StepFailed -= value;
 
-        event EventHandler<FlashEventArgs> ProgressChanged;
+        event EventHandler<FlashEventArgs> StepFailed;
 
 
 
@@ -96,7 +96,7 @@ namespace Views
 
                 CategoryCollection.Add(new MidaRo.FrontEnd.Wizard.Category { Name = name });
 
-            SetCurrentStep(ButtonAction.None);
+            SetChosenAction(ButtonAction.None);
 
         }
 
@@ -118,7 +118,7 @@ namespace Views
 
             {
 
-                if (ProgressChanged == null)
+                if (StepFailed == null)
 
                     return false;
 
@@ -132,7 +132,7 @@ namespace Views
 
                 // Invoke blocks until the handlers have run, so the flag read below reflects their
                 // choice.
-                Dispatcher.Invoke(new Action(() => ProgressChanged(this, e)),
+                Dispatcher.Invoke(new Action(() => StepFailed(this, e)),
 
                     DispatcherPriority.Send);
 
@@ -438,8 +438,8 @@ namespace Views
 
         {
 
-            // The chosen action stays readable through GetCurrentStep after the window closes.
-            SetCurrentStep(e.asj());
+            // The chosen action stays readable through GetChosenAction after the window closes.
+            SetChosenAction(e.asj());
 
             Close();
 
