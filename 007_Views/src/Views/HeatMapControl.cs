@@ -83,7 +83,7 @@ namespace Views
                 return;
             }
 
-            var g = new Model3DGroup();
+            var surface = new Model3DGroup();
             double minX = double.PositiveInfinity;
             double minZ = double.PositiveInfinity;
             double maxX = double.NegativeInfinity;
@@ -102,7 +102,7 @@ namespace Views
                 var row = TableData.Rows[y];
                 for (int x = 0; x < row.Values.Length; x++)
                 {
-                    var p = P(TableData, y, x);
+                    var p = GetPoint(TableData, y, x);
 
                     if (p.X < minX)
                         minX = p.X;
@@ -118,9 +118,9 @@ namespace Views
                     if (y > 0 && x > 0)
                     {
                         var m = new MeshGeometry3D();
-                        m.Positions.Add(P(TableData, y - 1, x - 1));
-                        m.Positions.Add(P(TableData, y - 1, x));
-                        m.Positions.Add(P(TableData, y, x - 1));
+                        m.Positions.Add(GetPoint(TableData, y - 1, x - 1));
+                        m.Positions.Add(GetPoint(TableData, y - 1, x));
+                        m.Positions.Add(GetPoint(TableData, y, x - 1));
                         m.Positions.Add(p);
                         m.TriangleIndices = new Int32Collection(triangles);
                         var mm = new GeometryModel3D
@@ -129,7 +129,7 @@ namespace Views
                             Material = new DiffuseMaterial(HeatMap.GetBrush(p.Y, minY, maxY)),
                             BackMaterial = new DiffuseMaterial(Brushes.DarkGray),
                         };
-                        g.Children.Add(mm);
+                        surface.Children.Add(mm);
                     }
                 }
             }
@@ -140,19 +140,19 @@ namespace Views
             var tg = new Transform3DGroup();
             tg.Children.Add(new TranslateTransform3D(-minX, -minY, -minZ));
             tg.Children.Add(new ScaleTransform3D(maxX > minX ? 1d / (maxX - minX) : 1d, maxY > minY ? 1d / (maxY - minY) : 1d, maxZ > minZ ? 1d / (maxZ - minZ) : 1d));
-            g.Transform = tg;
+            surface.Transform = tg;
 
-            var g2 = new Model3DGroup();
+            var labels = new Model3DGroup();
             // Labels lie just past the unit cube's edges, at 1.05 on X and on Z.
-            g2.Children.Add(CreateTextPanel(TableData.Table.AxisXLabel, .15d, new Point(1.05d, 0.02d), true));
-            g2.Children.Add(CreateTextPanel(TableData.Table.AxisYLabel, .15d, new Point(0.02d, 1.05d), false));
+            labels.Children.Add(CreateTextPanel(TableData.Table.AxisXLabel, .15d, new Point(1.05d, 0.02d), true));
+            labels.Children.Add(CreateTextPanel(TableData.Table.AxisYLabel, .15d, new Point(0.02d, 1.05d), false));
 
-            var g3 = new Model3DGroup();
-            g3.Children.Add(g);
-            g3.Children.Add(g2);
+            var scene = new Model3DGroup();
+            scene.Children.Add(surface);
+            scene.Children.Add(labels);
             // Centres the unit cube on the origin, so (1,1,1) becomes (0.5,0.5,0.5).
-            g3.Transform = new TranslateTransform3D(-0.5, -0.5, -0.5);
-            TableDataModel = g3;
+            scene.Transform = new TranslateTransform3D(-0.5, -0.5, -0.5);
+            TableDataModel = scene;
         }
 
         private Model3D CreateTextPanel(string text, double scale, Point pos, bool up)
@@ -202,7 +202,7 @@ namespace Views
             return new GeometryModel3D(mesh, material);
         }
 
-        private Point3D P(TableData3D td, int y, int x)
+        private Point3D GetPoint(TableData3D td, int y, int x)
         {
             var xvalue = ((NumericCellData)td.AxisX[x]).ScaledValue;
             var yvalue = ((NumericCellData)td.AxisY[y]).ScaledValue;
