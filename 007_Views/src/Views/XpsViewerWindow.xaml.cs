@@ -34,11 +34,9 @@ namespace Views
 
         {
 
-            var rs = Application.GetContentStream(new System.Uri(StringTable.ale(-1919773489), System.UriKind.Relative));
+            var resource = Application.GetContentStream(new System.Uri(StringTable.ale(-1919773489), System.UriKind.Relative));
 
-            var stream = rs.Stream;
-
-            package = Package.Open(stream);
+            package = Package.Open(resource.Stream);
 
             // The package must be registered under this URI before the XpsDocument below is built
             // from it.
