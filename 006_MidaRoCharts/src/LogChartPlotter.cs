@@ -62,19 +62,19 @@ namespace MidaRo.Charts
             typeof(LogChartPlotter),
             new UIPropertyMetadata(
                 0.0,
-                (e, x) =>
+                (d, args) =>
                 {
-                    ((LogChartPlotter)e).OnCurrentPositionChanged(new RoutedPropertyChangedEventArgs<double>((double)x.OldValue, (double)x.NewValue, CurrentPositionChangedEvent));
+                    ((LogChartPlotter)d).OnCurrentPositionChanged(new RoutedPropertyChangedEventArgs<double>((double)args.OldValue, (double)args.NewValue, CurrentPositionChangedEvent));
                     // Command CanExecute states depend on the position, so WPF is asked to requery
                     // them after every change.
                     CommandManager.InvalidateRequerySuggested();
                 },
-                (e, x) =>
+                (d, baseValue) =>
                 {
                     // Coerce clamps the position into the log time range, so a click or key past
                     // either end lands on that end.
-                    double current = (double)x;
-                    var plotter = (LogChartPlotter)e;
+                    double current = (double)baseValue;
+                    var plotter = (LogChartPlotter)d;
                     double clampedCurrent = current;
                     if (current < plotter.LogTimeRange.Min) clampedCurrent = plotter.LogTimeRange.Min;
                     else if (current > plotter.LogTimeRange.Max) clampedCurrent = plotter.LogTimeRange.Max;
@@ -153,9 +153,8 @@ namespace MidaRo.Charts
             // A ratio above 1 shrinks the range, which zooms in; 1.2 keeps 1/1.2 of the span
             // around tickCenter.
             var scaledRange = rangeVisible.Scale(tickCenter, 1 / ratio);
-            var coerced = scaledRange.Coerce(LogTimeRange);
 
-            VisibleRange = coerced;
+            VisibleRange = scaledRange.Coerce(LogTimeRange);
             this.InvalidateVisual();
         }
 
@@ -193,8 +192,7 @@ namespace MidaRo.Charts
             if (!isDragging)
             {
                 var mouse = e.GetPosition(this);
-                double tick = TransformExtensions.ControlToData(mouse.X, RenderSize.Width, rangeVisible);
-                CurrentPosition = tick;
+                CurrentPosition = TransformExtensions.ControlToData(mouse.X, RenderSize.Width, rangeVisible);
             }
             else
             {
@@ -227,9 +225,8 @@ namespace MidaRo.Charts
                 var delta = (mousedownPoint - mouse).X;
                 double translate = delta / this.ActualWidth * rangeVisible.Length;
                 var shifted = referenceRangeVisible.Shift(translate);
-                var coerced = shifted.KeepWithinRange(rangeTotal);
 
-                VisibleRange = coerced;
+                VisibleRange = shifted.KeepWithinRange(rangeTotal);
 
                 // The already drawn content is translated for quick feedback instead of being
                 // redrawn on every move.
@@ -285,7 +282,7 @@ namespace MidaRo.Charts
 
             // Delta / 120 is integer division: one notch gives 1.2 and two notches give 2.4. A
             // delta below one notch counts as one, so it never gives 0.
-            double ratio = Math.Max(1, Math.Abs(e.Delta / 120)) * 1.2;
+            double ratio = Math.Max(1, Math.Abs(e.Delta / Mouse.MouseWheelDeltaForOneLine)) * 1.2;
 
             // Scrolling the wheel down inverts the ratio, so the view zooms out.
             if (e.Delta < 0) ratio = 1 / ratio;
@@ -316,9 +313,8 @@ namespace MidaRo.Charts
         internal void PanVisibleRange(double xDelta)
         {
             var range = VisibleRange.Shift(xDelta);
-            var coerced = range.KeepWithinRange(LogTimeRange);
 
-            VisibleRange = coerced;
+            VisibleRange = range.KeepWithinRange(LogTimeRange);
             InvalidateVisual();
         }
         #endregion

@@ -25,7 +25,7 @@ namespace Views
             if (this.ActionSelected != null)
             {
                 var args = new ActionEventArgs();
-                args.asj(action);
+                args.SetAction(action);
                 this.ActionSelected(this, args);
             }
         }

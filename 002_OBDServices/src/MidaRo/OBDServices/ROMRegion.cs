@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Xml.Linq;
 using MidaRo.Infrastructure;
 
@@ -39,9 +38,8 @@ namespace MidaRo.OBDServices
                 String value = (String)(regionElement);
                 if (!String.IsNullOrEmpty(value))
                 {
-                    byte[] data = Convert.FromBase64String(value);
                     // The hash is set before the data, so base64 content is checked against it.
-                    this.UpdateData(data);
+                    this.UpdateData(Convert.FromBase64String(value));
                 }
 
             }

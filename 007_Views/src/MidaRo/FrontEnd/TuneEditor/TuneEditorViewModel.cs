@@ -558,10 +558,10 @@ namespace MidaRo.FrontEnd.TuneEditor
 
 		private void LoadFromROM()
 		{
-			var ofd = uiContext.AskToOpenFile("ECU read (*.bin)|*.bin|All files (*.*)|*.*");
+			var fileName = uiContext.AskToOpenFile("ECU read (*.bin)|*.bin|All files (*.*)|*.*");
 			// An empty path means no file was chosen, so nothing is loaded.
-			if (!string.IsNullOrEmpty(ofd))
-				tuneData.LoadFromROMFile(ofd);
+			if (!string.IsNullOrEmpty(fileName))
+				tuneData.LoadFromROMFile(fileName);
 		}
 
 		private ICommand clearSearchCommand;
@@ -697,7 +697,7 @@ namespace MidaRo.FrontEnd.TuneEditor
 		/// <summary>
 		/// The number format of the cell chart's labels.
 		/// </summary>
-		internal static string bpj = "0.##";
+		internal static string CellChartLabelFormat = "0.##";
 
 		private TableDataViewModel ToTableDataViewModel(TableData tableData)
 		{
