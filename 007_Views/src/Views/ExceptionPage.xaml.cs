@@ -7,9 +7,9 @@ namespace Views
     /// <summary>
     /// Interaction logic for ExceptionPage.xaml
     /// </summary>
-    public sealed partial class ActionPage2 : Page, ISubscribable
+    public sealed partial class ExceptionPage : Page, ISubscribable
     {
-        public ActionPage2()
+        public ExceptionPage()
         {
             this.InitializeComponent();
         }
@@ -20,12 +20,12 @@ namespace Views
         /// Does nothing when no handler is attached. Each button sends one ButtonAction: the first
         /// sends Yes, the second No and the third Abort.
         /// </summary>
-        private void RaiseActionSelected(ButtonAction c)
+        private void RaiseActionSelected(ButtonAction action)
         {
             if (this.ActionSelected != null)
             {
                 var args = new ActionEventArgs();
-                args.SetAction(c);
+                args.SetAction(action);
                 this.ActionSelected(this, args);
             }
         }

@@ -12,7 +12,7 @@ using System.Threading;
 namespace Views
 {
     /// <summary>
-    /// Interaction logic for ProgressModalDialog.xaml
+    /// Interaction logic for ProgressWindow.xaml
     /// </summary>
     public sealed partial class ProgressWindow : Window, IProgressContext
     {
@@ -156,7 +156,7 @@ namespace Views
         {
             this.Dispatcher.BeginInvoke(
                 DispatcherPriority.Normal,
-                new SendOrPostCallback(x => this.IsDefiniteProgress(x, value)),
+                new SendOrPostCallback(x => this.SetDefiniteProgress(x, value)),
                 null);
         }
 
