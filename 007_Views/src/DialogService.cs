@@ -56,7 +56,7 @@ internal sealed partial class DialogService : IUIContext
     {
         // The data-logs section is requested first so that the log message is sent after the
         // navigation.
-        Messenger.Default.Send(new NavigationRequestMessage(WindowKind.DataLogs));
+        Messenger.Default.Send(new ManageVehiclesRequestMessage(WindowKind.DataLogs));
 
         // ContextIdle runs after pending render and loaded work on this dispatcher, so the view
         // opened by the navigation has been built before the log message arrives.

@@ -3,9 +3,9 @@ using MidaRo.Business.Data.LocalData;
 /// <summary>
 /// Asks the main window to show one of its sections or dialogs (MainWindow2.NavigateToSection).
 /// </summary>
-internal sealed class NavigationRequestMessage
+internal sealed class ManageVehiclesRequestMessage
 {
-    public NavigationRequestMessage(DialogService.WindowKind module)
+    public ManageVehiclesRequestMessage(DialogService.WindowKind module)
     {
         Module = module;
     }

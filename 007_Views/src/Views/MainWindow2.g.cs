@@ -29,7 +29,7 @@ namespace Views {
         
         public MainWindow2() {
             this.InitializeComponent();
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<NavigationRequestMessage>(this, new System.Action<NavigationRequestMessage>(this.OnNavigationRequest), false);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<ManageVehiclesRequestMessage>(this, new System.Action<ManageVehiclesRequestMessage>(this.OnManageVehiclesRequest), false);
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<CloseDropDownMessage>(this, new System.Action<CloseDropDownMessage>(this.OnCloseDropDown), false);
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<EditVehicleDetailsMessage>(this, new System.Action<EditVehicleDetailsMessage>(this.OnEditVehicleDetails), false);
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<EmailVehicleDetailsMessage>(this, new System.Action<EmailVehicleDetailsMessage>(this.OnEmailVehicleDetails), false);
@@ -196,7 +196,7 @@ namespace Views {
             this.contentLoaded = true;
         }
         
-        private void OnNavigationRequest(NavigationRequestMessage message) {
+        private void OnManageVehiclesRequest(ManageVehiclesRequestMessage message) {
             this.NavigateToSection(message.Module);
         }
         

@@ -140,7 +140,7 @@ namespace MidaRo.FrontEnd.ViewModel
 
         void Manage()
         {
-            this.MessengerInstance.Send(new NavigationRequestMessage(DialogService.WindowKind.ManageVehicles));
+            this.MessengerInstance.Send(new ManageVehiclesRequestMessage(DialogService.WindowKind.ManageVehicles));
             // The drop-down is closed after the manage request is sent.
             this.MessengerInstance.Send(new CloseDropDownMessage());
         }

@@ -66,9 +66,9 @@ namespace MidaRo.FrontEnd.ViewModel
 
         private void ShowSettings()
         {
-            // Settings and help both use NavigationRequestMessage. Only the window kind tells
+            // Settings and help both use ManageVehiclesRequestMessage. Only the window kind tells
             // the receiver which window to open.
-            this.MessengerInstance.Send(new NavigationRequestMessage(DialogService.WindowKind.Settings));
+            this.MessengerInstance.Send(new ManageVehiclesRequestMessage(DialogService.WindowKind.Settings));
         }
 
         #endregion
@@ -86,7 +86,7 @@ namespace MidaRo.FrontEnd.ViewModel
 
         private void ShowHelpSupport()
         {
-            this.MessengerInstance.Send(new NavigationRequestMessage(DialogService.WindowKind.HelpSupport));
+            this.MessengerInstance.Send(new ManageVehiclesRequestMessage(DialogService.WindowKind.HelpSupport));
         }
     }
 }
