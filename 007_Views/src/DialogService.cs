@@ -111,13 +111,13 @@ internal sealed partial class DialogService : IUIContext
     }
 
     /// <summary>
-    /// The two map strings are passed through unchanged. The window is titled as the custom editor.
+    /// The platform and model codes are passed through unchanged. The window is titled as the custom editor.
     /// </summary>
-    public void ShowNewTuneEditor(string normalMap, string aggressiveMap)
+    public void ShowNewTuneEditor(string platformCode, string modelCode)
     {
         var wnd = ApplicationHost.ServiceProvider.GetRequiredService<TuneEditorWindow>();
-        wnd.PlatformCode = normalMap;
-        wnd.ModelCode = aggressiveMap;
+        wnd.PlatformCode = platformCode;
+        wnd.ModelCode = modelCode;
         wnd.Owner = System.Windows.Application.Current.MainWindow;
         wnd.AutoMode = false;
         wnd.Title = "Custom Tune Editor";
